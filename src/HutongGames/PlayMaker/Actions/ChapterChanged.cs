@@ -1,0 +1,7 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+
+namespace HutongGames.PlayMaker.Actions 
+{
+}

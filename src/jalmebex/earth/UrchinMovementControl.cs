@@ -1,0 +1,14 @@
+using UnityEngine;
+using BalanceChallenge;
+
+namespace jalmebex.earth
+{
+	/// <summary>
+	/// Uses MovementControl behaviour unchanged.
+	/// </summary>
+	public class UrchinMovementControl : MovementControl
+	{
+	}
+
+
+}
