@@ -1,0 +1,148 @@
+// Stand-in for Unity's UnityEngine math (Mathf, Random): computes for real, written from the game's calls.
+using System;
+
+namespace UnityEngine
+{
+	public static class Mathf
+	{
+		public const float PI = (float)Math.PI;
+		public const float Infinity = float.PositiveInfinity;
+		public const float NegativeInfinity = float.NegativeInfinity;
+		public const float Deg2Rad = PI / 180f;
+		public const float Rad2Deg = 180f / PI;
+		public const float Epsilon = float.Epsilon;
+
+		public static float Sin(float f) { return (float)Math.Sin(f); }
+		public static float Cos(float f) { return (float)Math.Cos(f); }
+		public static float Tan(float f) { return (float)Math.Tan(f); }
+		public static float Asin(float f) { return (float)Math.Asin(f); }
+		public static float Acos(float f) { return (float)Math.Acos(f); }
+		public static float Atan(float f) { return (float)Math.Atan(f); }
+		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
+		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+		public static float Abs(float f) { return Math.Abs(f); }
+		public static int Abs(int i) { return Math.Abs(i); }
+		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
+		public static float Exp(float p) { return (float)Math.Exp(p); }
+		public static float Log(float f) { return (float)Math.Log(f); }
+		public static float Log10(float f) { return (float)Math.Log10(f); }
+		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
+		public static float Min(float a, float b) { return a < b ? a : b; }
+		public static int Min(int a, int b) { return a < b ? a : b; }
+		public static float Max(float a, float b) { return a > b ? a : b; }
+		public static int Max(int a, int b) { return a > b ? a : b; }
+		public static float Floor(float f) { return (float)Math.Floor(f); }
+		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
+		public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
+		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
+		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
+		public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
+
+		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
+		public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
+		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
+		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
+		public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
+		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
+		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
+		public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
+
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			if (Abs(target - current) <= maxDelta) return target;
+			return current + Sign(target - current) * maxDelta;
+		}
+
+		public static float DeltaAngle(float current, float target)
+		{
+			float delta = Repeat(target - current, 360f);
+			if (delta > 180f) delta -= 360f;
+			return delta;
+		}
+
+		public static float LerpAngle(float a, float b, float t) { return a + DeltaAngle(a, b) * Clamp01(t); }
+
+		public static bool Approximately(float a, float b)
+		{
+			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+		}
+
+		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
+		{
+			smoothTime = Max(0.0001f, smoothTime);
+			float omega = 2f / smoothTime;
+			float x = omega * Time.deltaTime;
+			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+			float change = current - target;
+			float temp = (currentVelocity + omega * change) * Time.deltaTime;
+			currentVelocity = (currentVelocity - omega * temp) * exp;
+			return target + (change + temp) * exp;
+		}
+
+		public static float PerlinNoise(float x, float y)
+		{
+			// Value noise with smooth interpolation: deterministic, in [0, 1].
+			int xi = FloorToInt(x), yi = FloorToInt(y);
+			float xf = x - xi, yf = y - yi;
+			float u = xf * xf * (3f - 2f * xf), v = yf * yf * (3f - 2f * yf);
+			float a = Hash(xi, yi), b = Hash(xi + 1, yi), c = Hash(xi, yi + 1), d = Hash(xi + 1, yi + 1);
+			return LerpUnclamped(LerpUnclamped(a, b, u), LerpUnclamped(c, d, u), v);
+		}
+
+		static float Hash(int x, int y)
+		{
+			unchecked
+			{
+				uint h = (uint)(x * 374761393 + y * 668265263);
+				h = (h ^ (h >> 13)) * 1274126177u;
+				return (h ^ (h >> 16)) / (float)uint.MaxValue;
+			}
+		}
+	}
+
+	public static class Random
+	{
+		static System.Random _random = new System.Random(12345);
+
+		public static void InitState(int seed) { _random = new System.Random(seed); }
+
+		public static float value { get { return (float)_random.NextDouble(); } }
+
+		public static float Range(float min, float max) { return min + (float)_random.NextDouble() * (max - min); }
+
+		public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
+
+		public static Vector3 insideUnitSphere
+		{
+			get
+			{
+				Vector3 v;
+				do { v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); } while (v.sqrMagnitude > 1f);
+				return v;
+			}
+		}
+
+		public static Vector3 onUnitSphere
+		{
+			get
+			{
+				Vector3 v;
+				do { v = insideUnitSphere; } while (v.sqrMagnitude < 1e-6f);
+				return v.normalized;
+			}
+		}
+
+		public static Vector2 insideUnitCircle
+		{
+			get
+			{
+				Vector2 v;
+				do { v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); } while (v.sqrMagnitude > 1f);
+				return v;
+			}
+		}
+
+		public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
+	}
+}

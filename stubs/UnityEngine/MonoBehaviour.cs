@@ -1,0 +1,271 @@
+// Stand-in for Unity's MonoBehaviour: Unity's messages called by reflection (Awake, OnEnable, Start, Update,
+// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke and coroutines.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal static readonly List<MonoBehaviour> s_all = new List<MonoBehaviour>();
+		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
+
+		internal bool m_Awoken, m_Started, m_StartQueued;
+		internal List<Coroutine> m_Coroutines = new List<Coroutine>();
+		internal List<PlayerLoop.Invocation> m_Invokes = new List<PlayerLoop.Invocation>();
+
+		public MonoBehaviour() { s_all.Add(this); }
+
+		public bool useGUILayout { get; set; }
+
+		/// <summary>The method of that name on the type or its bases, any visibility, none or one parameter.</summary>
+		internal static MethodInfo FindMethod(Type type, string name)
+		{
+			if (s_methods.TryGetValue((type, name), out MethodInfo cached)) return cached;
+			MethodInfo found = null;
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
+				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition) { found = m; break; }
+			s_methods[(type, name)] = found;
+			return found;
+		}
+
+		/// <summary>Calls a Unity message if the script has it; a Start that returns IEnumerator runs as a coroutine.</summary>
+		internal object CallMessage(string message, object arg = null)
+		{
+			MethodInfo m = FindMethod(GetType(), message);
+			if (m == null) return null;
+			object result;
+			try
+			{
+				result = m.Invoke(m.IsStatic ? null : this, m.GetParameters().Length == 0 ? null : new[] { arg });
+			}
+			catch (TargetInvocationException e)
+			{
+				PlayerLoop.ReportException(e.InnerException, this);
+				return null;
+			}
+			if (result is IEnumerator routine) StartCoroutine(routine);
+			return result;
+		}
+
+		internal bool HasMessage(string message) { return FindMethod(GetType(), message) != null; }
+
+		internal override void OnHierarchyActiveChanged(bool active)
+		{
+			if (active)
+			{
+				if (!m_Awoken) { m_Awoken = true; CallMessage("Awake"); }
+				if (enabled && !m_Destroyed && gameObject.activeInHierarchy) Enable();
+			}
+			else
+			{
+				if (enabled && m_Awoken) CallMessage("OnDisable");
+				StopAllCoroutines();
+			}
+		}
+
+		internal override void OnEnabledChanged(bool value)
+		{
+			if (!m_Awoken) return;
+			if (value) Enable(); else CallMessage("OnDisable");
+		}
+
+		void Enable()
+		{
+			CallMessage("OnEnable");
+			if (!m_Started && !m_StartQueued) { m_StartQueued = true; PlayerLoop.s_startQueue.Add(this); }
+		}
+
+		internal void RunStart()
+		{
+			m_StartQueued = false;
+			if (m_Started || m_Destroyed || !isActiveAndEnabled) return;
+			m_Started = true;
+			CallMessage("Start");
+		}
+
+		internal override void OnComponentDestroy()
+		{
+			if (m_Awoken && isActiveAndEnabled) CallMessage("OnDisable");
+			if (m_Awoken) CallMessage("OnDestroy");
+			m_Coroutines.Clear();
+			m_Invokes.Clear();
+			s_all.Remove(this);
+		}
+
+		internal override void OnCloned()
+		{
+			m_Awoken = m_Started = m_StartQueued = false;
+			m_Coroutines = new List<Coroutine>();
+			m_Invokes = new List<PlayerLoop.Invocation>();
+			s_all.Add(this);
+		}
+
+		// Coroutines.
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			var c = new Coroutine(this, routine);
+			m_Coroutines.Add(c);
+			c.Advance(PlayerLoop.Phase.Update);
+			return c;
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value = null)
+		{
+			MethodInfo m = FindMethod(GetType(), methodName);
+			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine == null) return;
+			routine.m_Done = true;
+			m_Coroutines.Remove(routine);
+		}
+
+		public void StopCoroutine(IEnumerator routine)
+		{
+			foreach (Coroutine c in m_Coroutines.ToArray())
+				if (c.m_Root == routine) StopCoroutine(c);
+		}
+
+		public void StopCoroutine(string methodName)
+		{
+			foreach (Coroutine c in m_Coroutines.ToArray())
+				if (c.m_Root != null && c.m_Root.GetType().Name.Contains("<" + methodName + ">")) StopCoroutine(c);
+		}
+
+		public void StopAllCoroutines()
+		{
+			foreach (Coroutine c in m_Coroutines) c.m_Done = true;
+			m_Coroutines.Clear();
+		}
+
+		// Invoke.
+		public void Invoke(string methodName, float time) { m_Invokes.Add(new PlayerLoop.Invocation(methodName, Time.time + time, -1f)); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add(new PlayerLoop.Invocation(methodName, Time.time + time, repeatRate)); }
+		public void CancelInvoke() { m_Invokes.Clear(); }
+		public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.Method == methodName); }
+		public bool IsInvoking() { return m_Invokes.Count > 0; }
+		public bool IsInvoking(string methodName) { return m_Invokes.Exists(i => i.Method == methodName); }
+
+		internal void RunInvokes()
+		{
+			foreach (PlayerLoop.Invocation inv in m_Invokes.ToArray())
+			{
+				if (m_Destroyed) return;
+				if (inv.Due > Time.time || !m_Invokes.Contains(inv)) continue;
+				if (inv.Repeat > 0f) inv.Due += inv.Repeat; else m_Invokes.Remove(inv);
+				CallMessage(inv.Method);
+			}
+		}
+
+		public static void print(object message) { Debug.Log(message); }
+	}
+
+	public class YieldInstruction { }
+
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+	public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float m_Seconds;
+		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+	}
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current { get { return null; } }
+		public bool MoveNext() { return keepWaiting; }
+		public void Reset() { }
+	}
+
+	public class WaitForSecondsRealtime : CustomYieldInstruction
+	{
+		readonly float _until;
+		public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
+		public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
+	}
+
+	public class WaitUntil : CustomYieldInstruction
+	{
+		readonly Func<bool> _predicate;
+		public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
+		public override bool keepWaiting { get { return !_predicate(); } }
+	}
+
+	public class WaitWhile : CustomYieldInstruction
+	{
+		readonly Func<bool> _predicate;
+		public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
+		public override bool keepWaiting { get { return _predicate(); } }
+	}
+
+	/// <summary>A running coroutine: a stack of enumerators (nested routines) and what the top one waits for.</summary>
+	public sealed class Coroutine : YieldInstruction
+	{
+		readonly MonoBehaviour _owner;
+		readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
+		internal readonly IEnumerator m_Root;
+		internal bool m_Done;
+		object _wait;
+		float _waitUntil;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+		{
+			_owner = owner;
+			m_Root = routine;
+			_stack.Push(routine);
+		}
+
+		bool Waiting(PlayerLoop.Phase phase)
+		{
+			switch (_wait)
+			{
+				case null: return false;
+				case WaitForSeconds _: return Time.time < _waitUntil;
+				case WaitForEndOfFrame _: return phase != PlayerLoop.Phase.EndOfFrame;
+				case WaitForFixedUpdate _: return phase != PlayerLoop.Phase.FixedUpdate;
+				case Coroutine c: return !c.m_Done;
+				case AsyncOperation op: return !op.isDone;
+				default: return false;
+			}
+		}
+
+		internal bool WantsPhase(PlayerLoop.Phase phase)
+		{
+			if (phase == PlayerLoop.Phase.Update) return !(_wait is WaitForEndOfFrame || _wait is WaitForFixedUpdate);
+			if (phase == PlayerLoop.Phase.EndOfFrame) return _wait is WaitForEndOfFrame;
+			return _wait is WaitForFixedUpdate;
+		}
+
+		/// <summary>Runs the routine on until its next wait, unless it is still waiting.</summary>
+		internal void Advance(PlayerLoop.Phase phase)
+		{
+			if (m_Done || Waiting(phase)) return;
+			_wait = null;
+			while (_stack.Count > 0)
+			{
+				IEnumerator top = _stack.Peek();
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception e) { PlayerLoop.ReportException(e, _owner); more = false; _stack.Clear(); break; }
+				if (m_Done) return;
+				if (!more) { _stack.Pop(); continue; }
+				object y = top.Current;
+				if (y is IEnumerator nested && !(y is Coroutine)) { _stack.Push(nested); continue; }
+				_wait = y;
+				if (y is WaitForSeconds w) _waitUntil = Time.time + w.m_Seconds;
+				return;
+			}
+			m_Done = true;
+			_owner.m_Coroutines.Remove(this);
+		}
+	}
+}
