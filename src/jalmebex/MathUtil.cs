@@ -230,7 +230,7 @@ namespace jalmebex {
 		}
 
 		/// <summary> Calculates the angular velocity required to rotate to a given rotation </summary>
-		public static Vector3 GetAngularVelocityToTargetRotation(Quaternion currentRot, Quaternion targetRot, float rotSpeed, float slowRange) {
+		public static Vector3 GetAngularVelocityToTargetRotation(Quaternion currentRot, Quaternion targetRot, float rotSpeed, float slowRange = 1.0f) {
 			Quaternion diff = targetRot * Quaternion.Inverse(currentRot);
 
 			Vector3 dirTo;

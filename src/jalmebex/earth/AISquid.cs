@@ -515,7 +515,7 @@ namespace jalmebex.earth
 		{
 			if (_movementControl.IsAtTarget(0.01f, 2f * Mathf.Deg2Rad))
 			{
-				_movementControl.StopMoving(acceleration: 10f);
+				_movementControl.StopMoving(stopRate: 10f);
 				// Clearing the AI state before deactivating stops further updates from running on
 				// a hidden squid.
 				SetAIState(null);
@@ -542,7 +542,7 @@ namespace jalmebex.earth
 		{
 			if (_movementControl.IsAtTarget(0.01f, 2f * Mathf.Deg2Rad))
 			{
-				_movementControl.StopMoving(acceleration: 10f);
+				_movementControl.StopMoving(stopRate: 10f);
 				SetAIState(null);
 				gameObject.SetActive(false);
 			}
@@ -719,7 +719,7 @@ namespace jalmebex.earth
 			Vector3 pos = _sine.Position;
 			float moveSpeed = _wanderSpeed;
 
-			_movementControl.MoveToPoint(pos, moveSpeed, interruptExistingMovement: false);
+			_movementControl.MoveToPoint(pos, moveSpeed);
 		}
 
 		protected void EnterMoveStateMillAboutDoubleSineWave(State oldState, object data)
@@ -736,7 +736,7 @@ namespace jalmebex.earth
 			Vector3 pos = _sine.Position + _secondarySine.Position;
 			float moveSpeed = _wanderSpeed;
 
-			_movementControl.MoveToPoint(pos, moveSpeed, interruptExistingMovement: false);
+			_movementControl.MoveToPoint(pos, moveSpeed);
 		}
 
 		protected void CheckToggleAutoLockToPath()

@@ -146,10 +146,10 @@ namespace jalmebex.earth {
       }
     }
 
-		public void PlayOneShot(Transform ob, AudioClip clip, bool spatialise, float volume = 1.0f, float startAt = 0f) {
+		public void PlayOneShot(Transform ob, AudioClip clip, bool enableSpatialization = true, float volume = 1.0f, float startAt = 0f, float spatialBlend = 1.0f) {
 			if (enable) {
 
-				if (spatialise) {
+				if (enableSpatialization) {
 					if (!_poolCreated) {
 						Create3DAudioPool();
 					}
@@ -162,6 +162,7 @@ namespace jalmebex.earth {
 
             _sfx3DAvailable[0].audioSource.clip = clip;
 						_sfx3DAvailable[0].audioSource.volume = volume;
+						_sfx3DAvailable[0].audioSource.spatialBlend = spatialBlend;
 
 						_sfx3DAvailable[0].gainDb = 0f;
 						if (volume > 1f)
@@ -346,8 +347,9 @@ namespace jalmebex.earth {
       }
     }
 
-    public void PlayOneShot(AudioClip clip, float volume, float startAt = 0f) {
+    public void PlayOneShot(AudioClip clip, float volume, float startAt = 0f, float spatialBlend = 0f) {
       if (enable) {
+        GetComponents<AudioSource>()[4].spatialBlend = spatialBlend;
         _sfx.PlayOneShot(clip, volume, startAt);
       }
     }

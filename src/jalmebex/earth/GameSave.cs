@@ -308,7 +308,7 @@ namespace jalmebex.earth
         {
             
             // Once set, this flag makes every call return 100 until ResetData clears it.
-            if(_completed)
+            if(allChaptersCompleted)
             {
                 return 100;
             }
@@ -347,7 +347,7 @@ namespace jalmebex.earth
             // Reaching 100 latches the completed flag.
             if(progress > 99)
             {
-                _completed = true;
+                allChaptersCompleted = true;
             }
 
             return (int)Mathf.Floor(progress);

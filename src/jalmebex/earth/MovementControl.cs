@@ -673,7 +673,7 @@ namespace jalmebex.earth {
                     // Skips this creature's own entry and destroyed entries in the shared list.
                     // Each avoidance result feeds into the next one.
                     if (avoidObject != gameObject && avoidObject != null) { // DEVNOTE: not assigning to `self` here since we're using this from an object that ge-enables itself (e.g. on trigger in ScarerCreature)
-                        vel = MathUtil.GetAvoidanceVelocity(transform.position, vel, avoidObject.transform.position);
+                        vel = MathUtil.GetAvoidanceVelocity(transform.position, vel, avoidObject.transform.position, _avoidCameraDistance, _avoidCameraFallOffDistance);
                     }
                 }
             }
