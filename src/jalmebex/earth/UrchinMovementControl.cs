@@ -1,5 +1,4 @@
 using UnityEngine;
-using BalanceChallenge;
 
 namespace jalmebex.earth
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using BalanceChallenge;
 
 namespace jalmebex.earth
 {
