@@ -85,7 +85,9 @@ namespace UnityEngine
 				foreach (Component c in go.m_Components)
 					if (!c.m_Destroyed && type.IsInstanceOfType(c)) found.Add(c);
 			}
-			return found.ToArray();
+			Array typed = Array.CreateInstance(type, found.Count);
+			Array.Copy(found.ToArray(), typed, found.Count);
+			return (Object[])typed;
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null); }
