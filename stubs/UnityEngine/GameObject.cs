@@ -57,12 +57,12 @@ namespace UnityEngine
 			if (_activeSelf == value || m_Destroyed) return;
 			bool parentActive = _transform.parent == null || _transform.parent.gameObject.activeInHierarchy;
 			_activeSelf = value;
-			if (parentActive) NotifyActive(this, value);
+			if (parentActive) NotifyActive(this, value, true);
 		}
 
-		internal static void NotifyActive(GameObject go, bool active)
+		internal static void NotifyActive(GameObject go, bool active, bool root = false)
 		{
-			if (!go._activeSelf || go.m_Destroyed) return;
+			if ((!go._activeSelf && !root) || go.m_Destroyed) return;
 			foreach (Component c in go.m_Components.ToArray())
 				if (!c.m_Destroyed && !c.m_Pending) c.OnHierarchyActiveChanged(active);
 			foreach (Transform child in go._transform.m_Children.ToArray()) NotifyActive(child.m_GameObject, active);
