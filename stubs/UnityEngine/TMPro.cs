@@ -13,7 +13,9 @@ namespace TMPro
 		public string text { get; set; } = "";
 		public Color color { get; set; } = Color.white;
 		public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-		public TMP_FontAsset font { get; set; }
+		/// <summary>A new text starts with the package's default font, as in the editor.</summary>
+		public TMP_FontAsset font { get; set; } = s_defaultFont;
+		static readonly TMP_FontAsset s_defaultFont = new TMP_FontAsset { name = "Default SDF" };
 		public float fontSize { get; set; } = 36f;
 		public float characterSpacing { get; set; }
 		public TextAlignmentOptions alignment { get; set; }

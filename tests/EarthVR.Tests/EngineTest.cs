@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,8 +20,21 @@ namespace EarthVR.Tests
 		{
 			Environment.SetEnvironmentVariable("EARTHVR_PLAYERPREFS", PrefsPath);
 			PlayerLoop.Reset();
+			ResetGameStatics();
 			PlayerPrefs.Reload();
 			PreloadedTracking.Events.Clear();
+		}
+
+		/// <summary>The game's static fields as a new process has them: defaults, then the static initialisers again.</summary>
+		static void ResetGameStatics()
+		{
+			foreach (Type type in typeof(jalmebex.App).Assembly.GetTypes())
+			{
+				if (type.ContainsGenericParameters) continue;
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+				type.TypeInitializer?.Invoke(null, null);
+			}
 		}
 
 		public void Dispose()
