@@ -43,6 +43,12 @@ namespace EarthVR.Host
 			PlayerLoop.Step(2);
 		}
 
+		/// <summary>Runs commands separated by ';', as if typed one a line.</summary>
+		public static void Run(string commands)
+		{
+			foreach (string line in commands.Split(';')) Command(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries));
+		}
+
 		public static void Command(string[] words)
 		{
 			switch (words[0])
