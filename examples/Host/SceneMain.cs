@@ -94,7 +94,6 @@ namespace EarthVR.Host
 		{
 			GameObject rig = Object("PlayerRig", null, typeof(Rigidbody), typeof(PlayerRig), typeof(MoveToSurface));
 			rig.layer = Layers.PlayerRig;
-			rig.transform.position = new Vector3(0f, 0.5f, 0f);
 			GameObject head = Object("Head", rig.transform);
 			GameObject camera = Object("Camera", head.transform, typeof(Camera), typeof(CalculateDepth), typeof(SphereCollider));
 			camera.tag = "MainCamera";
@@ -230,8 +229,10 @@ namespace EarthVR.Host
 					selectorBeamScanRange = 8f + i,
 				};
 			}
+			chapters.chapterSettings[0].cameraStartPoint.localPosition = new Vector3(0f, 0.5f, 0f);
 			Object("ScalePosition", chapters.chapterSettings[1].chapter.transform);
 			Object("KrillBallLocation", chapters.chapterSettings[2].chapter.transform);
+			Object("PlayerRig", Object("ScaleToKrill", chapters.chapterSettings[2].chapter.transform).transform);
 			GameObject krill = Object("KrillBall", Object("KrillBallRoot", world).transform, typeof(MeshFilter), typeof(InstanceBall));
 			Set(krill.GetComponent<InstanceBall>(), "_material", Blank("Krill"));
 			Set(krill.GetComponent<InstanceBall>(), "AnimCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));

@@ -82,7 +82,8 @@ namespace UnityEngine
 		internal void RunStart()
 		{
 			m_StartQueued = false;
-			if (m_Started || m_Destroyed || !isActiveAndEnabled) return;
+			// A script whose object was destroyed in Awake never starts.
+			if (m_Started || m_Destroyed || !isActiveAndEnabled || s_destroyQueue.Contains(this) || s_destroyQueue.Contains(gameObject)) return;
 			m_Started = true;
 			CallMessage("Start");
 		}

@@ -1,0 +1,112 @@
+using System.Linq;
+using EarthVR.Host;
+using jalmebex;
+using jalmebex.earth;
+using UnityEngine;
+using Xunit;
+
+namespace EarthVR.Tests
+{
+	public class ChapterTests : EngineTest
+	{
+		static ChapterManager Chapters { get { return ChapterManager.Instance; } }
+
+		static void Begin(int chaptersUnlocked = 0)
+		{
+			if (chaptersUnlocked > 0) PlayerPrefs.SetInt(GameSave.CHAPTERS, chaptersUnlocked);
+			Program.Start();
+			Program.Run("point Resume; press; release");
+		}
+
+		static bool Active(int chapter) { return Chapters.chapterSettings[chapter].chapter.activeSelf; }
+
+		[Fact]
+		public void SettingAChapterSwitchesItsWorldCameraBeamFsmAndSavesTheUnlock()
+		{
+			Begin();
+			Chapters.SetChapter(2);
+			PlayerLoop.Step();
+
+			Assert.Equal(2, Chapters.ChapterNumber);
+			Assert.True(Active(2));
+			Assert.False(Active(0) || Active(1) || Active(3));
+			Assert.Equal(Chapters.chapterSettings[2].farClipPlane, Camera.main.farClipPlane);
+			Assert.Equal(Chapters.chapterSettings[2].selectorBeamScanRange, PlayerRig.Instance.SelectorBeam.RayScanRange);
+			Assert.Equal((Vector4)Chapters.chapterSettings[2].FallOff, Shader.GetGlobalVector("_FalloffDistance"));
+			Assert.Equal(0.002f, PlayerRig.Instance.transform.localScale.x, 6);
+			Assert.Equal("Chapter 2", PlayMakerManager.Instance.GetComponents<PlayMakerFSM>().Single(f => f.enabled).FsmName);
+			PlayerPrefs.Reload();
+			Assert.Equal(2, PlayerPrefs.GetInt(GameSave.CHAPTERS));
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void PickingAnUnlockedChapterInTheMenuReloadsTheSceneIntoIt()
+		{
+			Begin(3);
+			ChapterManager before = Chapters;
+			Program.Run("app; point Chapter2; press; release; wait 2.1; step 3");
+
+			Assert.NotSame(before, Chapters);
+			Assert.Equal(2, Chapters.ChapterNumber);
+			Assert.Equal("Chapter2", Program.TrackedArea);
+
+			// The chapter being played asks for a confirmation before it reloads.
+			before = Chapters;
+			Program.Run("point Chapter2; press; release; wait 2.1; step 3");
+			Assert.Same(before, Chapters);
+			Program.Run("point Confirm; press; release; wait 2.1; step 3");
+			Assert.NotSame(before, Chapters);
+			Assert.Equal(2, Chapters.ChapterNumber);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void ALockedChapterCannotBePicked()
+		{
+			Begin(1);
+			Program.Run("app; point Chapter3; press; release; wait 2.1; step 3");
+			Assert.False(GameObject.Find("Chapter3").GetComponent<ClickInteraction>().IsBeamOver);
+			Assert.Equal(0, Chapters.ChapterNumber);
+		}
+
+		[Fact]
+		public void CancellingAResetKeepsTheSaveAndConfirmingItClearsIt()
+		{
+			Begin(3);
+			GameSave.Instance.FoundDiscovery(1);
+			int progress = GameSave.Instance.GetProgress();
+			GameEventManager.Instance.BroadcastEvent("ConfirmReset");
+			GameEventManager.Instance.BroadcastEvent("CancelReset");
+			PlayerLoop.Step();
+			Assert.Equal(progress, GameSave.Instance.GetProgress());
+
+			GameEventManager.Instance.BroadcastEvent("ConfirmReset");
+			GameEventManager.Instance.BroadcastEvent("ResetSave");
+			Assert.Equal(0, GameSave.Instance.GetProgress());
+			PlayerPrefs.Reload();
+			Assert.Equal(0, PlayerPrefs.GetInt(GameSave.CHAPTERS));
+		}
+
+		[Fact]
+		public void DivingBelowTheSurfaceSwapsToChapterOneAndTheLodSeaAndBack()
+		{
+			Begin();
+			Transform rig = PlayerRig.Instance.transform;
+			rig.position = new Vector3(0f, -3f, 0f);
+			PlayerLoop.Step(2);
+			Assert.Equal(1, Chapters.ChapterNumber);
+			Assert.True(Chapters.LODSea.activeSelf);
+			Assert.False(Chapters.HDSea.activeSelf);
+			Assert.True(Chapters.underWaterOnly[0].activeSelf);
+			Assert.False(Chapters.aboveWaterOnly[0].activeSelf);
+
+			rig.position = new Vector3(0f, 0.5f, 0f);
+			PlayerLoop.Step(2);
+			Assert.Equal(0, Chapters.ChapterNumber);
+			Assert.True(Chapters.HDSea.activeSelf);
+			Assert.False(Chapters.LODSea.activeSelf);
+			Assert.Equal(0.7f, Shader.GetGlobalFloat("_SeaTransparency"), 4);
+		}
+	}
+}
