@@ -79,7 +79,7 @@ public class LightRaysRaycast : MonoBehaviour
 			{
 				for (int i=0; i < 10; i++)
 				{
-					_lines[l].SetPosition(i, Vector3.Lerp(transform.position, (transform.forward * 100) + (Spread * _offsets[l] * 100), ((float)i)/ 10));
+					_lines[l].SetPosition(i, Vector3.Lerp(transform.position, transform.position + (transform.forward * 100) + (Spread * _offsets[l] * 100), ((float)i)/ 10));
 				}
 				// Dividing by ReduceFactor / EndWidth scales the width by EndWidth.
 				endWidth = (Vector3.Distance(_lines[l].GetPosition(0), _lines[l].GetPosition(1)) / (ReduceFactor / EndWidth));
