@@ -4,7 +4,8 @@ namespace jalmebex.earth
 {
 	/// <summary>
 	/// Whale behaviour. Only the Hero type registers lasso events, gets a LassoInteraction, and
-	/// starts with a null AI state; a Lurker never enters a state from Start.
+	/// starts on its intro path (or with a null AI state without one); a Lurker never enters a
+	/// state from Start.
 	/// </summary>
 	public class AIWhale : AI
 	{
@@ -169,8 +170,9 @@ namespace jalmebex.earth
 			switch (_behaviourType)
 			{
 			case BehaviourType.Hero:
-				// A Hero waits with no AI state until a timeline or PlayMaker call picks one.
-				SetAIState(null);
+				// A Hero swims its intro path if it has one; otherwise it waits with no AI state until a
+				// timeline or PlayMaker call picks one.
+				SetAIState(HasIntroPath ? _aiStateIntro : null);
 				GameEventManager.Instance.TryBroadcastEvent(_sendEventReadyToPlayIntro);
 				break;
 			}

@@ -36,6 +36,7 @@ namespace jalmebex.earth
 
         private void Start()
         {
+            GameEventManager.Instance.RegisterListener("OnGameStarted", OnGameStarted);
         }
 
         private void Update()
