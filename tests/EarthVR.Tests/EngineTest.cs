@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -25,16 +27,25 @@ namespace EarthVR.Tests
 			PreloadedTracking.Events.Clear();
 		}
 
-		/// <summary>The game's static fields as a new process has them: defaults, then the static initialisers again.</summary>
-		static void ResetGameStatics()
+		/// <summary>The game's static fields as a new process has them, taken once before any test runs.</summary>
+		static readonly List<(FieldInfo field, object value)> s_initialStatics = InitialStatics();
+
+		static List<(FieldInfo, object)> InitialStatics()
 		{
+			var statics = new List<(FieldInfo, object)>();
 			foreach (Type type in typeof(jalmebex.App).Assembly.GetTypes())
 			{
 				if (type.ContainsGenericParameters) continue;
+				RuntimeHelpers.RunClassConstructor(type.TypeHandle);
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-				type.TypeInitializer?.Invoke(null, null);
+					if (!field.IsLiteral && !field.IsInitOnly) statics.Add((field, field.GetValue(null)));
 			}
+			return statics;
+		}
+
+		static void ResetGameStatics()
+		{
+			foreach (var (field, value) in s_initialStatics) field.SetValue(null, value);
 		}
 
 		public void Dispose()
