@@ -135,7 +135,7 @@ namespace EarthVR.Host
 
 		static void BuildSplashMenu()
 		{
-			GameObject splash = Object("SplashMenu", null);
+			GameObject splash = Object("SplashMenu", null, typeof(SplashScreenTrackingEvent));
 			splash.transform.position = new Vector3(0f, 0.5f, 3f);
 			GameObject button = Solid("Begin Button", splash.transform, Vector3.zero, new Vector3(1f, 0.4f, 0.1f), 0);
 			Add<Animator>(button);
