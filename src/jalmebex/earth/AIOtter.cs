@@ -553,7 +553,7 @@ namespace jalmebex.earth
 		{
 			if (this._reachedTarget)
 			{
-				if (this._groupController != null)
+				if (this._groupController != null && !this.IsUrchinEater)
 				{
 					this._groupController.OnOtterReturnedFromDive(this);
 				}

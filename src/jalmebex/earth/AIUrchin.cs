@@ -225,7 +225,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateFollowPathLassoed()
 		{
-			if (_movementControl.IsAtTarget())
+			if (!_movementControl.IsStopping && _movementControl.IsAtTarget())
 			{
 				// Advancing past the last point sets _reachedTarget and issues no new move, so the
 				// urchin stays at its final waypoint.
