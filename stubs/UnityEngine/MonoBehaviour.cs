@@ -1,5 +1,6 @@
 // Stand-in for Unity's MonoBehaviour: Unity's messages called by reflection (Awake, OnEnable, Start, Update,
-// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke and coroutines.
+// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke and coroutines, and
+// clones that get only the serialized fields of the original.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,6 +103,14 @@ namespace UnityEngine
 			m_Coroutines = new List<Coroutine>();
 			m_Invokes = new List<PlayerLoop.Invocation>();
 			s_all.Add(this);
+			// As Unity's clone is a new script given the serialized fields (public or [SerializeField]), the other
+			// fields start as the script's constructor leaves them instead of sharing the original's objects.
+			var fresh = (MonoBehaviour)Activator.CreateInstance(GetType(), true);
+			s_all.Remove(fresh);
+			for (Type t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsInitOnly && (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))
+						f.SetValue(this, f.GetValue(fresh));
 		}
 
 		// Coroutines.
