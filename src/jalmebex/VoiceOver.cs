@@ -75,6 +75,7 @@ namespace jalmebex
 
                         for (int i = 0; i < _enableOnComplete.Length; i++)
                         {
+                            _enableOnComplete[i].SetActive(true);
                         }
                     }
                 }

@@ -199,6 +199,7 @@ namespace jalmebex.earth {
         // still recycled.
         if (!_isPaused) {
           ManageVocalAudio();
+          ManageLassoedCreature();
 
 		  ManageAudioMap();
         }
