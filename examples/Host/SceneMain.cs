@@ -103,6 +103,7 @@ namespace EarthVR.Host
 
 			GameObject subtitles = Object("Subtitles", rig.transform);
 			GameObject subtitle = Object("Subtitle", subtitles.transform, typeof(TextMeshPro), typeof(SubtitleManager));
+			Set(subtitle.GetComponent<SubtitleManager>(), "clipSubLinks", new ClipSubLink[0]);
 			Object("Background", subtitle.transform, typeof(MeshRenderer));
 
 			GameObject arm = Object("ArmDaydream", rig.transform, typeof(ControllerDevice));
