@@ -5,8 +5,6 @@ using HutongGames.PlayMaker.Actions;
 using jalmebex;
 using jalmebex.earth;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.UI;
 using Xunit;
 
 namespace EarthVR.Tests
@@ -29,6 +27,8 @@ namespace EarthVR.Tests
 			fsms[1].AddState("Dive", new Wait { time = 100f });
 			fsms[1].AddState("Surface");
 			fsms[1].AddTransition("Dive", "Surface", "Surface");
+			fsms[1].StartState = "Dive";
+			Go(fsms[0], "Announce");
 
 			PlayerLoop.Run(1.9f);
 			Assert.Equal(new[] { "OnGameStarted" }, heard);
@@ -43,7 +43,7 @@ namespace EarthVR.Tests
 			Assert.Equal("Surface", fsms[1].ActiveStateName);
 			Assert.True(ChapterManager.Instance.chapterSettings[1].chapter.activeSelf);
 			Assert.False(ChapterManager.Instance.chapterSettings[2].chapter.activeSelf);
-			Assert.Equal(101f, Camera.main.farClipPlane);
+			Assert.Equal(ChapterManager.Instance.chapterSettings[1].farClipPlane, Camera.main.farClipPlane);
 			Assert.Equal(1, PlayerPrefs.GetInt(GameSave.CHAPTERS));
 		}
 
@@ -56,6 +56,7 @@ namespace EarthVR.Tests
 			fsm.AddState("Done");
 			fsm.AddTransition("Zero", "Next", "Hold");
 			fsm.AddTransition("Hold", "Next", "Done");
+			Go(fsm, "Zero");
 			Time.timeScale = 0.5f;
 
 			PlayerLoop.Step();
@@ -74,6 +75,7 @@ namespace EarthVR.Tests
 			fsm.AddState("Music", new PlayMusic { volume = 1f, audio = clip, finishedEvent = Next, fadeTime = 0f, fadeIn = false, queue = false });
 			fsm.AddState("After");
 			fsm.AddTransition("Music", "Next", "After");
+			Go(fsm, "Music");
 			AudioSource track = AudioManager.Instance.GetComponents<AudioSource>()[1];
 
 			PlayerLoop.Run(1.9f);
@@ -92,6 +94,7 @@ namespace EarthVR.Tests
 			fsm.AddState("Fade", new VRCameraFadeOut { colour = Color.black, time = 1f, finishEvent = Next });
 			fsm.AddState("Black");
 			fsm.AddTransition("Fade", "Next", "Black");
+			Go(fsm, "Fade");
 			Time.timeScale = 0f;
 			GameMenu.isShowing = true;
 			try { PlayerLoop.Run(0.5f); }
@@ -107,78 +110,19 @@ namespace EarthVR.Tests
 			Assert.False(ScreenFadeManager.Instance.Invisible);
 		}
 
-		/// <summary>The chapter scene as ChapterManager, PlayerRig and the audio and fade managers need it; returns the five chapter FSMs.</summary>
+		/// <summary>The start with its onboarding page closed; returns the five chapter FSMs, each waiting in its first state.</summary>
 		static PlayMakerFSM[] World()
 		{
-			PlayMakerFSM[] fsms = null;
-			var mixer = new AudioMixer("Global", "Master", "Resonance");
-			Resources.Register("Global", mixer);
-			Scene.Load("Fsm", () =>
-			{
-				Scene.Object("App", null, typeof(EarthVRApp), typeof(GameEventManager), typeof(PreloadedTracking), typeof(Tracking));
-				var rig = Scene.Object("PlayerRig", null, typeof(Rigidbody));
-				rig.transform.position = new Vector3(0, 1, 0);
-				var cam = Scene.Object("Camera", rig.transform, typeof(Camera), typeof(CalculateDepth));
-				cam.tag = "MainCamera";
-				var fade = Scene.Object("Fade", cam.transform, typeof(MeshRenderer));
-				fade.GetComponent<Renderer>().sharedMaterial = new Material((Shader)null);
-				Scene.Set(fade.AddComponent<ScreenFadeManager>(), "menuRenderer", Scene.Object("MenuFade", cam.transform, typeof(MeshRenderer)).GetComponent<Renderer>());
-				var arm = Scene.Object("Arm", rig.transform, typeof(ControllerDevice));
-				Scene.Set(arm.GetComponent<ControllerDevice>(), "_laserObject", Scene.Object("Laser", arm.transform, typeof(MeshRenderer)));
-				Scene.Set(arm.GetComponent<ControllerDevice>(), "_selectorBeamAttachTransform", arm.transform);
-				var beam = Scene.Object("Beam", rig.transform, typeof(SelectorBeam), typeof(LineRenderer)).GetComponent<SelectorBeam>();
-				var dot = Scene.Object("Dot");
-				Scene.Object("DotMesh", dot.transform, typeof(MeshRenderer));
-				var cursor = Scene.Object("Cursor", null, typeof(Animator));
-				Scene.Object("UI-Ring", Scene.Object("Canvas", cursor.transform).transform, typeof(Image));
-				Scene.Set(beam, "_dotPrefab", dot);
-				Scene.Set(beam, "_cursorPrefab", cursor);
-				var playerRig = rig.AddComponent<PlayerRig>();
-				Scene.Set(playerRig, "_camera", cam);
-				Scene.Set(playerRig, "_subtitles", Scene.Object("Subtitles", rig.transform));
-				Scene.Set(playerRig, "_armDaydream", arm);
-				Scene.Set(playerRig, "_armOculus", Scene.Object("ArmOculus", rig.transform));
-				Scene.Set(playerRig, "_armVirtualDaydream", Scene.Object("ArmVirtual", rig.transform));
-				Scene.Set(playerRig, "_selectorBeam", beam);
+			Program.Start();
+			Program.Run("point Resume; press; release");
+			return PlayMakerManager.Instance.GetComponents<PlayMakerFSM>();
+		}
 
-				var world = Scene.Object("World");
-				var settings = new ChapterSettings[6];
-				for (int i = 0; i < 6; i++)
-				{
-					var chapter = Scene.Object("Chapter" + i, world.transform);
-					settings[i] = new ChapterSettings { name = chapter.name, chapter = chapter, sideStories = Scene.Object("Side" + i, world.transform), farClipPlane = 100 + i, keepFromPreviousChapter = new GameObject[0] };
-					foreach (string child in new[] { "ScalePosition", "KrillBallLocation", "CameraOutShot", "ScaleToKrill" })
-						Scene.Object(child, chapter.transform);
-				}
-				Scene.Object("PlayerRig", settings[2].chapter.transform.Find("ScaleToKrill"));
-				settings[0].cameraStartPoint = Scene.Object("Start0", settings[0].chapter.transform).transform;
-				settings[0].cameraStartPoint.position = new Vector3(0, 1, 0);
-				var ballRoot = Scene.Object("KrillBallRoot", world.transform);
-				var ball = Scene.Object("KrillBall", ballRoot.transform, typeof(InstanceBall));
-				ball.SetActive(false); // chapter 2's krill ball: only its parent is placed here
-
-				var manager = Scene.Object("ChapterManager", null, typeof(ChapterManager), typeof(GameSave)).GetComponent<ChapterManager>();
-				manager.chapterSettings = settings;
-				manager.seaLevel = Scene.Object("SeaLevel", world.transform).transform;
-				manager.aboveBelowSwitch = Scene.Object("Switch", world.transform).transform;
-				manager.aboveBelowSwitchVO = Scene.Object("SwitchVO", world.transform).transform;
-				manager.underWaterOnly = manager.aboveWaterOnly = manager.underWaterOnlyChapter4 = manager.aboveWaterOnlyChapter4 = new GameObject[0];
-				manager.HDSea = Scene.Object("HDSea", world.transform);
-				manager.LODSea = Scene.Object("LODSea", world.transform);
-				manager.HDSeaChapter4 = Scene.Object("HDSea4", world.transform);
-				manager.LODSeaChapter4 = Scene.Object("LODSea4", world.transform);
-				manager.Bubbles = Scene.Object("Bubbles", world.transform, typeof(ParticleSystem));
-				manager._krillBall = ball.GetComponent<InstanceBall>();
-
-				var audio = Scene.Object("Audio");
-				for (int i = 0; i < 6; i++) audio.AddComponent<AudioSource>().outputAudioMixerGroup = mixer.FindMatchingGroups("Master")[0];
-				audio.AddComponent<AudioManager>();
-
-				var playMaker = Scene.Object("PlayMaker", null, typeof(PlayMakerManager));
-				fsms = new PlayMakerFSM[5];
-				for (int i = 0; i < 5; i++) fsms[i] = playMaker.AddComponent<PlayMakerFSM>();
-			});
-			return fsms;
+		/// <summary>Leads the running FSM from its waiting state into the first state the test added.</summary>
+		static void Go(PlayMakerFSM fsm, string state)
+		{
+			fsm.AddTransition("Waiting", "Go", state);
+			fsm.SendEvent("Go");
 		}
 	}
 }
