@@ -15,13 +15,8 @@ namespace UnityEngine
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
 		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
-		public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
-		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color gray { get { return grey; } }
 
 		public float this[int i]
 		{
@@ -88,8 +83,6 @@ namespace UnityEngine
 		public float distance { get; set; }
 
 		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(normal, point) + distance; }
-		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-		public Vector3 ClosestPointOnPlane(Vector3 point) { return point - normal * GetDistanceToPoint(point); }
 
 		public bool Raycast(Ray ray, out float enter)
 		{

@@ -14,8 +14,6 @@ namespace UnityEngine
 		/// <summary>The lines drawn by DrawLine and DrawRay (start, end, colour).</summary>
 		public static readonly List<(Vector3 start, Vector3 end, Color color)> Lines = new List<(Vector3, Vector3, Color)>();
 
-		public static bool isDebugBuild { get { return true; } }
-
 		static void Write(LogType type, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -25,13 +23,10 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
@@ -39,32 +34,17 @@ namespace UnityEngine
 
 		public static void DrawLine(Vector3 start, Vector3 end) { DrawLine(start, end, Color.white); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { Lines.Add((start, end, color)); }
-		public static void DrawRay(Vector3 start, Vector3 dir) { DrawLine(start, start + dir, Color.white); }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { DrawLine(start, start + dir, color); }
 	}
-
-	public enum RuntimePlatform { WindowsEditor = 7, Android = 11, LinuxPlayer = 13 }
 
 	public static class Application
 	{
 		/// <summary>The game runs in the player, not the editor.</summary>
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get; set; }
-		public static bool isMobilePlatform { get { return true; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static string version { get { return "1.0"; } }
-		public static string productName { get { return "EarthVR"; } }
-		public static string identifier { get { return "jalmebex.earth"; } }
-		public static string persistentDataPath { get { return Environment.CurrentDirectory; } }
 		public static bool isQuitting { get; private set; }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
 		public static void Quit() { isQuitting = true; PlayerLoop.ApplicationQuit(); }
 	}
-
-	public enum SystemLanguage { English = 10 }
 
 	public struct LayerMask
 	{
@@ -86,17 +66,6 @@ namespace UnityEngine
 		public static void SetLayerName(int layer, string layerName) { s_names[layer] = layerName; }
 
 		public static int NameToLayer(string layerName) { return Array.IndexOf(s_names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_names[layer] ?? "" : ""; }
 
-		public static int GetMask(params string[] layerNames)
-		{
-			int mask = 0;
-			foreach (string n in layerNames)
-			{
-				int layer = NameToLayer(n);
-				if (layer >= 0) mask |= 1 << layer;
-			}
-			return mask;
-		}
 	}
 }

@@ -36,7 +36,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 		public bool activeSelf { get { return _activeSelf; } }
 		public bool activeInHierarchy
 		{
@@ -160,10 +159,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return s_all.Where(g => !g.m_Destroyed && g.activeInHierarchy && g.tag == tag).ToArray(); }
-
 		internal override void DestroyNow()
 		{
 			if (m_Destroyed) return;
@@ -181,7 +176,7 @@ namespace UnityEngine
 
 		internal GameObject CloneHierarchy(Dictionary<Object, Object> map)
 		{
-			var copy = new GameObject(name) { layer = layer, tag = tag, isStatic = isStatic };
+			var copy = new GameObject(name) { layer = layer, tag = tag };
 			copy._activeSelf = _activeSelf;
 			map[this] = copy;
 			map[_transform] = copy._transform;

@@ -19,8 +19,6 @@ namespace UnityEngine
 
 		public MonoBehaviour() { s_all.Add(this); }
 
-		public bool useGUILayout { get; set; }
-
 		/// <summary>The method of that name on the type or its bases, any visibility, none or one parameter.</summary>
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
@@ -136,18 +134,6 @@ namespace UnityEngine
 			m_Coroutines.Remove(routine);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in m_Coroutines.ToArray())
-				if (c.m_Root == routine) StopCoroutine(c);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in m_Coroutines.ToArray())
-				if (c.m_Root != null && c.m_Root.GetType().Name.Contains("<" + methodName + ">")) StopCoroutine(c);
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in m_Coroutines) c.m_Done = true;
@@ -156,11 +142,8 @@ namespace UnityEngine
 
 		// Invoke.
 		public void Invoke(string methodName, float time) { m_Invokes.Add(new PlayerLoop.Invocation(methodName, Time.time + time, -1f)); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add(new PlayerLoop.Invocation(methodName, Time.time + time, repeatRate)); }
 		public void CancelInvoke() { m_Invokes.Clear(); }
 		public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.Method == methodName); }
-		public bool IsInvoking() { return m_Invokes.Count > 0; }
-		public bool IsInvoking(string methodName) { return m_Invokes.Exists(i => i.Method == methodName); }
 
 		internal void RunInvokes()
 		{
@@ -173,7 +156,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
@@ -201,20 +183,6 @@ namespace UnityEngine
 		readonly float _until;
 		public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
 		public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
-	}
-
-	public class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-		public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-		public override bool keepWaiting { get { return !_predicate(); } }
-	}
-
-	public class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> _predicate;
-		public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-		public override bool keepWaiting { get { return _predicate(); } }
 	}
 
 	/// <summary>A running coroutine: a stack of enumerators (nested routines) and what the top one waits for.</summary>

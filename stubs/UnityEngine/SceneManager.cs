@@ -30,10 +30,6 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return m_Handle; } }
 		public string name { get { return SceneManager.s_names.TryGetValue(m_Handle, out string n) ? n : m_Handle == -1 ? "DontDestroyOnLoad" : ""; } }
-		public bool isLoaded { get { return m_Handle == SceneManager.s_activeHandle || m_Handle == -1; } }
-		public bool IsValid() { return SceneManager.s_names.ContainsKey(m_Handle) || m_Handle == -1; }
-		public int buildIndex { get { return SceneManager.s_builders.Keys.ToList().IndexOf(name); } }
-		public GameObject[] GetRootGameObjects() { int h = m_Handle; return GameObject.s_all.Where(g => !g.m_Destroyed && g.transform.parent == null && g.scene.m_Handle == h).ToArray(); }
 
 		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
 		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
@@ -60,7 +56,6 @@ namespace UnityEngine.SceneManagement
 		public static void RegisterScene(string sceneName, Action build) { s_builders[sceneName] = build; }
 
 		public static Scene GetActiveScene() { return new Scene(s_activeHandle); }
-		public static int sceneCount { get { return 1; } }
 
 		/// <summary>Loads the scene as the next frame begins.</summary>
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
