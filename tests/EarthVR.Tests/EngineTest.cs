@@ -43,7 +43,7 @@ namespace EarthVR.Tests
 			return statics;
 		}
 
-		static void ResetGameStatics()
+		protected static void ResetGameStatics()
 		{
 			foreach (var (field, value) in s_initialStatics) field.SetValue(null, value);
 		}
