@@ -100,11 +100,12 @@ namespace EarthVR.Host
 			InteractiveObject over = UnityEngine.Object.FindObjectsOfType<InteractiveObject>().FirstOrDefault(o => o.IsBeamOver);
 			PlayMakerFSM fsm = PlayMakerManager.Instance != null ? PlayMakerManager.Instance.GetComponents<PlayMakerFSM>().FirstOrDefault(f => f.enabled) : null;
 			Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-				"t={0:F2}s beam over: {1} | locked: {2} | chapter {3} | menu {4} | time scale {5} | area {6} | splash {7} | fsm {8} received: {9}",
+				"t={0:F2}s beam over: {1} | locked: {2} | chapter {3} | menu {4} | time scale {5} | area {6} | splash {7} | fsm {8} received: {9} | {10}, subtitles {11}, progress {12}%",
 				Time.time, over != null ? over.name : "-", beam.LockedObject != null ? beam.LockedObject.name : "-",
 				ChapterManager.Instance.ChapterNumber, GameMenu.isShowing ? "showing" : "hidden", Time.timeScale,
 				TrackedArea, UnityEngine.Object.FindObjectOfType<SplashMenu>() != null ? "shown" : "gone",
-				fsm != null ? fsm.FsmName : "-", fsm != null ? string.Join(", ", fsm.EventsReceived) : "-"));
+				fsm != null ? fsm.FsmName : "-", fsm != null ? string.Join(", ", fsm.EventsReceived) : "-",
+				LanguageManager.LanguageNames[LanguageManager.language], GameSave.Instance.subtitleOff == 1 ? "on" : "off", GameSave.Instance.GetProgress()));
 		}
 	}
 }

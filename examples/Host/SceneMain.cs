@@ -104,6 +104,7 @@ namespace EarthVR.Host
 			GameObject subtitles = Object("Subtitles", rig.transform);
 			GameObject subtitle = Object("Subtitle", subtitles.transform, typeof(TextMeshPro), typeof(SubtitleManager));
 			Set(subtitle.GetComponent<SubtitleManager>(), "clipSubLinks", new ClipSubLink[0]);
+			Set(subtitle.GetComponent<SubtitleManager>(), "whaleAudioClips", new AudioClip[0]);
 			Object("Background", subtitle.transform, typeof(MeshRenderer));
 
 			GameObject arm = Object("ArmDaydream", rig.transform, typeof(ControllerDevice));
@@ -182,17 +183,22 @@ namespace EarthVR.Host
 				button.allow = true;
 			}
 			Button("Confirm", chaptersMenu, new Vector3(0f, -0.5f, 0f), "ConfirmLevelLoad");
-			Object("text-counter", Object("Btn-Discoveries", chaptersMenu).transform, typeof(TextMeshProUGUI));
+			Object("text-counter", Button("Btn-Discoveries", chaptersMenu, new Vector3(-1.5f, -1f, 0f), "OpenDiscoveries").transform, typeof(TextMeshProUGUI));
 			Add<ChapterMenu>(chaptersMenu.gameObject);
 
 			Transform discoveries = Object("Discoveries", content).transform;
 			Label("text-TotalDiscoveries", Object("TitleBlock", discoveries).transform, 45);
 			Add<DiscoveryMenu>(discoveries.gameObject);
 
+			Button("Btn-About", content, new Vector3(1.5f, -1f, 0f), "OpenCredits");
 			GameObject about = Object("SettingsAbout", content, typeof(Animator));
 			AboutScreen aboutScreen = Add<AboutScreen>(about);
-			aboutScreen.voiceoverText = Label("VoiceOver", about.transform, 36);
-			aboutScreen.subtitleText = Label("Subtitles", about.transform, 36);
+			aboutScreen.voiceoverText = Label("VoiceOver", Button("Btn-VoiceOver", about.transform, new Vector3(-1f, 0.5f, 0f), "VoiceOver").transform, 36);
+			aboutScreen.subtitleText = Label("Subtitles", Button("Btn-Subtitles", about.transform, new Vector3(1f, 0.5f, 0f), "Subtitles").transform, 36);
+			string[] languages = { "English", "Japanese", "Korean", "German", "French", "Spanish", "US", "Canadian", "Italian", "LatinAmerica" };
+			for (int i = 0; i < languages.Length; i++)
+				Button("Btn-" + languages[i], about.transform, new Vector3(-1.6f + 0.8f * (i % 5), i < 5 ? 0f : -0.4f, 0f), "Set" + languages[i]);
+			Button("Btn-Back", about.transform, new Vector3(-1.5f, -1.5f, 0f), "Back");
 			Object("Intro", content);
 			Object("Onboarding", content);
 			Object("Credits", content);
