@@ -1,5 +1,6 @@
 // Stand-in for Unity's MonoBehaviour: Unity's messages called by reflection (Awake, OnEnable, Start, Update,
-// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke and coroutines.
+// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke, coroutines, and the
+// copy of a script that Instantiate makes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,6 +103,22 @@ namespace UnityEngine
 			m_Coroutines = new List<Coroutine>();
 			m_Invokes = new List<PlayerLoop.Invocation>();
 			s_all.Add(this);
+		}
+
+		/// <summary>
+		/// A new script as Unity makes one for Instantiate: its field initializers run, and only its serialized fields
+		/// (public or [SerializeField], not static, readonly or [NonSerialized]) and enabled state are copied.
+		/// </summary>
+		internal override Object CloneAsset()
+		{
+			var copy = (MonoBehaviour)Activator.CreateInstance(GetType(), true);
+			s_all.Remove(copy);
+			copy.enabled = enabled;
+			for (Type t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+						f.SetValue(copy, f.GetValue(this));
+			return copy;
 		}
 
 		// Coroutines.
