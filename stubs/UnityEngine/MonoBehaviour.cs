@@ -1,6 +1,6 @@
 // Stand-in for Unity's MonoBehaviour: Unity's messages called by reflection (Awake, OnEnable, Start, Update,
-// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke and coroutines, and
-// clones that get only the serialized fields of the original.
+// LateUpdate, FixedUpdate, OnDisable, OnDestroy, trigger and application messages), Invoke, coroutines, and the
+// copy of a script that Instantiate makes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,20 +96,22 @@ namespace UnityEngine
 			s_all.Remove(this);
 		}
 
-		internal override void OnCloned()
+		internal override void OnCloned() { s_all.Add(this); }
+
+		/// <summary>
+		/// A new script as Unity makes one for Instantiate: its field initializers run, and only its serialized fields
+		/// (public or [SerializeField], not static, readonly or [NonSerialized]) and enabled state are copied.
+		/// </summary>
+		internal override Object CloneAsset()
 		{
-			m_Awoken = m_Started = m_StartQueued = false;
-			m_Coroutines = new List<Coroutine>();
-			m_Invokes = new List<PlayerLoop.Invocation>();
-			s_all.Add(this);
-			// As Unity's clone is a new script given the serialized fields (public or [SerializeField]), the other
-			// fields start as the script's constructor leaves them instead of sharing the original's objects.
-			var fresh = (MonoBehaviour)Activator.CreateInstance(GetType(), true);
-			s_all.Remove(fresh);
+			var copy = (MonoBehaviour)Activator.CreateInstance(GetType(), true);
+			s_all.Remove(copy);
+			copy.enabled = enabled;
 			for (Type t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!f.IsInitOnly && (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))))
-						f.SetValue(this, f.GetValue(fresh));
+					if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+						f.SetValue(copy, f.GetValue(this));
+			return copy;
 		}
 
 		// Coroutines.
