@@ -90,6 +90,7 @@ namespace jalmebex
         protected override void OnClickInteractionStart()
         {
             SelectorBeam selectorBeam = PlayerRig.Instance.SelectorBeam;
+            _cursor = selectorBeam.CursorTransform;
             _timeClicked = Time.time;
             Vector3 point1 = _ddcontroller.position;
             _endPoint = this.transform.position + new Vector3(0, -1.125f, 0);

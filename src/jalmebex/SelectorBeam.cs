@@ -32,6 +32,8 @@ namespace jalmebex
 
         public Vector3 DotPoint { get { return _dotPoint; } }
 
+        public Transform CursorTransform { get { return _cursorObj.transform; } }
+
         public Vector3 BeamDirection { get { return _beamDirection; } }
 
         public Vector3 RayStartPoint { get { return _rayStartPoint; } }
