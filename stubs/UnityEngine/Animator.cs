@@ -16,7 +16,6 @@ namespace UnityEngine
 		string fullPath { get { return "Base Layer." + m_Name; } }
 
 		public bool IsName(string name) { return m_Name != null && (name == m_Name || name == fullPath); }
-		public int shortNameHash { get { return m_Name != null ? Animator.StringToHash(m_Name) : 0; } }
 		public int fullPathHash { get { return m_Name != null ? Animator.StringToHash(fullPath) : 0; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }

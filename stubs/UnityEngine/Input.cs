@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input and KeyCode: the host presses and releases keys and mouse buttons (Press, Release);
-// the game reads them through Unity's calls. Down and Up hold during the first frame stepped after the change.
+// the game reads them through Unity's calls. Down holds during the first frame stepped after the press.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,11 +16,10 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
 		static readonly Dictionary<KeyCode, int> s_downFrame = new Dictionary<KeyCode, int>();
-		static readonly Dictionary<KeyCode, int> s_upFrame = new Dictionary<KeyCode, int>();
 
 		static Input()
 		{
-			PlayerLoop.ResetHooks.Add(() => { s_held.Clear(); s_downFrame.Clear(); s_upFrame.Clear(); });
+			PlayerLoop.ResetHooks.Add(() => { s_held.Clear(); s_downFrame.Clear(); });
 		}
 
 		/// <summary>The host's part: the key or button goes down; GetKeyDown is true in the next frame stepped.</summary>
@@ -29,17 +28,12 @@ namespace UnityEngine
 			if (s_held.Add(key)) s_downFrame[key] = Time.frameCount + 1;
 		}
 
-		/// <summary>The host's part: the key or button comes up; GetKeyUp is true in the next frame stepped.</summary>
-		public static void Release(KeyCode key)
-		{
-			if (s_held.Remove(key)) s_upFrame[key] = Time.frameCount + 1;
-		}
+		/// <summary>The host's part: the key or button comes up.</summary>
+		public static void Release(KeyCode key) { s_held.Remove(key); }
 
 		public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_downFrame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
-		public static bool GetKeyUp(KeyCode key) { return s_upFrame.TryGetValue(key, out int frame) && frame == Time.frameCount; }
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 	}
 }

@@ -181,7 +181,6 @@ namespace UnityEngine
 		public static void SetGlobalTexture(string name, Texture value) { s_globals[name] = value; }
 
 		public static float GetGlobalFloat(string name) { return s_globals.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-		public static Color GetGlobalColor(string name) { return s_globals.TryGetValue(name, out object v) ? (v is Color c ? c : v is Vector4 w ? (Color)w : default) : default; }
 		public static Vector4 GetGlobalVector(string name) { return s_globals.TryGetValue(name, out object v) ? (v is Vector4 w ? w : v is Color c ? (Vector4)c : default) : default; }
 		public static Texture GetGlobalTexture(string name) { return s_globals.TryGetValue(name, out object v) ? v as Texture : null; }
 	}

@@ -25,7 +25,6 @@ namespace UnityEngine.Events
 		readonly List<UnityAction> _listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { _listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 		public void Invoke() { foreach (UnityAction call in _listeners.ToArray()) call(); }
 	}
 }
