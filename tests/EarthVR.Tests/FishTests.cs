@@ -152,5 +152,30 @@ namespace EarthVR.Tests
 			Assert.True(body.enabled);
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
+
+		[Fact]
+		public void BoidWatcherFacesTheMeanOfTheFlockAndTurnsAsItMoves()
+		{
+			Transform a = null, b = null, watcher = null;
+			Scene.Load("Reef", () =>
+			{
+				var flock = Scene.Object("Flock", null, typeof(BoidController)).transform;
+				flock.position = new Vector3(10, 0, 0);
+				a = Scene.Object("FishA", flock).transform;
+				b = Scene.Object("FishB", flock).transform;
+				a.position = new Vector3(8, 0, 4);
+				b.position = new Vector3(12, 0, 4);
+				watcher = Scene.Object("Watcher", null, typeof(BoidWatcher)).transform;
+				watcher.GetComponent<BoidWatcher>().boidController = flock;
+			});
+			PlayerLoop.Step();
+			Assert.True(Vector3.Angle(watcher.forward, new Vector3(10, 0, 4)) < 0.1f);
+
+			a.position = new Vector3(-2, 0, 0);
+			b.position = new Vector3(-2, 0, 0);
+			PlayerLoop.Step();
+			Assert.True(Vector3.Angle(watcher.forward, new Vector3(-1, 0, 0)) < 0.1f);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
 	}
 }
