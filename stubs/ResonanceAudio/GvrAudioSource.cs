@@ -20,4 +20,9 @@ public class GvrAudioSource : MonoBehaviour
 		source.clip = clip;
 		source.Play();
 	}
+
+	public void Stop()
+	{
+		Source.Stop();
+	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's AudioSource and AudioClip: nothing is heard, but a playing source runs through its
-// clip in scaled time (isPlaying, time, loop, pause, one-shots) as the game's audio logic expects.
+// clip (isPlaying, time, loop, pause, one-shots) as the game's audio logic expects, in unscaled time: the
+// engine's audio plays on at time scale 0.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -90,10 +91,10 @@ namespace UnityEngine
 		public void Pause() { if (isPlaying) _paused = true; }
 		public void UnPause() { _paused = false; }
 
-		static void StepAll(float dt)
+		static void StepAll(float scaled)
 		{
 			foreach (AudioSource s in s_sources.ToArray())
-				if (!s.m_Destroyed && !s._paused && s.isActiveAndEnabled) s.Advance(dt);
+				if (!s.m_Destroyed && !s._paused && s.isActiveAndEnabled) s.Advance(Time.unscaledDeltaTime);
 		}
 
 		void Advance(float dt)

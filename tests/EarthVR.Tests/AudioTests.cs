@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using EarthVR.Host;
+using HutongGames.PlayMaker;
 using jalmebex;
 using jalmebex.earth;
 using TMPro;
@@ -209,6 +210,22 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AZonesClipPlaysWhileTheCameraIsInsideAndStopsWhenItLeaves()
+		{
+			StartGame();
+			AudioZone zone = DiscoveryTests.Zone<AudioZone>("WavesZone");
+			Scene.Set(zone, "_clip", SceneMain.Clip("waves", 60f));
+			zone.gameObject.SetActive(true);
+
+			DiscoveryTests.WalkTo(9f);
+			Assert.True(zone.GetComponent<AudioSource>().isPlaying);
+			DiscoveryTests.WalkTo(0f);
+			Assert.False(zone.GetComponent<AudioSource>().isPlaying);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		/// <summary>The random player and its PlayMaker action keep the same rules.</summary>
+		[Fact]
 		public void RandomSoundsPlayOnlyAboveWaterWhereAskedAndNeverTheSameClipTwiceInARow()
 		{
 			StartGame();
@@ -220,21 +237,34 @@ namespace EarthVR.Tests
 			gulls.minTimeBetweenSounds = 0.5f;
 			gulls.maxTimeBetweenSounds = 1f;
 			gulls.OnlyAboveWater = true;
+			GameObject terns = Prefab("Terns", typeof(PlayMakerFSM));
+			terns.GetComponent<PlayMakerFSM>().AddState("Call", new HutongGames.PlayMaker.Actions.RandomAudioPlayer
+			{
+				transform = terns.transform, volume = 1f, audio = new FsmObject[] { SceneMain.Clip("c", 0.5f), SceneMain.Clip("d", 0.5f) },
+				minTimeBetweenSounds = 0.5f, maxTimeBetweenSounds = 1f, onlyAboveWater = true,
+			});
 			go.SetActive(true);
-			var heard = new List<string>();
-			AudioSource last = null;
+			terns.SetActive(true);
+			var heard = new[] { go, terns }.ToDictionary(g => g, g => new List<string>());
+			var last = new Dictionary<GameObject, AudioSource>();
 			for (int frame = 0; frame < 60 * 12; frame++)
 			{
 				if (frame == 60 * 2) PlayerRig.Instance.transform.position = new Vector3(0f, 5f, 0f);
 				PlayerLoop.Step();
-				AudioSource now = go.GetComponentsInChildren<AudioSource>().FirstOrDefault(a => a.isPlaying);
-				if (now != null && last == null) heard.Add((frame < 60 * 2 ? "under " : "") + now.clip.name);
-				last = now;
+				foreach (GameObject emitter in heard.Keys)
+				{
+					AudioSource now = emitter.GetComponentsInChildren<AudioSource>().FirstOrDefault(a => a.isPlaying);
+					if (now != null && last.GetValueOrDefault(emitter) == null) heard[emitter].Add((frame < 60 * 2 ? "under " : "") + now.clip.name);
+					last[emitter] = now;
+				}
 			}
 
-			Assert.InRange(heard.Count, 5, 7);
-			Assert.All(heard, name => Assert.DoesNotContain("under", name));
-			Assert.All(heard.Skip(1).Zip(heard), pair => Assert.NotEqual(pair.First, pair.Second));
+			foreach (List<string> clips in heard.Values)
+			{
+				Assert.InRange(clips.Count, 5, 7);
+				Assert.All(clips, name => Assert.DoesNotContain("under", name));
+				Assert.All(clips.Skip(1).Zip(clips), pair => Assert.NotEqual(pair.First, pair.Second));
+			}
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 

@@ -14,7 +14,7 @@ namespace EarthVR.Tests
 	public class DiscoveryTests : EngineTest
 	{
 		/// <summary>A zone of that kind: a trigger sphere of radius 2 on the Zones layer, 10 units ahead of the player.</summary>
-		static T Zone<T>(string name) where T : Zone
+		internal static T Zone<T>(string name) where T : Zone
 		{
 			GameObject go = Prefab(name, typeof(SphereCollider), typeof(T));
 			go.layer = EarthVR.Host.Layers.Zones;
@@ -24,7 +24,7 @@ namespace EarthVR.Tests
 			return go.GetComponent<T>();
 		}
 
-		static void WalkTo(float z)
+		internal static void WalkTo(float z)
 		{
 			PlayerRig.Instance.transform.position = new Vector3(0f, 0f, z);
 			PlayerLoop.Step(3);
@@ -49,7 +49,7 @@ namespace EarthVR.Tests
 			Assert.True(reef.activeSelf && shown.zoneActive);
 			Assert.True(heard.GetComponent<AudioSource>().isPlaying);
 			WalkTo(0f);
-			Assert.False(reef.activeSelf || shown.zoneActive);
+			Assert.False(reef.activeSelf || shown.zoneActive || heard.GetComponent<AudioSource>().isPlaying);
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 

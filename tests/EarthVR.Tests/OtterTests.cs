@@ -35,6 +35,7 @@ namespace EarthVR.Tests
 			Assert.True(hero.IsInWaitingToBeLassoedState);
 			Assert.True(lasso.CanInteract);
 			Assert.InRange(hero.transform.position.z, 2f, 4f);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip?.name == "surface");
 
 			Lasso(hero);
 			Assert.False(hero.IsInWaitingToBeLassoedState);
@@ -243,6 +244,7 @@ namespace EarthVR.Tests
 			var audio = hero.GetComponent<OtterAudioControl>();
 			Scene.Set(audio, "_SqueakSFX", new[] { AudioClip.Create("squeak", 22050, 1, 44100, false) });
 			Scene.Set(audio, "_DiveSFX", new[] { AudioClip.Create("dive", 44100, 1, 44100, false) });
+			Scene.Set(audio, "_AtSurfaceSFX", new[] { AudioClip.Create("surface", 44100, 1, 44100, false) });
 			return hero;
 		}
 

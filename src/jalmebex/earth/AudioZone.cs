@@ -55,7 +55,14 @@ namespace jalmebex.earth
 
 		protected override void DeActivate()
 		{
-
+			if (_bianurial)
+			{
+				_gvrAudioSource.Stop();
+			}
+			else
+			{
+				_audioSource.Stop();
+			}
 		}
     }
 }

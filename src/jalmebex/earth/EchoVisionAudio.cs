@@ -30,6 +30,7 @@ namespace jalmebex.earth
 
         private void PlayTailUp()
         {
+            Play(WhaleTailUp, 1f);
         }
 
         void PlayTailDown()

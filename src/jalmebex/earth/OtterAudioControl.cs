@@ -87,7 +87,10 @@ namespace jalmebex.earth
 
 		public void PlaySurface(float volume = 1)
 		{
-
+			if (this.enable)
+			{
+				Play (this._AtSurfaceSFX, volume);
+			}
 		}
 
 		public void PlaySplash(float volume = 1)

@@ -44,13 +44,13 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 			_totalClips = audio.Length;
+			cam = Camera.main.transform;
+			OnlyAboveWater = onlyAboveWater.Value;
 			// With no clips nothing plays, and updates do nothing.
 			if (_totalClips > 0) {
 				_prevClip = -1;
 				PlayNext();
 			}
-			cam = Camera.main.transform;
-			OnlyAboveWater = onlyAboveWater.Value;
 		}
 
 		void PlayNext(){
@@ -75,6 +75,7 @@ namespace HutongGames.PlayMaker.Actions
 					if (index == _totalClips) {
 						index = 0;
 					}
+					_prevClip = index;
 					clip = (AudioClip)audio [index].Value;
 				} else {
 					clip = (AudioClip)audio [0].Value;
