@@ -16,6 +16,9 @@ namespace EarthVR.Host
 	/// </summary>
 	public static class Program
 	{
+		/// <summary>The controller's aim in the rig, kept across reloads as the tracked device keeps its pose.</summary>
+		static Quaternion s_aim;
+
 		public static void Main(string[] args)
 		{
 			Start();
@@ -38,6 +41,8 @@ namespace EarthVR.Host
 		{
 			SceneMain.Register();
 			SceneManager.LoadNow("SceneLoader");
+			s_aim = Quaternion.identity;
+			SceneManager.sceneLoaded += (scene, mode) => PlayerRig.Instance.Arm.transform.localRotation = s_aim;
 			PlayerLoop.Step(2);
 			UnityEngine.Object.FindObjectOfType<EarthVRLoadScene>().LoadLevel();
 			PlayerLoop.Step(2);
@@ -77,6 +82,7 @@ namespace EarthVR.Host
 			float b = Vector3.Dot(sight, toEye), c = toEye.sqrMagnitude - 9f;
 			Vector3 dot = eye + sight * (-b + Mathf.Sqrt(Mathf.Max(0f, b * b - c)));
 			arm.rotation = Quaternion.LookRotation(dot - arm.position);
+			s_aim = arm.localRotation;
 			PlayerLoop.Step(20);
 		}
 
