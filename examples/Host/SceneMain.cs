@@ -202,7 +202,7 @@ namespace EarthVR.Host
 			Object("Intro", content);
 			Object("Onboarding", content);
 			Object("Credits", content);
-			Add<GameMenu>(menu);
+			Set(Add<GameMenu>(menu), "chapter3StartAudio", Clip("Chapter3Start", 10f));
 		}
 
 		static void BuildChapters(ChapterManager chapters)
@@ -240,7 +240,7 @@ namespace EarthVR.Host
 			Object("ScalePosition", chapters.chapterSettings[1].chapter.transform);
 			Object("KrillBallLocation", chapters.chapterSettings[2].chapter.transform);
 			Object("PlayerRig", Object("ScaleToKrill", chapters.chapterSettings[2].chapter.transform).transform);
-			GameObject krill = Object("KrillBall", Object("KrillBallRoot", world).transform, typeof(MeshFilter), typeof(InstanceBall));
+			GameObject krill = Object("KrillBall", Object("KrillBallRoot", world).transform, typeof(MeshFilter), typeof(InstanceBall), typeof(AudioSource));
 			Set(krill.GetComponent<InstanceBall>(), "_material", Blank("Krill"));
 			Set(krill.GetComponent<InstanceBall>(), "AnimCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
 			chapters._krillBall = krill.GetComponent<InstanceBall>();
