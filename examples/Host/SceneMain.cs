@@ -183,6 +183,7 @@ namespace EarthVR.Host
 				button.allow = true;
 			}
 			Button("Confirm", chaptersMenu, new Vector3(0f, -0.5f, 0f), "ConfirmLevelLoad");
+			Button("Cancel", chaptersMenu, new Vector3(1f, -0.5f, 0f), "CancelLevelLoad");
 			Object("text-counter", Button("Btn-Discoveries", chaptersMenu, new Vector3(-1.5f, -1f, 0f), "OpenDiscoveries").transform, typeof(TextMeshProUGUI));
 			Add<ChapterMenu>(chaptersMenu.gameObject);
 
@@ -199,6 +200,11 @@ namespace EarthVR.Host
 			for (int i = 0; i < languages.Length; i++)
 				Button("Btn-" + languages[i], about.transform, new Vector3(-1.6f + 0.8f * (i % 5), i < 5 ? 0f : -0.4f, 0f), "Set" + languages[i]);
 			Button("Btn-Back", about.transform, new Vector3(-1.5f, -1.5f, 0f), "Back");
+			string[,] settings = { { "Btn-Reset", "ConfirmReset" }, { "Btn-ResetYes", "ResetSave" }, { "Btn-ResetCancel", "CancelReset" },
+				{ "Btn-Language", "SelectLanguage" }, { "Btn-LanguageCancel", "SelectLanguageCancel" } };
+			for (int i = 0; i < settings.GetLength(0); i++)
+				Button(settings[i, 0], about.transform, new Vector3(-1.6f + 0.8f * i, 1f, 0f), settings[i, 1]);
+			Button("Btn-Credits", about.transform, new Vector3(0f, -1.5f, 0f), "ShowFullCredits");
 			Object("Intro", content);
 			Object("Onboarding", content);
 			Object("Credits", content);

@@ -51,11 +51,17 @@ namespace EarthVR.Tests
 			Assert.Equal(2, Chapters.ChapterNumber);
 			Assert.Equal("Chapter2", Program.TrackedArea);
 
-			// The chapter being played asks for a confirmation before it reloads.
+			Program.Run("point Chapter3; press; release; wait 2.1; step 3");
+			Assert.Equal(3, Chapters.ChapterNumber);
+
+			// The chapter being played asks for a confirmation before it reloads; a cancel lets another be picked.
 			before = Chapters;
-			Program.Run("point Chapter2; press; release; wait 2.1; step 3");
+			Program.Run("point Chapter3; press; release; wait 2.1; step 3");
 			Assert.Same(before, Chapters);
-			Program.Run("point Confirm; press; release; wait 2.1; step 3");
+			Program.Run("point Cancel; press; release; point Chapter2; press; release; wait 2.1; step 3");
+			Assert.Equal(2, Chapters.ChapterNumber);
+			before = Chapters;
+			Program.Run("point Chapter2; press; release; point Confirm; press; release; wait 2.1; step 3");
 			Assert.NotSame(before, Chapters);
 			Assert.Equal(2, Chapters.ChapterNumber);
 			Assert.Empty(PlayerLoop.Exceptions);
@@ -76,13 +82,10 @@ namespace EarthVR.Tests
 			Begin(3);
 			GameSave.Instance.FoundDiscovery(1);
 			int progress = GameSave.Instance.GetProgress();
-			GameEventManager.Instance.BroadcastEvent("ConfirmReset");
-			GameEventManager.Instance.BroadcastEvent("CancelReset");
-			PlayerLoop.Step();
+			Program.Run("app; point Btn-About; press; release; point Btn-Reset; press; release; point Btn-ResetCancel; press; release");
 			Assert.Equal(progress, GameSave.Instance.GetProgress());
 
-			GameEventManager.Instance.BroadcastEvent("ConfirmReset");
-			GameEventManager.Instance.BroadcastEvent("ResetSave");
+			Program.Run("point Btn-Reset; press; release; point Btn-ResetYes; press; release");
 			Assert.Equal(0, GameSave.Instance.GetProgress());
 			PlayerPrefs.Reload();
 			Assert.Equal(0, PlayerPrefs.GetInt(GameSave.CHAPTERS));
