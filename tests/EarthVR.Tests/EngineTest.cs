@@ -22,6 +22,8 @@ namespace EarthVR.Tests
 		{
 			Environment.SetEnvironmentVariable("EARTHVR_PLAYERPREFS", PrefsPath);
 			PlayerLoop.Reset();
+			// Each test draws the same random numbers whatever ran before it.
+			UnityEngine.Random.InitState(12345);
 			ResetGameStatics();
 			PlayerPrefs.Reload();
 			PreloadedTracking.Events.Clear();
