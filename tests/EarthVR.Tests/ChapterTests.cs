@@ -90,26 +90,5 @@ namespace EarthVR.Tests
 			PlayerPrefs.Reload();
 			Assert.Equal(0, PlayerPrefs.GetInt(GameSave.CHAPTERS));
 		}
-
-		[Fact]
-		public void DivingBelowTheSurfaceSwapsToChapterOneAndTheLodSeaAndBack()
-		{
-			Begin();
-			Transform rig = PlayerRig.Instance.transform;
-			rig.position = new Vector3(0f, -3f, 0f);
-			PlayerLoop.Step(2);
-			Assert.Equal(1, Chapters.ChapterNumber);
-			Assert.True(Chapters.LODSea.activeSelf);
-			Assert.False(Chapters.HDSea.activeSelf);
-			Assert.True(Chapters.underWaterOnly[0].activeSelf);
-			Assert.False(Chapters.aboveWaterOnly[0].activeSelf);
-
-			rig.position = new Vector3(0f, 0.5f, 0f);
-			PlayerLoop.Step(2);
-			Assert.Equal(0, Chapters.ChapterNumber);
-			Assert.True(Chapters.HDSea.activeSelf);
-			Assert.False(Chapters.LODSea.activeSelf);
-			Assert.Equal(0.7f, Shader.GetGlobalFloat("_SeaTransparency"), 4);
-		}
 	}
 }

@@ -11,7 +11,7 @@ namespace EarthVR.Tests
 	public class LooksTests : EngineTest
 	{
 		[Fact]
-		public void ChapterAndWaterLineSetTheFogAndDepthGlobals()
+		public void CrossingTheWaterLineSwapsChapterSeaAndObjectsAndSetsTheFogAndDepthGlobals()
 		{
 			ChapterManager chapters = Sea();
 			ChapterSettings[] s = chapters.chapterSettings;
@@ -39,6 +39,12 @@ namespace EarthVR.Tests
 			Assert.Equal(1f, Shader.GetGlobalFloat("_SeaTransparency"));
 			Assert.Equal(101f, Camera.main.farClipPlane);
 			Assert.True(chapters.Bubbles.GetComponent<ParticleSystem>().isEmitting);
+			Assert.True(chapters.underWaterOnly[0].activeSelf && !chapters.aboveWaterOnly[0].activeSelf);
+			// The LOD sea takes over 2 m under the switch.
+			Assert.True(chapters.HDSea.activeSelf);
+			cam.position = new Vector3(0, -2.5f, 0);
+			PlayerLoop.Step(2);
+			Assert.True(chapters.LODSea.activeSelf && !chapters.HDSea.activeSelf);
 
 			cam.position = new Vector3(0, 1, 0);
 			PlayerLoop.Step(2);
@@ -47,6 +53,8 @@ namespace EarthVR.Tests
 			Assert.Equal((Vector4)s[0].FallOff, Shader.GetGlobalVector("_FalloffDistance"));
 			Assert.Equal(0.7f, Shader.GetGlobalFloat("_SeaTransparency"));
 			Assert.False(chapters.Bubbles.GetComponent<ParticleSystem>().isEmitting);
+			Assert.True(chapters.HDSea.activeSelf && chapters.aboveWaterOnly[0].activeSelf);
+			Assert.False(chapters.LODSea.activeSelf || chapters.underWaterOnly[0].activeSelf);
 			Near(new Vector3(0, 1, 0), cam.position);
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
@@ -251,7 +259,7 @@ namespace EarthVR.Tests
 			return rig;
 		}
 
-		// Six chapters (fog ramp, far clip 100 + i, falloff (10 + i, 1 + i, 0.5)) from chapter 0; sea level and switch at 0, the chapter switch at -2.
+		// Six chapters (fog ramp, far clip 100 + i, falloff (10 + i, 1 + i, 0.5)) from chapter 0; sea level and switch at 0, the chapter switch at -3.
 		static ChapterManager Chapters()
 		{
 			var go = Scene.Object("Chapters", null, typeof(ChapterManager));
@@ -263,11 +271,13 @@ namespace EarthVR.Tests
 			var ball = Scene.Object("KrillBall", Scene.Object("KrillBallParent", go.transform).transform, typeof(InstanceBall));
 			ball.SetActive(false);
 			cm._krillBall = ball.GetComponent<InstanceBall>();
-			cm.underWaterOnly = cm.aboveWaterOnly = cm.underWaterOnlyChapter4 = cm.aboveWaterOnlyChapter4 = new GameObject[0];
+			cm.underWaterOnly = new[] { Scene.Object("UnderWaterOnly", go.transform) };
+			cm.aboveWaterOnly = new[] { Scene.Object("AboveWaterOnly", go.transform) };
+			cm.underWaterOnlyChapter4 = cm.aboveWaterOnlyChapter4 = new GameObject[0];
 			cm.seaLevel = Scene.Object("SeaLevel", go.transform).transform;
 			cm.aboveBelowSwitch = Scene.Object("Switch", go.transform).transform;
 			cm.aboveBelowSwitchVO = Scene.Object("SwitchVO", go.transform).transform;
-			cm.aboveBelowSwitchVO.position = new Vector3(0, -2, 0);
+			cm.aboveBelowSwitchVO.position = new Vector3(0, -3, 0);
 			cm.Bubbles = Scene.Object("Bubbles", go.transform, typeof(ParticleSystem));
 			cm.HDSea = Scene.Object("HDSea", go.transform);
 			cm.LODSea = Scene.Object("LODSea", go.transform);
