@@ -2,8 +2,6 @@
 // (per state and global), the FINISHED event once every action of the state has finished.
 using System;
 using System.Collections.Generic;
-using HutongGames.Utility;
-using UnityEngine;
 
 namespace HutongGames.PlayMaker
 {
@@ -20,12 +18,10 @@ namespace HutongGames.PlayMaker
 	/// <summary>The running machine of one PlayMakerFSM component.</summary>
 	public sealed class Fsm
 	{
-		const int MaxEntersPerFrame = 1000;
-
 		readonly List<FsmState> _states = new List<FsmState>();
 		readonly Dictionary<string, string> _globalTransitions = new Dictionary<string, string>();
 		string _startState;
-		int _entries, _entriesThisFrame;
+		int _entries;
 		bool _finishedSent;
 
 		internal Fsm(PlayMakerFSM owner) { Owner = owner; }
@@ -53,7 +49,7 @@ namespace HutongGames.PlayMaker
 		public FsmState GetState(string name)
 		{
 			FsmState state = _states.Find(s => s.Name == name);
-			if (state == null) throw new ArgumentException("No state '" + name + "' in " + Labels.GetFullFsmLabel(Owner));
+			if (state == null) throw new ArgumentException("No state '" + name + "' in " + Owner.FsmName);
 			return state;
 		}
 
@@ -92,11 +88,6 @@ namespace HutongGames.PlayMaker
 
 		void Enter(FsmState state)
 		{
-			if (++_entriesThisFrame > MaxEntersPerFrame)
-			{
-				Debug.LogError(Labels.GetFullFsmLabel(Owner) + ": more than " + MaxEntersPerFrame + " states entered in one frame; stopped before '" + state.Name + "'");
-				return;
-			}
 			ActiveState = state;
 			int entry = ++_entries;
 			_finishedSent = false;
@@ -112,7 +103,6 @@ namespace HutongGames.PlayMaker
 		/// <summary>Updates the unfinished actions of the active state, unless one of them moves the machine on.</summary>
 		internal void Update()
 		{
-			_entriesThisFrame = 0;
 			if (ActiveState == null) return;
 			int entry = _entries;
 			foreach (FsmStateAction action in ActiveState.Actions)

@@ -1,31 +1,25 @@
-// Stand-in for Unity's AnimationCurve and Keyframe: a curve through its keys, evaluated as a cubic Hermite
-// spline from the keys' tangents between keys and held at the end values outside them.
+// Stand-in for Unity's AnimationCurve and Keyframe: a curve through keys of a time and a value, whose tangents
+// are flat as Unity makes them for such keys, so it eases in and out of each key; held at the end values.
 using System.Linq;
 
 namespace UnityEngine
 {
 	public struct Keyframe
 	{
-		public float time, value, inTangent, outTangent;
+		internal readonly float time, value;
 
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
+		public Keyframe(float time, float value)
 		{
 			this.time = time;
 			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
 		}
 	}
 
 	public class AnimationCurve
 	{
-		Keyframe[] _keys;
+		readonly Keyframe[] _keys;
 
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-		public Keyframe[] keys { get { return (Keyframe[])_keys.Clone(); } set { _keys = value.OrderBy(k => k.time).ToArray(); } }
+		public AnimationCurve(params Keyframe[] keys) { _keys = keys.OrderBy(k => k.time).ToArray(); }
 
 		public float Evaluate(float time)
 		{
@@ -36,12 +30,8 @@ namespace UnityEngine
 			int i = 1;
 			while (_keys[i].time < time) i++;
 			Keyframe a = _keys[i - 1], b = _keys[i];
-			float dt = b.time - a.time;
-			// An infinite tangent makes a step: the value holds until the next key.
-			if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
-			float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
-			return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * a.outTangent * dt
-				+ (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * b.inTangent * dt;
+			float t = (time - a.time) / (b.time - a.time);
+			return a.value + (b.value - a.value) * t * t * (3f - 2f * t);
 		}
 	}
 }

@@ -44,24 +44,22 @@ namespace UnityEngine
 
 	public struct Resolution
 	{
-		public int width { get; set; }
-		public int height { get; set; }
-		public int refreshRate { get; set; }
+		public int refreshRate { get; internal set; }
 	}
 
 	public static class Screen
 	{
-		/// <summary>The display's mode; the host sets it to describe the device.</summary>
-		public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		/// <summary>The display's mode: 60 Hz; there is no display.</summary>
+		public static Resolution currentResolution { get; } = new Resolution { refreshRate = 60 };
 	}
 }
 
 namespace UnityEngine.XR
 {
-	/// <summary>The headset; the host sets these to describe the device.</summary>
+	/// <summary>The headset: there is none, so no model name and 60 Hz (a test sets a faster rate).</summary>
 	public static class XRDevice
 	{
-		public static string model { get; set; } = "";
+		public static string model { get; } = "";
 		public static float refreshRate { get; set; } = 60f;
 	}
 

@@ -1,7 +1,6 @@
 // Stand-in for Unity's Debug, Application and LayerMask. Log lines go to standard error, so that standard
-// output stays the host's; the lines drawn by Debug.DrawLine are kept for the frame they are drawn in.
+// output stays the host's; Debug.DrawLine draws nothing.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -9,15 +8,9 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		/// <summary>Every line logged, with its type, in order.</summary>
-		public static readonly List<(LogType type, string message)> Messages = new List<(LogType, string)>();
-		/// <summary>The lines drawn by DrawLine and DrawRay (start, end, colour).</summary>
-		public static readonly List<(Vector3 start, Vector3 end, Color color)> Lines = new List<(Vector3, Vector3, Color)>();
-
 		static void Write(LogType type, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
-			Messages.Add((type, text));
 			Console.Error.WriteLine("[" + type + "] " + text);
 		}
 
@@ -33,7 +26,7 @@ namespace UnityEngine
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
 
 		public static void DrawLine(Vector3 start, Vector3 end) { DrawLine(start, end, Color.white); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { Lines.Add((start, end, color)); }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
 	}
 
 	public static class Application

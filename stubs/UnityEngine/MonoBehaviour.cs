@@ -62,7 +62,8 @@ namespace UnityEngine
 			else
 			{
 				if (enabled && m_Awoken) CallMessage("OnDisable");
-				StopAllCoroutines();
+				foreach (Coroutine c in m_Coroutines) c.m_Done = true;
+				m_Coroutines.Clear();
 			}
 		}
 
@@ -119,7 +120,7 @@ namespace UnityEngine
 		{
 			var c = new Coroutine(this, routine);
 			m_Coroutines.Add(c);
-			c.Advance(PlayerLoop.Phase.Update);
+			c.Advance();
 			return c;
 		}
 
@@ -129,22 +130,8 @@ namespace UnityEngine
 			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine == null) return;
-			routine.m_Done = true;
-			m_Coroutines.Remove(routine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in m_Coroutines) c.m_Done = true;
-			m_Coroutines.Clear();
-		}
-
 		// Invoke.
-		public void Invoke(string methodName, float time) { m_Invokes.Add(new PlayerLoop.Invocation(methodName, Time.time + time, -1f)); }
-		public void CancelInvoke() { m_Invokes.Clear(); }
+		public void Invoke(string methodName, float time) { m_Invokes.Add(new PlayerLoop.Invocation(methodName, Time.time + time)); }
 		public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.Method == methodName); }
 
 		internal void RunInvokes()
@@ -153,7 +140,7 @@ namespace UnityEngine
 			{
 				if (m_Destroyed) return;
 				if (inv.Due > Time.time || !m_Invokes.Contains(inv)) continue;
-				if (inv.Repeat > 0f) inv.Due += inv.Repeat; else m_Invokes.Remove(inv);
+				m_Invokes.Remove(inv);
 				CallMessage(inv.Method);
 			}
 		}
@@ -161,10 +148,6 @@ namespace UnityEngine
 	}
 
 	public class YieldInstruction { }
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public sealed class WaitForSeconds : YieldInstruction
 	{
@@ -204,31 +187,22 @@ namespace UnityEngine
 			_stack.Push(routine);
 		}
 
-		bool Waiting(PlayerLoop.Phase phase)
+		bool Waiting()
 		{
 			switch (_wait)
 			{
 				case null: return false;
 				case WaitForSeconds _: return Time.time < _waitUntil;
-				case WaitForEndOfFrame _: return phase != PlayerLoop.Phase.EndOfFrame;
-				case WaitForFixedUpdate _: return phase != PlayerLoop.Phase.FixedUpdate;
 				case Coroutine c: return !c.m_Done;
 				case AsyncOperation op: return !op.isDone;
 				default: return false;
 			}
 		}
 
-		internal bool WantsPhase(PlayerLoop.Phase phase)
-		{
-			if (phase == PlayerLoop.Phase.Update) return !(_wait is WaitForEndOfFrame || _wait is WaitForFixedUpdate);
-			if (phase == PlayerLoop.Phase.EndOfFrame) return _wait is WaitForEndOfFrame;
-			return _wait is WaitForFixedUpdate;
-		}
-
 		/// <summary>Runs the routine on until its next wait, unless it is still waiting.</summary>
-		internal void Advance(PlayerLoop.Phase phase)
+		internal void Advance()
 		{
-			if (m_Done || Waiting(phase)) return;
+			if (m_Done || Waiting()) return;
 			_wait = null;
 			while (_stack.Count > 0)
 			{

@@ -90,15 +90,10 @@ namespace UnityEngine
 			return (Object[])typed;
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null); }
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Clone(original, parent, instantiateInWorldSpace, null); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, (position, rotation)); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, (position, rotation)); }
-		public static Object Instantiate(Object original) { return Clone(original, null, false, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, true, (position, rotation)); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, (position, rotation)); }
 
-		static Object Clone(Object original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? pose)
+		static Object Clone(Object original, (Vector3 position, Quaternion rotation)? pose)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject sourceGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -116,9 +111,7 @@ namespace UnityEngine
 				clone = sourceGo.CloneHierarchy(map);
 				clone.name = sourceGo.name + "(Clone)";
 				foreach (var pair in map) pair.Value.RemapReferences(map);
-				Transform t = clone.transform;
-				if (parent != null) t.SetParent(parent, worldSpace && pose == null);
-				if (pose != null) { t.position = pose.Value.position; t.rotation = pose.Value.rotation; }
+				if (pose != null) { clone.transform.position = pose.Value.position; clone.transform.rotation = pose.Value.rotation; }
 			}
 			finally { GameObject.s_loading--; }
 			GameObject.ActivatePending();

@@ -44,11 +44,6 @@ namespace UnityEngine
 			for (int i = 0; i < 3; i++) q += Axis(i) * Mathf.Clamp(Vector3.Dot(d, Axis(i)), -half[i], half[i]);
 			return q;
 		}
-
-		public float Extent(Vector3 axis)
-		{
-			return half.x * Mathf.Abs(Vector3.Dot(axisX, axis)) + half.y * Mathf.Abs(Vector3.Dot(axisY, axis)) + half.z * Mathf.Abs(Vector3.Dot(axisZ, axis));
-		}
 	}
 
 	public static class Physics
@@ -174,23 +169,13 @@ namespace UnityEngine
 			return false;
 		}
 
+		/// <summary>Sphere against sphere or box; the game has no trigger pair of two boxes, and such a pair never overlaps.</summary>
 		static bool Overlap(Shape a, Shape b)
 		{
-			Vector3 d = b.center - a.center;
-			if (d.magnitude > a.radius + b.radius) return false;
+			if ((b.center - a.center).magnitude > a.radius + b.radius || (a.box && b.box)) return false;
 			if (!a.box && !b.box) return true;
-			if (!a.box || !b.box)
-			{
-				Shape sphere = a.box ? b : a, box = a.box ? a : b;
-				return (box.ClosestPoint(sphere.center) - sphere.center).magnitude <= sphere.radius;
-			}
-			// Two boxes are apart if they are apart along a face axis of either or a cross of their edges.
-			for (int i = 0; i < 15; i++)
-			{
-				Vector3 axis = i < 3 ? a.Axis(i) : i < 6 ? b.Axis(i - 3) : Vector3.Cross(a.Axis((i - 6) / 3), b.Axis((i - 6) % 3));
-				if (axis.sqrMagnitude > 1e-8f && Mathf.Abs(Vector3.Dot(d, axis)) > a.Extent(axis) + b.Extent(axis)) return false;
-			}
-			return true;
+			Shape sphere = a.box ? b : a, box = a.box ? a : b;
+			return (box.ClosestPoint(sphere.center) - sphere.center).magnitude <= sphere.radius;
 		}
 
 		static void Step(float dt)

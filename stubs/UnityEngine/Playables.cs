@@ -9,8 +9,7 @@ namespace UnityEngine.Playables
 
 	public enum DirectorWrapMode { Hold = 0, Loop = 1, None = 2 }
 
-	/// <summary>Derives from Object (the stand-in has no ScriptableObject yet).</summary>
-	public abstract class PlayableAsset : Object
+	public abstract class PlayableAsset : ScriptableObject
 	{
 		/// <summary>In seconds; the host sets it.</summary>
 		public virtual double duration { get; set; }

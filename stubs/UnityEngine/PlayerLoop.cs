@@ -24,14 +24,11 @@ namespace UnityEngine
 	/// <summary>The host's handle on the engine: step frames, and the hooks the engine's systems add to a frame.</summary>
 	public static class PlayerLoop
 	{
-		public enum Phase { FixedUpdate, Update, EndOfFrame }
-
 		internal sealed class Invocation
 		{
 			public readonly string Method;
-			public float Due;
-			public readonly float Repeat;
-			public Invocation(string method, float due, float repeat) { Method = method; Due = due; Repeat = repeat; }
+			public readonly float Due;
+			public Invocation(string method, float due) { Method = method; Due = due; }
 		}
 
 		internal static readonly List<MonoBehaviour> s_startQueue = new List<MonoBehaviour>();
@@ -93,7 +90,6 @@ namespace UnityEngine
 				Time.deltaTime = Time.fixedDeltaTime;
 				ForEachBehaviour("FixedUpdate");
 				foreach (Action<float> step in FixedSteps.ToArray()) step(Time.fixedDeltaTime);
-				RunCoroutines(Phase.FixedUpdate);
 			}
 
 			Time.time = frameTime;
@@ -102,10 +98,9 @@ namespace UnityEngine
 			ForEachBehaviour("Update");
 			foreach (MonoBehaviour mb in MonoBehaviour.s_all.ToArray())
 				if (!mb.m_Destroyed && mb.m_Invokes.Count > 0) mb.RunInvokes();
-			RunCoroutines(Phase.Update);
+			RunCoroutines();
 			foreach (Action<float> step in FrameSteps.ToArray()) step(scaled);
 			ForEachBehaviour("LateUpdate");
-			RunCoroutines(Phase.EndOfFrame);
 
 			foreach (var later in s_destroyLater.ToArray())
 				if (later.due <= Time.time) { s_destroyLater.Remove(later); Object.Destroy(later.obj); }
@@ -128,21 +123,13 @@ namespace UnityEngine
 				if (mb.m_Started && mb.isActiveAndEnabled && mb.HasMessage(message)) mb.CallMessage(message);
 		}
 
-		static void RunCoroutines(Phase phase)
+		static void RunCoroutines()
 		{
 			foreach (MonoBehaviour mb in MonoBehaviour.s_all.ToArray())
 			{
 				if (mb.m_Destroyed || mb.m_Coroutines.Count == 0) continue;
-				foreach (Coroutine c in mb.m_Coroutines.ToArray())
-					if (c.WantsPhase(phase)) c.Advance(phase);
+				foreach (Coroutine c in mb.m_Coroutines.ToArray()) c.Advance();
 			}
-		}
-
-		/// <summary>Sends OnApplicationPause to every script.</summary>
-		public static void ApplicationPause(bool paused)
-		{
-			foreach (MonoBehaviour mb in MonoBehaviour.s_all.ToArray())
-				if (!mb.m_Destroyed && mb.m_Awoken) mb.CallMessage("OnApplicationPause", paused);
 		}
 
 		/// <summary>Sends OnApplicationQuit to every script, as the player does when it closes.</summary>

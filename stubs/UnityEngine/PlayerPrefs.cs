@@ -1,6 +1,6 @@
 // Stand-in for Unity's PlayerPrefs: integer keys kept in a file (path from the EARTHVR_PLAYERPREFS environment
 // variable, default PlayerPrefs.txt in the working folder), read on first use and written at every change, so
-// the next run reads them back. One key a line, "key<TAB>value", with \ , tab and line breaks escaped.
+// the next run reads them back. One key a line, "key<TAB>value".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,7 +25,7 @@ namespace UnityEngine
 					foreach (string line in File.ReadAllLines(FilePath))
 					{
 						int tab = line.LastIndexOf('\t');
-						if (tab > 0) s_values[Unescape(line.Substring(0, tab))] = int.Parse(line.Substring(tab + 1), CultureInfo.InvariantCulture);
+						if (tab > 0) s_values[line.Substring(0, tab)] = int.Parse(line.Substring(tab + 1), CultureInfo.InvariantCulture);
 					}
 				return s_values;
 			}
@@ -37,25 +37,11 @@ namespace UnityEngine
 		public static void Save()
 		{
 			var text = new StringBuilder();
-			foreach (var pair in Values) text.Append(Escape(pair.Key)).Append('\t').Append(pair.Value.ToString(CultureInfo.InvariantCulture)).Append('\n');
+			foreach (var pair in Values) text.Append(pair.Key).Append('\t').Append(pair.Value.ToString(CultureInfo.InvariantCulture)).Append('\n');
 			File.WriteAllText(FilePath, text.ToString());
 		}
 
 		/// <summary>Forgets the keys in memory, so the next use reads the file again as a new run would.</summary>
 		public static void Reload() { s_values = null; }
-
-		static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
-
-		static string Unescape(string s)
-		{
-			var result = new StringBuilder();
-			for (int i = 0; i < s.Length; i++)
-			{
-				if (s[i] != '\\' || i + 1 == s.Length) { result.Append(s[i]); continue; }
-				char c = s[++i];
-				result.Append(c == 't' ? '\t' : c == 'n' ? '\n' : c == 'r' ? '\r' : c);
-			}
-			return result.ToString();
-		}
 	}
 }

@@ -11,11 +11,7 @@ namespace UnityEngine
 	{
 		internal int m_FramesLeft = 1;
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : m_FramesLeft > 0 ? 0f : 0.9f; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
-		internal void Complete() { isDone = true; completed?.Invoke(this); }
 	}
 }
 
@@ -80,7 +76,7 @@ namespace UnityEngine.SceneManagement
 				if (!op.allowSceneActivation) return;
 				s_queue.RemoveAt(0);
 				LoadNow(sceneName);
-				op.Complete();
+				op.isDone = true;
 			}
 		}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-
 namespace jalmebex.earth
 {
 	/// <summary>
