@@ -1,5 +1,5 @@
 // Stand-in for the visual-scripting plug-in's variables (FsmFloat, FsmInt, ... FsmOwnerDefault), its named
-// events and its clock: each variable holds a Value, set from a plain value by an implicit conversion.
+// events and its clock: each variable holds a Value, most of them set from a plain value by an implicit conversion.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -18,9 +18,9 @@ namespace HutongGames.PlayMaker
 	public sealed class FsmBool : FsmVariable<bool> { public static implicit operator FsmBool(bool value) { return new FsmBool { Value = value }; } }
 	public sealed class FsmString : FsmVariable<string> { public static implicit operator FsmString(string value) { return new FsmString { Value = value }; } }
 	public sealed class FsmObject : FsmVariable<Object> { public static implicit operator FsmObject(Object value) { return new FsmObject { Value = value }; } }
-	public sealed class FsmVector3 : FsmVariable<Vector3> { public static implicit operator FsmVector3(Vector3 value) { return new FsmVector3 { Value = value }; } }
+	public sealed class FsmVector3 : FsmVariable<Vector3> { }
 	public sealed class FsmColor : FsmVariable<Color> { public static implicit operator FsmColor(Color value) { return new FsmColor { Value = value }; } }
-	public sealed class FsmGameObject : FsmVariable<GameObject> { public static implicit operator FsmGameObject(GameObject value) { return new FsmGameObject { Value = value }; } }
+	public sealed class FsmGameObject : FsmVariable<GameObject> { }
 
 	public enum OwnerDefaultOption { UseOwner, SpecifyGameObject }
 

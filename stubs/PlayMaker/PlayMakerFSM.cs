@@ -12,7 +12,6 @@ public class PlayMakerFSM : MonoBehaviour
 
 	public PlayMakerFSM() { _fsm = new Fsm(this); }
 
-	public Fsm Fsm { get { return _fsm; } }
 	public string FsmName { get { return _fsm.Name; } set { _fsm.Name = value; } }
 	public string ActiveStateName { get { return _fsm.ActiveStateName; } }
 	public string StartState { get { return _fsm.StartState; } set { _fsm.StartState = value; } }

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public bool IsName(string name) { return m_Name != null && (name == m_Name || name == fullPath); }
 		public int fullPathHash { get { return m_Name != null ? Animator.StringToHash(fullPath) : 0; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
-		public float length { get { return m_Length; } }
 	}
 
 	public class Animator : Behaviour
@@ -60,11 +59,9 @@ namespace UnityEngine
 
 		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
 		public void SetFloat(int id, float value) { _parameters[id] = value; }
-		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { return _parameters.TryGetValue(id, out float v) ? v : 0f; }
 		public void SetInteger(string name, int value) { SetFloat(StringToHash(name), value); }
 		public void SetInteger(int id, int value) { SetFloat(id, value); }
-		public int GetInteger(string name) { return (int)GetFloat(StringToHash(name)); }
 		public int GetInteger(int id) { return (int)GetFloat(id); }
 		public void SetBool(string name, bool value) { SetFloat(StringToHash(name), value ? 1f : 0f); }
 		public void SetBool(int id, bool value) { SetFloat(id, value ? 1f : 0f); }
@@ -73,7 +70,6 @@ namespace UnityEngine
 		public void SetTrigger(string name) { SetBool(name, true); }
 		public void SetTrigger(int id) { SetBool(id, true); }
 		public void ResetTrigger(string name) { SetBool(name, false); }
-		public void ResetTrigger(int id) { SetBool(id, false); }
 
 		/// <summary>Host: the length in seconds of a state (1 s if not set), over which its normalized time runs.</summary>
 		public void SetStateLength(string stateName, float seconds) { _stateLengths[stateName] = seconds; }

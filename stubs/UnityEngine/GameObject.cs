@@ -16,7 +16,6 @@ namespace UnityEngine
 
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal bool m_DontDestroyOnLoad;
-		internal int m_Scene = SceneManagement.SceneManager.s_activeHandle;
 		bool _activeSelf = true;
 		Transform _transform;
 
@@ -33,7 +32,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return _transform; } }
-		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return _activeSelf; } }
@@ -47,7 +45,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(m_DontDestroyOnLoad ? -1 : m_Scene); } }
 
 		public bool CompareTag(string tag) { return this.tag == tag; }
 
@@ -72,8 +69,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type required in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (required != null && GetComponent(required) == null) AddComponent(required);
+				if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.m_GameObject = this;
 			m_Components.Add(c);
@@ -97,9 +93,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) { return m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c)); }
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() { return m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray(); }
-		public Component[] GetComponents(Type type) { return m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 
@@ -116,8 +110,6 @@ namespace UnityEngine
 			found.AddRange(go.GetComponents<T>());
 			foreach (Transform child in go._transform.m_Children) CollectInChildren(child.m_GameObject, includeInactive, found);
 		}
-
-		public T GetComponentInParent<T>() { return GetComponentsInParent<T>().FirstOrDefault(); }
 
 		public T[] GetComponentsInParent<T>(bool includeInactive = false)
 		{

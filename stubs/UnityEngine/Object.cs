@@ -22,9 +22,6 @@ namespace UnityEngine
 		public string name { get { return GetName(); } set { SetName(value); } }
 		internal virtual string GetName() { return _name; }
 		internal virtual void SetName(string value) { _name = value; }
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return _instanceId; }
 
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && m_Destroyed); }
@@ -72,7 +69,6 @@ namespace UnityEngine
 		}
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
 		public static Object[] FindObjectsOfType(Type type)
@@ -155,7 +151,6 @@ namespace UnityEngine
 	}
 
 	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -172,13 +167,9 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-		public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
 		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_GameObject.SendMessage(methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { m_GameObject.SendMessage(methodName, null, options); }
 

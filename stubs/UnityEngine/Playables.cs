@@ -36,22 +36,11 @@ namespace UnityEngine.Playables
 		public double duration { get { return playableAsset != null ? playableAsset.duration : 0d; } }
 		public PlayState state { get { return _playing ? PlayState.Playing : PlayState.Paused; } }
 
-		public void Play()
-		{
-			if (playableAsset == null) return;
-			_started = _playing = true;
-		}
-
-		public void Play(PlayableAsset asset)
-		{
-			playableAsset = asset;
-			Play();
-		}
-
 		public void Play(PlayableAsset asset, DirectorWrapMode mode)
 		{
+			playableAsset = asset;
 			extrapolationMode = mode;
-			Play(asset);
+			if (asset != null) _started = _playing = true;
 		}
 
 		public void Pause() { _playing = false; }

@@ -113,7 +113,6 @@ namespace UnityEngine
 		public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])value.Clone(); } }
 		public int[] triangles { get { return (int[])_triangles.Clone(); } set { _triangles = (int[])value.Clone(); } }
-		public Bounds bounds { get; set; }
 
 		public void MarkDynamic() { }
 
@@ -124,13 +123,8 @@ namespace UnityEngine
 			_triangles = new int[0];
 		}
 
-		public void RecalculateBounds()
-		{
-			if (_vertices.Length == 0) { bounds = new Bounds(); return; }
-			var b = new Bounds(_vertices[0], Vector3.zero);
-			foreach (Vector3 v in _vertices) b.Encapsulate(v);
-			bounds = b;
-		}
+		/// <summary>Nothing reads a mesh's bounds here.</summary>
+		public void RecalculateBounds() { }
 
 		/// <summary>Joins the given meshes into this one, each moved by its matrix, as one sub-mesh.</summary>
 		public void CombineMeshes(CombineInstance[] combine)

@@ -24,13 +24,7 @@ namespace UnityEngine.SceneManagement
 		internal readonly int m_Handle;
 		internal Scene(int handle) { m_Handle = handle; }
 
-		public int handle { get { return m_Handle; } }
-		public string name { get { return SceneManager.s_names.TryGetValue(m_Handle, out string n) ? n : m_Handle == -1 ? "DontDestroyOnLoad" : ""; } }
-
-		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
-		public override bool Equals(object obj) { return obj is Scene s && s.m_Handle == m_Handle; }
-		public override int GetHashCode() { return m_Handle; }
+		public string name { get { return SceneManager.s_names[m_Handle]; } }
 	}
 
 	public static class SceneManager
