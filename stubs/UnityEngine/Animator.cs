@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+	public enum AnimatorCullingMode { AlwaysAnimate = 0 }
 
 	public struct AnimatorStateInfo
 	{
@@ -136,6 +136,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Animations
 {
-	[System.Flags]
-	public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+	// The game only names this namespace in a using.
+	public enum Axis { None = 0 }
 }

@@ -6,10 +6,7 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		Mouse0 = 323, Mouse1, Mouse2
+		Escape = 27, Alpha1 = 49, Alpha2, Alpha3, Mouse0 = 323
 	}
 
 	public static class Input

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+	public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
 	public struct RaycastHit
 	{
@@ -58,10 +58,8 @@ namespace UnityEngine
 		static Physics()
 		{
 			PlayerLoop.FixedSteps.Add(Step);
-			PlayerLoop.ResetHooks.Add(() => { s_colliders.Clear(); s_bodies.Clear(); s_overlaps.Clear(); queriesHitTriggers = true; });
+			PlayerLoop.ResetHooks.Add(() => { s_colliders.Clear(); s_bodies.Clear(); s_overlaps.Clear(); });
 		}
-
-		public static bool queriesHitTriggers { get; set; } = true;
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
 			int layerMask = k_DefaultLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -98,7 +96,8 @@ namespace UnityEngine
 			nearest = default;
 			Vector3 dir = direction.normalized;
 			if (dir == Vector3.zero) return false;
-			bool triggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+			// By Unity's default setting, queries that do not say otherwise hit triggers.
+			bool triggers = query == QueryTriggerInteraction.UseGlobal;
 			bool found = false;
 			foreach (Collider c in s_colliders)
 			{

@@ -1,13 +1,13 @@
 // Stand-in for Unity's PlayableDirector and PlayableAsset (UnityEngine.Playables) and TimelineAsset
 // (UnityEngine.Timeline): a director plays an asset of a set duration; its time advances in scaled time
-// while playing, and at the end it holds, loops or stops by its wrap mode. Nothing is animated.
+// while playing, and at the end it holds (the game's only wrap mode). Nothing is animated.
 using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
 	public enum PlayState { Paused = 0, Playing = 1 }
 
-	public enum DirectorWrapMode { Hold = 0, Loop = 1, None = 2 }
+	public enum DirectorWrapMode { Hold = 0 }
 
 	public abstract class PlayableAsset : ScriptableObject
 	{
@@ -31,7 +31,6 @@ namespace UnityEngine.Playables
 		PlayableDirector() { s_directors.Add(this); }
 
 		public PlayableAsset playableAsset { get; set; }
-		public DirectorWrapMode extrapolationMode { get; set; }
 		public double time { get; set; }
 		public double duration { get { return playableAsset != null ? playableAsset.duration : 0d; } }
 		public PlayState state { get { return _playing ? PlayState.Playing : PlayState.Paused; } }
@@ -39,7 +38,6 @@ namespace UnityEngine.Playables
 		public void Play(PlayableAsset asset, DirectorWrapMode mode)
 		{
 			playableAsset = asset;
-			extrapolationMode = mode;
 			if (asset != null) _started = _playing = true;
 		}
 
@@ -61,10 +59,7 @@ namespace UnityEngine.Playables
 		void Advance(float dt)
 		{
 			time += dt;
-			if (time < duration) return;
-			if (extrapolationMode == DirectorWrapMode.Hold) time = duration;
-			else if (extrapolationMode == DirectorWrapMode.Loop && duration > 0d) time %= duration;
-			else Stop();
+			if (time > duration) time = duration;
 		}
 
 		internal override void OnComponentDestroy() { s_directors.Remove(this); }

@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+	public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
@@ -293,7 +293,7 @@ namespace UnityEngine
 		public Material material { get; set; }
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { MiddleCenter = 4 }
 
 	public class TextMesh : Component
 	{

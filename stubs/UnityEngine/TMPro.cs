@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-	public enum TextAlignmentOptions { Left, Center, Right }
+	public enum TextAlignmentOptions { Center = 1 }
 
 	public class TMP_FontAsset : Object { }
 
