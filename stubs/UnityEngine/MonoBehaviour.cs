@@ -175,7 +175,6 @@ namespace UnityEngine
 	{
 		readonly MonoBehaviour _owner;
 		readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-		internal readonly IEnumerator m_Root;
 		internal bool m_Done;
 		object _wait;
 		float _waitUntil;
@@ -183,7 +182,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			_owner = owner;
-			m_Root = routine;
 			_stack.Push(routine);
 		}
 
