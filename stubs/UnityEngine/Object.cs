@@ -22,9 +22,6 @@ namespace UnityEngine
 		public string name { get { return GetName(); } set { SetName(value); } }
 		internal virtual string GetName() { return _name; }
 		internal virtual void SetName(string value) { _name = value; }
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return _instanceId; }
 
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && m_Destroyed); }
@@ -72,7 +69,6 @@ namespace UnityEngine
 		}
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
 		public static Object[] FindObjectsOfType(Type type)
@@ -90,15 +86,10 @@ namespace UnityEngine
 			return (Object[])typed;
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null); }
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Clone(original, parent, instantiateInWorldSpace, null); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, (position, rotation)); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, (position, rotation)); }
-		public static Object Instantiate(Object original) { return Clone(original, null, false, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, true, (position, rotation)); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, (position, rotation)); }
 
-		static Object Clone(Object original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? pose)
+		static Object Clone(Object original, (Vector3 position, Quaternion rotation)? pose)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject sourceGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -116,9 +107,7 @@ namespace UnityEngine
 				clone = sourceGo.CloneHierarchy(map);
 				clone.name = sourceGo.name + "(Clone)";
 				foreach (var pair in map) pair.Value.RemapReferences(map);
-				Transform t = clone.transform;
-				if (parent != null) t.SetParent(parent, worldSpace && pose == null);
-				if (pose != null) { t.position = pose.Value.position; t.rotation = pose.Value.rotation; }
+				if (pose != null) { clone.transform.position = pose.Value.position; clone.transform.rotation = pose.Value.rotation; }
 			}
 			finally { GameObject.s_loading--; }
 			GameObject.ActivatePending();
@@ -162,7 +151,6 @@ namespace UnityEngine
 	}
 
 	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -179,13 +167,9 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-		public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
 		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_GameObject.SendMessage(methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { m_GameObject.SendMessage(methodName, null, options); }
 

@@ -11,30 +11,20 @@ namespace UnityEngine
 	{
 		internal int m_FramesLeft = 1;
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : m_FramesLeft > 0 ? 0f : 0.9f; } }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
-		internal void Complete() { isDone = true; completed?.Invoke(this); }
 	}
 }
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene
 	{
 		internal readonly int m_Handle;
 		internal Scene(int handle) { m_Handle = handle; }
 
-		public int handle { get { return m_Handle; } }
-		public string name { get { return SceneManager.s_names.TryGetValue(m_Handle, out string n) ? n : m_Handle == -1 ? "DontDestroyOnLoad" : ""; } }
-
-		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
-		public override bool Equals(object obj) { return obj is Scene s && s.m_Handle == m_Handle; }
-		public override int GetHashCode() { return m_Handle; }
+		public string name { get { return SceneManager.s_names[m_Handle]; } }
 	}
 
 	public static class SceneManager
@@ -80,7 +70,7 @@ namespace UnityEngine.SceneManagement
 				if (!op.allowSceneActivation) return;
 				s_queue.RemoveAt(0);
 				LoadNow(sceneName);
-				op.Complete();
+				op.isDone = true;
 			}
 		}
 
