@@ -11,7 +11,7 @@ namespace UnityEngine.Playables
 
 	public abstract class PlayableAsset : ScriptableObject
 	{
-		/// <summary>In seconds; the host sets it.</summary>
+		/// <summary>In seconds; set where the asset is made (there are no tracks to measure).</summary>
 		public virtual double duration { get; set; }
 	}
 

@@ -22,14 +22,6 @@ namespace EarthVR.Tests
 
 		static string Subtitle { get { TMP_Text text = SubtitleManager.Instance.GetComponent<TMP_Text>(); return text.enabled ? text.text : "-"; } }
 
-		/// <summary>The start as the program runs it, the onboarding menu closed; the subtitle table links each clip to its line.</summary>
-		internal static void StartGame(params AudioClip[] vocals)
-		{
-			Program.Start();
-			foreach (string command in new[] { "point Resume", "press", "release" }) Program.Command(command.Split(' '));
-			Scene.Set(SubtitleManager.Instance, "clipSubLinks", vocals.Select((c, i) => new ClipSubLink { clip = c, stringID = i }).ToArray());
-		}
-
 		/// <summary>Objects added to the running game wake when activated, as an instantiated prefab does.</summary>
 		internal static GameObject Prefab(string name, params System.Type[] components)
 		{
@@ -79,7 +71,7 @@ namespace EarthVR.Tests
 			map.defaultClip = SceneMain.Clip("default", 60f);
 			map.heroDefaultClip = SceneMain.Clip("hero default", 60f);
 			go.SetActive(true);
-			((AudioMap[])Scene.Get(Audio, "_audioMaps"))[0] = map;
+			((AudioMap[])Get(Audio, "_audioMaps"))[0] = map;
 
 			Audio.PlayMusic(SceneMain.Clip("music", 180f));
 			Channel(1).time = 74f;

@@ -14,8 +14,7 @@ namespace EarthVR.Tests
 		static void Begin(int chaptersUnlocked = 0)
 		{
 			if (chaptersUnlocked > 0) PlayerPrefs.SetInt(GameSave.CHAPTERS, chaptersUnlocked);
-			Program.Start();
-			Program.Run("point Resume; press; release");
+			StartGame();
 		}
 
 		static bool Active(int chapter) { return Chapters.chapterSettings[chapter].chapter.activeSelf; }

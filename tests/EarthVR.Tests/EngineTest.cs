@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using EarthVR.Host;
+using jalmebex.earth;
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +51,25 @@ namespace EarthVR.Tests
 		protected static void ResetGameStatics()
 		{
 			foreach (var (field, value) in s_initialStatics) field.SetValue(null, value);
+		}
+
+		/// <summary>The start as the program runs it, the onboarding menu closed; the subtitle table links each clip to its line.</summary>
+		protected static void StartGame(params AudioClip[] vocals)
+		{
+			Program.Start();
+			Program.Run("point Resume; press; release");
+			Scene.Set(SubtitleManager.Instance, "clipSubLinks", vocals.Select((c, i) => new ClipSubLink { clip = c, stringID = i }).ToArray());
+		}
+
+		/// <summary>Reads a serialized field (public or private, on the type or its bases), as the host's Scene.Set writes it.</summary>
+		protected static object Get(object target, string field)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (f != null) return f.GetValue(target);
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
 		}
 
 		public void Dispose()

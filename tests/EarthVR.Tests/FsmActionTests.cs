@@ -113,8 +113,7 @@ namespace EarthVR.Tests
 		/// <summary>The start with its onboarding page closed; returns the five chapter FSMs, each waiting in its first state.</summary>
 		static PlayMakerFSM[] World()
 		{
-			Program.Start();
-			Program.Run("point Resume; press; release");
+			StartGame();
 			return PlayMakerManager.Instance.GetComponents<PlayMakerFSM>();
 		}
 

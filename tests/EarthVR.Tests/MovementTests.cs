@@ -21,8 +21,7 @@ namespace EarthVR.Tests
 		/// <summary>The start with the onboarding page closed.</summary>
 		void Begin()
 		{
-			Program.Start();
-			Program.Run("point Resume; press; release");
+			StartGame();
 			_fsm = PlayMakerManager.Instance.GetComponents<PlayMakerFSM>()[0];
 		}
 

@@ -17,8 +17,7 @@ namespace EarthVR.Tests
 		{
 			if (_fsm == null)
 			{
-				Program.Start();
-				Program.Run("point Resume; press; release");
+				StartGame();
 				_fsm = PlayMakerManager.Instance.GetComponents<PlayMakerFSM>()[0];
 			}
 			GameObject shell = Scene.Object(name, null, typeof(BoxCollider), typeof(ClickInteraction));

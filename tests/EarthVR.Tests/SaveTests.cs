@@ -21,13 +21,6 @@ namespace EarthVR.Tests
 			return GameObject.Find("VoiceOver").GetComponent<TMP_Text>();
 		}
 
-		/// <summary>The start with the onboarding page closed.</summary>
-		static void Begin()
-		{
-			Program.Start();
-			Program.Run("point Resume; press; release");
-		}
-
 		/// <summary>Quits and starts again as a new process: objects, statics and keys in memory gone, the file kept.</summary>
 		static void Restart()
 		{
@@ -35,13 +28,13 @@ namespace EarthVR.Tests
 			PlayerLoop.Reset();
 			ResetGameStatics();
 			PlayerPrefs.Reload();
-			Begin();
+			StartGame();
 		}
 
 		[Fact]
 		public void ProgressAndSettingsSavedInOneRunAreReadBackByTheNext()
 		{
-			Begin();
+			StartGame();
 			ChapterManager.Instance.SetChapter(3);
 			Save.FoundDiscovery(2);
 			Save.FoundAudioIcon(1);
@@ -86,7 +79,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void SwitchingLanguageRelabelsTheMenuAndThePlayingSubtitleAndIsSaved()
 		{
-			Begin();
+			StartGame();
 			TMP_Text subtitle = Subtitles();
 			AudioManager.Instance.PlayVocal(Line);
 			TMP_Text label = VoiceOverLabel();
@@ -106,7 +99,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void AVoiceClipsSubtitleShowsInTimedChunksThenHides()
 		{
-			Begin();
+			StartGame();
 			TMP_Text subtitle = Subtitles();
 			AudioManager.Instance.PlayVocal(Line);
 			PlayerLoop.Step();
@@ -129,7 +122,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void ASubtitleHidesWhilePausedSwitchedOffOrMutedAndComesBack()
 		{
-			Begin();
+			StartGame();
 			TMP_Text subtitle = Subtitles();
 			AudioManager.Instance.PlayVocal(Line);
 			Program.Run("step 60; app; wait 5");
@@ -151,7 +144,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void ProgressSumsChaptersDiscoveriesAndIconsAndLatchesAtAHundredUntilReset()
 		{
-			Begin();
+			StartGame();
 			CompletetionText completion = Label<CompletetionText>(6);
 			Assert.Equal("0% complete", completion.text.text);
 
@@ -209,7 +202,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void AMissingStringIdShowsNothingAndAnIdPastTheTableFailsInItsSelectorOnly()
 		{
-			Begin();
+			StartGame();
 			Assert.Equal("", Label<LanguageSelector>(-1).text.text);
 			Assert.Equal("", LanguageManager.EditorText(ContentType.Credit, -1));
 

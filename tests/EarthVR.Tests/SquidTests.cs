@@ -24,7 +24,7 @@ namespace EarthVR.Tests
 
 		static bool In(AISquid squid, string state)
 		{
-			return ((StateMachine)Scene.Get(squid, "_aiStateMachine")).State == Scene.Get(squid, "_aiState" + state);
+			return ((StateMachine)Get(squid, "_aiStateMachine")).State == Get(squid, "_aiState" + state);
 		}
 
 		/// <summary>The chapter's FSM: each event enters a state that broadcasts it as a game event.</summary>
@@ -160,7 +160,7 @@ namespace EarthVR.Tests
 
 			_fsm.SendEvent("OnDisperseSquid");
 			Assert.True(In(_hero, "WaitToBeLassoed"));
-			var material = (Material)Scene.Get(_ball, "_material");
+			var material = (Material)Get(_ball, "_material");
 			Assert.NotEqual(_ball.EndSeparation, material.GetFloat("_ScaleOut"));
 			RunUntil(() => false, 4.05f);
 			var dispersedFrom = _squids.Select(s => s.transform.position.z).ToArray();
@@ -169,7 +169,7 @@ namespace EarthVR.Tests
 
 			Assert.True(RunUntil(() => _squids.All(s => !s.gameObject.activeSelf), 20f));
 			Assert.All(_squids.Select((s, i) => dispersedFrom[i] - s.transform.position.z), back => Assert.InRange(back, 19f, 21f));
-			Assert.All((InstanceBall.Piece[])Scene.Get(_ball, "_pieces"), p => Assert.True((p._pos - _ball.CentrePos).magnitude > 15f));
+			Assert.All((InstanceBall.Piece[])Get(_ball, "_pieces"), p => Assert.True((p._pos - _ball.CentrePos).magnitude > 15f));
 			var lasso = _hero.GetComponent<SquidLassoInteraction>();
 			Assert.True(RunUntil(() => lasso.CanInteract, 10f));
 			Assert.True((_hero.transform.position - new Vector3(1f, -4.5f, 10.5f)).magnitude < 0.6f);
@@ -198,7 +198,7 @@ namespace EarthVR.Tests
 				most = Math.Max(most, now.Length);
 				foreach (var s in now.Where(s => !was.Contains(s)))
 				{
-					bool greeter = (bool)Scene.Get(s, "_isGreeter");
+					bool greeter = (bool)Get(s, "_isGreeter");
 					float z = s.transform.position.z;
 					var others = _squids.Where(o => greeter || o != attacks[^1].squid);
 					attacks.Add((s, greeter, others.All(o => greeter ? o.transform.position.z <= z : o.transform.position.z >= z)));
@@ -251,7 +251,7 @@ namespace EarthVR.Tests
 					if (z < lastZ[s] - 10f)
 					{
 						loops[s]++;
-						respawns.Add((lastZ[s], z, s.transform.localScale.x, (float)Scene.Get(s, "_repeatSwimSpeed")));
+						respawns.Add((lastZ[s], z, s.transform.localScale.x, (float)Get(s, "_repeatSwimSpeed")));
 					}
 					lastZ[s] = z;
 				}

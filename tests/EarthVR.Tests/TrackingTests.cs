@@ -14,12 +14,6 @@ namespace EarthVR.Tests
 			return PreloadedTracking.Events.LastOrDefault(e => e.Action == action && e.Label == label)?.Value;
 		}
 
-		static void Begin()
-		{
-			Program.Start();
-			Program.Run("point Resume; press; release");
-		}
-
 		static void Walk(Vector3 step, int frames)
 		{
 			for (int i = 0; i < frames; i++)
@@ -32,7 +26,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void EnteringTheNextAreaReportsTheTimeAndDistanceOfTheLastOne()
 		{
-			Begin();
+			StartGame();
 			Assert.Equal("Chapter1Start", Program.TrackedArea);
 			Assert.NotNull(Value("Area Play Time Milliseconds", "SplashScreen"));
 			Walk(new Vector3(0f, 0f, 0.01f), 120);
@@ -50,7 +44,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void TimeInTheMenuIsCountedAsPauseNotPlay()
 		{
-			Begin();
+			StartGame();
 			Program.Run("wait 1; app; wait 2; point Resume; press; release; wait 1");
 			Tracking.TrackEnterArea(Tracking.Area.Chapter2);
 
@@ -61,7 +55,7 @@ namespace EarthVR.Tests
 		[Fact]
 		public void DipsUnderTheWaterCountOnceEachTwoSeconds()
 		{
-			Begin();
+			StartGame();
 			Transform head = PlayerRig.Instance.CameraTransform.parent;
 			PlayerRig.Instance.transform.position = new Vector3(0f, 0.1f, 0f);
 			PlayerLoop.Step(2);
