@@ -150,8 +150,6 @@ namespace UnityEngine
 		}
 	}
 
-	[Flags]
-
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class Component : Object
