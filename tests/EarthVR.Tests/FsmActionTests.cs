@@ -77,14 +77,22 @@ namespace EarthVR.Tests
 			fsm.AddTransition("Music", "Next", "After");
 			Go(fsm, "Music");
 			AudioSource track = AudioManager.Instance.GetComponents<AudioSource>()[1];
+			// The same clip on a source of an FSM's own.
+			GameObject go = AudioTests.Prefab("Radio", typeof(AudioSource), typeof(PlayMakerFSM));
+			AudioSource radio = go.GetComponent<AudioSource>();
+			PlayMakerFSM own = go.GetComponent<PlayMakerFSM>();
+			own.AddState("Radio", new PlayAudio { volume = 1f, audio = clip, finishedEvent = Next, OverRideAudioSource = radio });
+			own.AddState("After");
+			own.AddTransition("Radio", "Next", "After");
+			go.SetActive(true);
 
 			PlayerLoop.Run(1.9f);
 			Assert.True(track.isPlaying && track.clip == clip);
 			PlayerLoop.Run(0.5f);
-			Assert.False(track.isPlaying);
-			Assert.Equal("Music", fsm.ActiveStateName);
+			Assert.False(track.isPlaying || radio.isPlaying);
+			Assert.Equal(new[] { "Music", "Radio" }, new[] { fsm.ActiveStateName, own.ActiveStateName });
 			PlayerLoop.Run(0.2f);
-			Assert.Equal("After", fsm.ActiveStateName);
+			Assert.Equal(new[] { "After", "After" }, new[] { fsm.ActiveStateName, own.ActiveStateName });
 		}
 
 		[Fact]

@@ -23,8 +23,7 @@ namespace HutongGames.PlayMaker.Actions{
 		
 			var clip = (AudioClip)audio.Value;
 
-			// An override source plays the clip directly and skips the base OnEnter countdown
-			// setup.
+			// An override source plays the clip directly instead of through the AudioManager.
 			if (OverRideAudioSource != null) {
 				
 				OverRideAudioSource.clip = clip;
@@ -50,8 +49,8 @@ namespace HutongGames.PlayMaker.Actions{
 					}
 
 				}
-				base.OnEnter ();
 			}
+			base.OnEnter ();
 		}
 	}
 }
