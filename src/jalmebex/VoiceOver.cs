@@ -100,8 +100,9 @@ namespace jalmebex
 
             protected override void Activate()
             {
-                // Repeat activations are ignored, so the clip and its completion run at most once.
-                if (!_activated)
+                // Repeat activations are ignored, so the clip and its completion run at most once; a
+                // disabled voice-over ignores them all.
+                if (!_activated && _enabled)
                 {
                     if (_voiceOver != null)
                     {

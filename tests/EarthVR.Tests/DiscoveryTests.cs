@@ -164,6 +164,28 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void ADisabledVoiceOverIgnoresItsEventUntilEnabled()
+		{
+			StartGame();
+			VoiceOver voiceOver = Prefab("VoiceOver", typeof(VoiceOver)).GetComponent<VoiceOver>();
+			Scene.Set(voiceOver, "_voiceOver", SceneMain.Clip("otters", 2f));
+			Scene.Set(voiceOver, "_enableOnComplete", new GameObject[0]);
+			voiceOver.type = ZoneTrigger.GameEvent;
+			voiceOver.gameEvent = "OnOtterSeen";
+			voiceOver.gameObject.SetActive(true);
+			voiceOver.DisableVoiceOver();
+
+			GameEventManager.Instance.BroadcastEvent("OnOtterSeen");
+			PlayerLoop.Run(0.5f);
+			Assert.False(Channel(5).isPlaying);
+			voiceOver.EnableVoiceOver();
+			GameEventManager.Instance.BroadcastEvent("OnOtterSeen");
+			PlayerLoop.Run(0.5f);
+			Assert.True(Channel(5).isPlaying);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
 		public void APromptHiddenByLockingOntoItsCreatureShowsAgainTenSecondsAfterTheLockEnds()
 		{
 			StartGame();
