@@ -96,6 +96,38 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
+		/// <summary>Only the first clip has a hero version and there is no hero default: a locked creature swaps the
+		/// first channel to its hero clip while the second and the default sound on.</summary>
+		[Fact]
+		public void AMapMissingSomeHeroClipsMixesAndSwapsWhatItHas()
+		{
+			StartGame();
+			GameObject go = Prefab("AudioMap", typeof(MeshRenderer), typeof(AudioMap));
+			var tex = new Texture2D(1, 1);
+			tex.SetPixel(0, 0, new Color(0.5f, 0.25f, 0f, 0f));
+			go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { mainTexture = tex };
+			go.transform.localScale = new Vector3(10f, 1f, 1f);
+			AudioMap map = go.GetComponent<AudioMap>();
+			map.mixer = ((AudioMixer)Resources.Load("Global")).FindMatchingGroups("Ambience")[0];
+			map.clips = new[] { SceneMain.Clip("r", 60f), SceneMain.Clip("g", 60f) };
+			map.heroLassoedClips = new[] { SceneMain.Clip("hero r", 60f) };
+			map.defaultClip = SceneMain.Clip("default", 60f);
+			go.SetActive(true);
+			((AudioMap[])Get(Audio, "_audioMaps"))[0] = map;
+			Audio.PlayMusic(SceneMain.Clip("music", 180f));
+			Channel(1).time = 74f;
+			Audio.PassCommand("prepareUnderWaterLoops");
+			GameObject creature = Prefab("Creature", typeof(InteractiveObject));
+			Scene.Set(creature.GetComponent<InteractiveObject>(), "_objectType", InteractiveObjectType.GenericCreature);
+			creature.SetActive(true);
+			creature.GetComponent<InteractiveObject>().AutoLock();
+
+			PlayerLoop.Run(3f);
+			var level = go.GetComponents<AudioSource>().GroupBy(a => a.clip.name).ToDictionary(g => g.Key, g => g.Sum(a => a.volume));
+			Assert.Equal(new[] { 0f, 0.5f, 0.25f, 0.25f }, new[] { "r", "hero r", "g", "default" }.Select(n => level[n]), new Tolerance());
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
 		[Fact]
 		public void TheMenuPausesEveryChannelWhereItIsAndResumesFromThere()
 		{

@@ -53,7 +53,7 @@ namespace jalmebex.earth
         {
             _camera = Camera.main.transform;
 
-            _total = clips.Length;
+            _total = Mathf.Min(clips.Length, 4);
 
             _audioSources = new AudioSource[_total];
             for (int i = 0; i < _total; i++)
@@ -66,7 +66,7 @@ namespace jalmebex.earth
             }
 
             // Hero sources are built by index alongside the normal ones and crossfaded in while a
-            // creature is locked.
+            // creature is locked; a channel with no hero clip crossfades into its own clip.
             if (heroLassoedClips.Length > 0)
             {
                 _heroAudioSources = new AudioSource[_total];
@@ -76,7 +76,7 @@ namespace jalmebex.earth
                 {
                     AudioSource source = gameObject.AddComponent<AudioSource>();
                     source.outputAudioMixerGroup = mixer;
-                    source.clip = heroLassoedClips[i];
+                    source.clip = i < heroLassoedClips.Length ? heroLassoedClips[i] : clips[i];
                     source.playOnAwake = false;
                     _heroAudioSources[i] = source;
                 }
@@ -392,7 +392,7 @@ namespace jalmebex.earth
 
                 defaultSource.volume = oneMinus;
 
-                if (swapWhenHeroLassoed)
+                if (swapWhenHeroLassoed && defaultHeroSource != null)
                 {
                     defaultHeroSource.volume = oneMinus;
                     defaultHeroSource.volume *= heroCrossFade;
