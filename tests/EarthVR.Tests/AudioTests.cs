@@ -154,6 +154,18 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
+		[Fact]
+		public void AChannelGivenANewClipWhilePausedPausesAgain()
+		{
+			StartGame();
+			var music = (AudioLinker)Get(Audio, "_track1");
+			music.Play(SceneMain.Clip("intro", 10f));
+			music.Pause();
+			music.Play(SceneMain.Clip("theme", 10f));
+			music.Pause();
+			Assert.False(Channel(1).isPlaying);
+		}
+
 		/// <summary>With voice-over off a new line replaces the current one at once and no subtitle shows, but a line
 		/// that a progress tracker follows (an audio icon's) is heard.</summary>
 		[Fact]

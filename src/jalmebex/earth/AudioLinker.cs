@@ -116,6 +116,7 @@ namespace jalmebex.earth
 		public void Stop()
 		{
 			this._audioSource.Stop();
+			this._isPaused = false;
 		}
 
 		public void PlayOneShot(AudioClip clip, float volume = 1f, float startAt = 0f)
@@ -129,6 +130,7 @@ namespace jalmebex.earth
 					this._audioSource.clip = clip;
 					this._audioSource.volume = volume;
 					this._audioSource.Play();
+					this._isPaused = false;
 					this._audioSource.time = startAt;
 				}
 				else
@@ -141,13 +143,14 @@ namespace jalmebex.earth
 
 		public void Play(AudioClip clip)
 		{
-			this.volume = 1f;
+			this.volume = this._defaultVolume;
 			this._audioSource.clip = clip;
 			this._audioSource.Play();
+			this._isPaused = false;
 		}
 
 		/// <summary>
-		/// The paused flag keeps repeated Pause or Resume calls from stacking.
+		/// The paused flag keeps repeated Pause or Resume calls from stacking; Play and Stop clear it.
 		/// </summary>
 		public void Pause()
 		{
