@@ -213,6 +213,20 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
+		/// <summary>The splash's click sound follows the splash; its source goes back to the manager when the sound
+		/// ends, so the splash fading away later leaves all twelve in the pool.</summary>
+		[Fact]
+		public void ThePoolKeepsASourceWhoseLastObjectIsDestroyed()
+		{
+			StartGame();
+			Scene.Set(UnityEngine.Object.FindObjectOfType<SplashMenu>(), "_clickAudio", SceneMain.Clip("click", 0.5f));
+			Program.Run("point Begin Button; press; wait 1.2; release; wait 5");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<SplashMenu>());
+			for (int i = 1; i <= 12; i++) Audio.PlayOneShot(PlayerRig.Instance.transform, SceneMain.Clip("call" + i, 1f));
+			Assert.Equal(12, PlayerRig.Instance.GetComponentsInChildren<ResonanceAudioSource>().Count(r => r.audioSource.isPlaying));
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
 		[Fact]
 		public void QueuedMusicFollowsTheTrackABlendFadesItAndTheLassoLoopFollowsTheMusic()
 		{

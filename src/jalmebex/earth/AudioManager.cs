@@ -220,6 +220,8 @@ namespace jalmebex.earth {
 		  }
           _sfx3DInUse[i].audioSource.enabled = false;
           _sfx3DInUse[i].enabled=false;
+          // Back under the manager, so destroying the object it followed leaves the pool whole.
+          _sfx3DInUse[i].transform.parent = this.transform;
           _sfx3DAvailable.Add(_sfx3DInUse[i]);
           // RemoveAt shifts the next entry into slot i, so i is stepped back to check it.
           _sfx3DInUse.RemoveAt(i);
@@ -469,12 +471,13 @@ namespace jalmebex.earth {
     }
 
     /// <summary>
-    /// Changing chapter turns the map off and clears the fade until ManageAudioMap meets its start
-    /// conditions again.
+    /// Changing chapter turns the map off and clears the fade and the squid's lasso until
+    /// ManageAudioMap meets its start conditions again.
     /// </summary>
     public void ChapterChanged() {
 	  audioMapShouldFade = false;
       _useAudioMap = false;
+      squidIsLassoed = false;
     }
     void ManageAudioMap() {
       if (_useAudioMap) {
