@@ -33,7 +33,7 @@ public class AudioTest : MonoBehaviour {
             }
         }
 
-        for (int i=0; i<8; i++)
+        for (int i=0; i<mixers.Length; i++)
         {
             // The sine stays within -1..1, so the level written below ranges from -80 dB (v = -1)
             // to 0 dB (v = 1).

@@ -227,6 +227,21 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
+		/// <summary>A test rig of two sources drives the two volumes it has.</summary>
+		[Fact]
+		public void TheMixerSweepDrivesOneVolumePerSource()
+		{
+			StartGame();
+			var mixer = new AudioMixer("Sweep", "Master");
+			GameObject go = Prefab("AudioTest", typeof(AudioSource), typeof(AudioSource));
+			foreach (AudioSource source in go.GetComponents<AudioSource>()) source.outputAudioMixerGroup = mixer.FindMatchingGroups("Master")[0];
+			go.AddComponent<AudioTest>();
+			go.SetActive(true);
+			PlayerLoop.Step(2);
+			Assert.True(mixer.GetFloat("Volume1", out _) && !mixer.GetFloat("Volume2", out _));
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
 		[Fact]
 		public void QueuedMusicFollowsTheTrackABlendFadesItAndTheLassoLoopFollowsTheMusic()
 		{
