@@ -89,5 +89,19 @@ namespace EarthVR.Tests
 			PlayerPrefs.Reload();
 			Assert.Equal(0, PlayerPrefs.GetInt(GameSave.CHAPTERS));
 		}
+
+		[Fact]
+		public void AResetReloadsChapterZeroWithTheWorldHiddenBehindTheMenuUntilItCloses()
+		{
+			Begin(3);
+			Program.Run("app; point Btn-About; press; release; point Btn-Reset; press; release; point Btn-ResetYes; press; release; wait 2.1; step 3");
+			Assert.Equal(0, Chapters.ChapterNumber);
+			Assert.True(GameMenu.isShowing);
+			Assert.Equal(0, Camera.main.cullingMask);
+
+			Program.Run("point Resume; press; release");
+			Assert.Equal(-1, Camera.main.cullingMask);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
 	}
 }

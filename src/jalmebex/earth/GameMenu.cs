@@ -172,6 +172,8 @@ namespace jalmebex.earth{
 			_camera = Camera.main.transform.parent.Find("MenuCamera").GetComponent<Camera>();
 			_mainCamera = Camera.main;
 			_echoCamera = Camera.main.transform.parent.Find("EchoVisionCamera").GetComponent<Camera>();
+			// After a reload these are the new scene's cameras, which nothing has blanked yet.
+			_mainCamHidden = false;
 
 			_selectorBeam = PlayerRig.Instance.SelectorBeam;
 
