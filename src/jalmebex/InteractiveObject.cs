@@ -299,6 +299,7 @@ namespace jalmebex
             if (selectorBeam.AutoLockedObject == this)
             {
                 selectorBeam.ReleaseAutoLock();
+                _isAutoLocked = false;
             }
         }
 

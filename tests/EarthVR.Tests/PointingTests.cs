@@ -88,5 +88,20 @@ namespace EarthVR.Tests
 			Assert.Same(kelp, Beam.LockedObject);
 			Assert.False(shell.IsBeamOver);
 		}
+
+		[Fact]
+		public void AnAutoLockedObjectDisabledAndEnabledAgainIsNoLongerLocked()
+		{
+			ClickInteraction kelp = Shell("Kelp", 1.5f);
+			Program.Run("step 2");
+			kelp.AutoLock();
+			Program.Run("step 2");
+			Assert.Same(kelp, Beam.LockedObject);
+			kelp.gameObject.SetActive(false);
+			kelp.gameObject.SetActive(true);
+			Program.Run("step 2");
+			Assert.Null(Beam.LockedObject);
+			Assert.False(kelp.IsAutoLocked);
+		}
 	}
 }
