@@ -60,6 +60,19 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AManagerThatReplacesAnotherStartsTheBubblesUnderTheWater()
+		{
+			ChapterManager chapters = Sea(2);
+			PlayerLoop.Step(2);
+			PlayerRig.Instance.CameraTransform.position = new Vector3(0, -0.4f, 0);
+			PlayerLoop.Step(2);
+			Assert.Same(chapters, ChapterManager.Instance);
+			Assert.Equal(1, chapters.ChapterNumber);
+			Assert.True(chapters.Bubbles.GetComponent<ParticleSystem>().isEmitting);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
 		public void HighSpecHeadsetBlendsFalloffAndTransparencyAcrossTheSwitch()
 		{
 			UnityEngine.XR.XRDevice.refreshRate = 72f;
@@ -217,8 +230,8 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
-		// The sea of chapters 0 and 1 as the app joins it: the rig, the chapters, the save, the FSMs and the audio the chapter change calls on.
-		static ChapterManager Sea()
+		// The sea of chapters 0 and 1 as the app joins it: the rig, the chapters (each further manager replacing the last), the save, the FSMs and the audio the chapter change calls on.
+		static ChapterManager Sea(int managers = 1)
 		{
 			ChapterManager chapters = null;
 			var mixer = new AudioMixer("Global", "Resonance");
@@ -226,7 +239,7 @@ namespace EarthVR.Tests
 			Scene.Load("Sea", () =>
 			{
 				Rig().transform.Find("Camera").position = new Vector3(0, 1, 0);
-				chapters = Chapters();
+				for (int i = 0; i < managers; i++) chapters = Chapters();
 				Scene.Object("Save", null, typeof(GameEventManager), typeof(GameSave));
 				Scene.Object("PlayMaker", null, typeof(PlayMakerFSM), typeof(PlayMakerFSM), typeof(PlayMakerFSM), typeof(PlayMakerFSM), typeof(PlayMakerFSM), typeof(PlayMakerManager));
 				var audio = Scene.Object("Audio", null, typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(AudioManager));

@@ -64,14 +64,13 @@ namespace jalmebex.earth
 				{
 					DestroyImmediate(Instance.gameObject);
 					_instance = this;
+					_bubbleParticles = Bubbles.GetComponent<ParticleSystem>();
 				}
 			}
 			else
 			{
 				_instance = this;
 
-				// _bubbleParticles is set only on this path, so a replacing manager leaves it
-				// unassigned.
 				_bubbleParticles = Bubbles.GetComponent<ParticleSystem>();
 			}
 		}
