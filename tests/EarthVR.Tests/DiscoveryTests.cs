@@ -126,6 +126,21 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void TheMenusDiscoveryCountHidesWithNoneFoundAndShowsOnceOneIs()
+		{
+			StartGame();
+			TMP_Text total = Object.FindObjectOfType<GameMenu>().transform.Find("Content/Discoveries/TitleBlock/text-TotalDiscoveries").GetComponent<TMP_Text>();
+			Program.Run("app; point Btn-Discoveries; press; release");
+			Assert.False(total.enabled);
+
+			Program.Run("point Resume; press; release");
+			GameSave.Instance.FoundDiscovery(1);
+			Program.Run("app; point Btn-Discoveries; press; release");
+			Assert.True(total.enabled);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
 		public void AVoiceOverWaitsItsDelayAfterItsEventThenPlaysOnceAndCompletes()
 		{
 			StartGame();

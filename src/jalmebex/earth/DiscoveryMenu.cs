@@ -21,10 +21,11 @@ namespace jalmebex.earth
         }
         public void Open()
         {
-            // Once hidden, the text is never shown again by this method, even after discoveries
-            // are found later.
+            // Hidden while nothing is found, and shown again once something is.
             if (GameSave.Instance.TotalDiscoveriesFound() == 0)
                 totalDiscoveries.text.enabled = false;
+            else
+                totalDiscoveries.text.enabled = true;
 
             // The string id is the count plus 45, e.g. 3 discoveries use string 48, so one string
             // is needed for every possible count.
