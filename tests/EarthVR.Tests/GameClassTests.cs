@@ -30,6 +30,24 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void ThePointerShowsItsMagnificationPanelWhenAskedAndHidesItAgain()
+		{
+			UIPointer pointer = Scene.Object("Pointer", null, typeof(UIPointer)).GetComponent<UIPointer>();
+			GameObject mag = Scene.Object("Mag", pointer.transform);
+			Scene.Object("Dynamic Text", mag.transform, typeof(TMPro.TextMeshProUGUI));
+			Scene.Set(pointer, "_mag", mag);
+			Scene.Set(pointer, "_depth", Scene.Object("Depth", pointer.transform));
+			Scene.Set(pointer, "_temp", Scene.Object("Temp", pointer.transform));
+			PlayerLoop.Step();
+			Assert.False(mag.activeSelf);
+
+			pointer.ShowMag();
+			Assert.True(mag.activeSelf);
+			pointer.HideMag();
+			Assert.False(mag.activeSelf);
+		}
+
+		[Fact]
 		public void ASplineGivesItsPointsAndDirectionsInTheWorld()
 		{
 			BezierSpline spline = null;

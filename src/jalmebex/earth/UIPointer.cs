@@ -3,7 +3,7 @@ using TMPro;
 
 namespace jalmebex.earth {
 	/// <summary>
-	/// Shows a magnification readout; all panels start hidden, although _magShowing starts true.
+	/// Shows a magnification readout; all panels start hidden.
 	/// </summary>
 	public class UIPointer : MonoBehaviour {
 
@@ -17,7 +17,7 @@ namespace jalmebex.earth {
 
 		bool _depthShowing = false;
 		bool _tempShowing = false;
-		bool _magShowing = true;
+		bool _magShowing = false;
 
 
 		void Start () {
@@ -31,8 +31,6 @@ namespace jalmebex.earth {
 
 		public void ShowMag () {
 
-			// Because _magShowing starts true, the first ShowMag does nothing until HideMag has
-			// run.
 			if (!_magShowing)
 			{
 				_magShowing = true;
