@@ -110,6 +110,25 @@ namespace EarthVR.Tests
 			Assert.False(ScreenFadeManager.Instance.Invisible);
 		}
 
+		[Fact]
+		public void TheFinalKrillZoomBringsTheRigToTheOutShotThroughAScaledTurnedParent()
+		{
+			PlayMakerFSM fsm = World()[0];
+			Transform outShot = Scene.Object("CameraOutShot", ChapterManager.Instance.chapterSettings[3].chapter.transform).transform;
+			outShot.position = new Vector3(3f, 20f, 8f);
+			Transform krill = Scene.Object("KrillScale", null).transform;
+			krill.position = new Vector3(1f, 10f, 2f);
+			krill.rotation = Quaternion.Euler(0f, 90f, 0f);
+			krill.localScale = Vector3.one * 0.002f;
+			Transform target = Scene.Object("Target", krill).transform;
+			fsm.AddState("Zoom", new LockCameraToKrillScale { target = target, isInitialZoom = false, isFinalZoom = true });
+			Go(fsm, "Zoom");
+
+			PlayerLoop.Run(3.1f);
+			Assert.True(Vector3.Distance(outShot.position, PlayerRig.Instance.transform.position) < 0.001f, PlayerRig.Instance.transform.position.ToString());
+			Assert.Equal(0.002f, PlayerRig.Instance.transform.localScale.x, 6);
+		}
+
 		/// <summary>The start with its onboarding page closed; returns the five chapter FSMs, each waiting in its first state.</summary>
 		static PlayMakerFSM[] World()
 		{

@@ -49,7 +49,7 @@ namespace HutongGames.PlayMaker.Actions
 				_totalTime = 3f; //3seconds
 				// The final zoom aims at CameraOutShot in chapter settings index 3, relative to
 				// the target's parent, over 3 seconds.
-				_oldPos = ChapterManager.Instance.chapterSettings [3].chapter.transform.Find("CameraOutShot").position - _target.parent.position;
+				_oldPos = _target.parent.InverseTransformPoint(ChapterManager.Instance.chapterSettings [3].chapter.transform.Find("CameraOutShot").position);
 			}
 			_step = _oldPos - _target.localPosition;
 			_startTime = 0f;
