@@ -315,6 +315,7 @@ namespace jalmebex
             }
 
             // UI Interactive Object scale up
+            _cursorObj.transform.localScale = Vector3.one * 0.25f;
             if (rayHit && interactiveObject != null)
             {
                 if (interactiveObject.InteractiveObjectType == InteractiveObjectType.Default ||
