@@ -81,6 +81,7 @@ namespace jalmebex.earth{
 				inited = true;
 			}else{
 				Destroy(gameObject);
+				return;
 			}
 
 			_content = transform.Find("Content").gameObject;
