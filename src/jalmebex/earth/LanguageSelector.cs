@@ -80,9 +80,9 @@ namespace jalmebex.earth
 
         void Start()
 		{
+			text = GetComponent<TMP_Text>();
 			if (defaultKerning == -99) defaultKerning = text.characterSpacing;
 			LanguageManager.AddSelector(this);
-			text = GetComponent<TMP_Text>();
 
             switch (text.font.name)
             {
