@@ -140,7 +140,7 @@ namespace jalmebex.earth
                     if (dippedUnderNow && !_dippedUnderLastFrame && _dipUnderCooldownTimer <= 0.0f)
                     {
                         // Dipped underwater
-                        TrackEvent(_actionDippedUnderwater, _actionDippedUnderwater);
+                        TrackEvent(_actionDippedUnderwater, _currentArea.ToString());
                         _dipUnderCooldownTimer = _dipUnderCooldownTime; // rest a couple seconds before recording next dip underwater
                     }
                     _dippedUnderLastFrame = dippedUnderNow;
@@ -263,6 +263,8 @@ namespace jalmebex.earth
             _areaDistance = 0;
             _areaFrames = 0;
             _areaFPSMin = _areaFPSMax = -1;
+            _smoothFPSTimer = 0;
+            _smoothFPSFrameCount = 0;
         }
 
         public static void TrackPause()
