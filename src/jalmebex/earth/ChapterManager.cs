@@ -851,7 +851,7 @@ namespace jalmebex.earth
 				if (chapterNumber == 1 || chapterNumber == 0)
 				{
 					// we have to handle chapter two's dummy scaling object!
-					for (int i = 0; i < chapterSettings[chapterNumber].keepFromPreviousChapter.Length; i++)
+					for (int i = 0; i < chapterSettings[2].keepFromPreviousChapter.Length; i++)
 					{
 						if (chapterNumber == 0)
 						{
@@ -1028,7 +1028,7 @@ namespace jalmebex.earth
 				}
 				else
 				{
-					_krillBall.transform.parent.localPosition = chapterSettings[2].chapter.transform.Find("KrillBallLocation").position;
+					_krillBall.transform.parent.position = chapterSettings[2].chapter.transform.Find("KrillBallLocation").position;
 				}
 			}
 		}
