@@ -146,7 +146,7 @@ public class Voxel : MonoBehaviour {
 
 
 		bool ins = false;
-		if(camy >= 0 && camy < vox.Length && camx > 0 && camx < w &&  camz > 0 && camz < h){
+		if(camy >= 0 && camy < vox.Length && camx >= 0 && camx < w &&  camz >= 0 && camz < h){
 			ins = true;
 		}
 
