@@ -59,6 +59,11 @@ namespace jalmebex.earth
 
         }
 
+        private void OnDestroy()
+        {
+            GameEventManager.Instance.UnregisterListenerObjectFromAllEvents(this);
+        }
+
         public void OnUrchinLassoed()
         {
             show = false;
