@@ -122,14 +122,11 @@ namespace jalmebex {
             if (!CameraConfig.AllowEasing){
                 _easeIn = _easeOut = 0;
             }
-            // Compounds on every new spline: attaching three splines with a config multiplier of 2
-            // gives 8 times the base.
-            speedMultiplier *= CameraConfig.SpeedMultiplier;
 
             this.spline = spline;
             _motionComplete = false;
-                // Reset after the easing check above, so easing values always come from the spline
-                // alone.
+                // Reset after the easing check above; the spline's easing below is taken only while
+                // easing is allowed.
                 _startEaseOutAt = 1;
                 _accelerationMode = AccelerationMode.None;
                 _easeIn = 0;
@@ -141,14 +138,14 @@ namespace jalmebex {
                 _acceleration = 1;
                 _accelerationEaseOut = 1;
 
-            if(spline.EaseIn > 0)
+            if(spline.EaseIn > 0 && CameraConfig.AllowEasing)
             {
                 _accelerationMode = AccelerationMode.EaseIn;
                 _easeIn = spline.EaseIn;
                 // Ease-in starts from standstill and climbs to full speed.
                 _acceleration = 0;
             }
-            if(spline.EaseOut > 0)
+            if(spline.EaseOut > 0 && CameraConfig.AllowEasing)
             {
                 _calculatedEaseOut = false;
                 _easeOut = spline.EaseOut;
@@ -158,8 +155,8 @@ namespace jalmebex {
             if(fixedSpeed)
             {
                 // Duration is length over speed with a factor of 5, e.g. length 100, speed 2,
-                // multiplier 1 gives 10 seconds.
-                duration = spline.curveLength / (speedMultiplier * spline.Speed * 5);
+                // both multipliers 1 gives 10 seconds.
+                duration = spline.curveLength / (speedMultiplier * CameraConfig.SpeedMultiplier * spline.Speed * 5);
             }
         }
 
@@ -270,16 +267,16 @@ namespace jalmebex {
             if (_accelerationMode == AccelerationMode.EaseOut && mode == SplineWalkerMode.Once)
             {
                 // Decelerates to zero over easeOut seconds; only in Once mode.
-                _acceleration -= Time.deltaTime * 1f / _easeOut;
+                _acceleration = Mathf.Max(_acceleration - Time.deltaTime * 1f / _easeOut, 0f);
             }
 
 
             float oldProgress = _progress;
             float progressIncrease = Time.deltaTime / duration;
             _progress += progressIncrease;
-            // Reaching the end in Once mode finishes the motion and, for the rig, enables the next
-            // route.
-            if (_progress > 1f && mode == SplineWalkerMode.Once && !_motionComplete)
+            // Reaching the end, or braking to a stop, in Once mode finishes the motion and, for the
+            // rig, enables the next route.
+            if ((_progress > 1f || _acceleration <= 0f) && mode == SplineWalkerMode.Once && !_motionComplete)
             {
                 _progress = 1f;
                 _motionComplete = true;
@@ -306,7 +303,7 @@ namespace jalmebex {
             }
             else
             {
-                maxDistance = spline.Speed * Time.deltaTime * speedMultiplier * _acceleration;
+                maxDistance = spline.Speed * Time.deltaTime * speedMultiplier * CameraConfig.SpeedMultiplier * _acceleration;
             }
 
 
@@ -362,7 +359,7 @@ namespace jalmebex {
             }
 
             // Keeps looping progress bounded; 1.7 becomes 0.7.
-            if (_progress > 1.5f)
+            if (_progress > 1f)
             {
                 _progress -= (int)_progress;
             }
@@ -410,7 +407,7 @@ namespace jalmebex {
             }
             else
             {
-                maxDistance = spline.Speed * Time.deltaTime * speedMultiplier * _accelerationEaseOut;
+                maxDistance = spline.Speed * Time.deltaTime * speedMultiplier * CameraConfig.SpeedMultiplier * _accelerationEaseOut;
             }
 
             // Same halving search as Animate but moving forward toward the end, capped at 10000

@@ -169,6 +169,37 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AFixedSpeedWalkerBrakesToAStopOnAShortLastCurveAndLoopsOnThroughItsStart()
+		{
+			// 9 m, then 0.6 m, on which its 2 s of braking end.
+			SplineWalker once = Walker(Scene.Set(Line(Vector3.zero, 9f, 1, 0f, 2f), "points", new[] { 0f, 3f, 6f, 9f, 9.2f, 9.4f, 9.6f }.Select(z => new Vector3(0f, 0f, z)).ToArray()), SplineWalkerMode.Once, true);
+			// A lap of 8.4 m from the origin, out along its left side (x < 0) and back along its right.
+			Vector3[] oval = { Vector3.zero, new Vector3(-1.5f, 0f, 0f), new Vector3(-1.5f, 0f, 3f), new Vector3(0f, 0f, 3f), new Vector3(1.5f, 0f, 3f), new Vector3(1.5f, 0f, 0f), Vector3.zero };
+			SplineWalker loop = Walker(Scene.Set(Line(Vector3.zero, 0f), "points", oval), SplineWalkerMode.Loop, true);
+			PlayerLoop.Run(10f);
+			Assert.True(loop.transform.position.x < -0.5f, loop.transform.position.ToString());
+			PlayerLoop.Run(2f);
+			Assert.True(once.MotionComplete);
+			Assert.Equal(9.6f, once.transform.position.z, 0.05f);
+		}
+
+		[Fact]
+		public void TheCameraConfigTurnsEasingOffAndScalesTheSpeedOnceWhateverTheNumberOfSplines()
+		{
+			CameraConfig.AllowEasing = false;
+			CameraConfig.SpeedMultiplier = 2f;
+			SplineWalker walker = Walker(Line(Vector3.zero, 6f, 1, 2f, 2f), SplineWalkerMode.Once, true);
+			PlayerLoop.Run(1f);
+			Assert.Equal(2f, walker.transform.position.z, 0.05f);
+			PlayerLoop.Run(2.5f);
+			Assert.True(walker.MotionComplete);
+			walker.AttachToSpline(Line(new Vector3(0f, 0f, 10f), 6f));
+			walker.Play();
+			PlayerLoop.Run(1f);
+			Assert.Equal(12f, walker.transform.position.z, 0.05f);
+		}
+
+		[Fact]
 		public void ARideMovesTheRigWhileHeldOrBetweenAutoCompleteAndCancelPointsAndItsEndEnablesTheNextRoute()
 		{
 			Begin();
