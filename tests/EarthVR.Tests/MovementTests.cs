@@ -200,6 +200,26 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void ACreatureSnapsToItsHeadingAfterAnAnimationAndSlowsItsRiseOnlyNearTheWaterLine()
+		{
+			// Its target 45 degrees to its right; snapping, as the squid and otter set it after a turn.
+			MovementControl turner = Scene.Object("Turner", null, typeof(MovementControl)).GetComponent<MovementControl>();
+			Scene.Set(turner, "_snapRotation", true);
+			turner.MoveToPoint(new Vector3(5f, 0f, 5f), 1f, false, false);
+			turner.SetAnimationControl();
+			turner.ReleaseAnimationControl();
+			PlayerLoop.Run(0.15f);
+			Assert.InRange(Quaternion.Angle(turner.transform.rotation, Quaternion.LookRotation(new Vector3(5f, 0f, 5f) - turner.transform.position)), 0f, 1f);
+
+			// Rising at 2 m/s toward the surface (y = 0), it still rises fast 0.9 m below it.
+			MovementControl riser = Scene.Object("Riser", null, typeof(MovementControl)).GetComponent<MovementControl>();
+			riser.transform.position = new Vector3(0f, -3f, 0f);
+			riser.MoveToPoint(new Vector3(0f, 2f, 0f), 2f, false, false);
+			for (int i = 0; i < 120 && riser.transform.position.y < -0.9f; i++) PlayerLoop.Step();
+			Assert.True(riser.Velocity.y > 1f, riser.Velocity.ToString());
+		}
+
+		[Fact]
 		public void ARideMovesTheRigWhileHeldOrBetweenAutoCompleteAndCancelPointsAndItsEndEnablesTheNextRoute()
 		{
 			Begin();

@@ -549,7 +549,7 @@ namespace jalmebex.earth {
                 float waterLineY = -1f;
                 float velY = 0f;
                 if (curPt.y > waterLineY && _moveVelocity.y > 0f) {
-                    float remapY = MathUtil.Remap(curPt.y, waterLineY, velY, 1f, 0f);
+                    float remapY = MathUtil.Remap(curPt.y, waterLineY, velY, 0f, 1f);
                     targetStrafeVel.y -= _moveVelocity.y * remapY;
                 }   
             }
@@ -629,7 +629,7 @@ namespace jalmebex.earth {
                         if (_snapRotation && !_useRigidbody) {
                             Quaternion snapOrientation = ModifyRotForTurnAnim(Quaternion.LookRotation(faceDir, _transform.up));
                             if (_snapRotationBlend) {
-                                _transform.rotation = Quaternion.RotateTowards(_transform.rotation, snapOrientation, 300f * Mathf.Deg2Rad * deltaTime);
+                                _transform.rotation = Quaternion.RotateTowards(_transform.rotation, snapOrientation, 300f * deltaTime);
                                 // While the blend runs, the flag is always true here, so the 1
                                 // degree threshold applies.
                                 if (MathUtil.IsRotationClose(_transform.rotation, snapOrientation, _snapRotationBlend ? 1f * Mathf.Deg2Rad : 10f * Mathf.Deg2Rad)) {
