@@ -220,6 +220,22 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void TheMarkerBetweenThePlayerAndACentreSitsOnTheFirstInteractiveSurfaceBetweenThem()
+		{
+			Begin();
+			// To the rig's left: a wall on the default layer 4 m away, then an interactive box 8 m away, the centre at 12 m.
+			Scene.Object("Wall", null, typeof(BoxCollider)).transform.position = Rig.position + Vector3.right * -4f;
+			GameObject box = Scene.Object("Box", null, typeof(BoxCollider));
+			box.layer = Layers.Interactive;
+			box.transform.position = Rig.position + Vector3.right * -8f;
+			GameObject centre = Scene.Object("Centre");
+			centre.transform.position = Rig.position + Vector3.right * -12f;
+			Transform marker = Scene.Object("Marker", centre.transform, typeof(RaycastBetweenPlayerAndCentre)).transform;
+			PlayerLoop.Step(2);
+			Assert.Equal(Rig.position.x - 7.5f, marker.position.x, 3);
+		}
+
+		[Fact]
 		public void ARideMovesTheRigWhileHeldOrBetweenAutoCompleteAndCancelPointsAndItsEndEnablesTheNextRoute()
 		{
 			Begin();

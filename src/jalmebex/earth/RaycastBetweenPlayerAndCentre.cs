@@ -22,7 +22,7 @@ namespace jalmebex.earth
 			RaycastHit hit;
 			// Casts from the player rig toward the parent; on a miss this object keeps its last
 			// position.
-			if(Physics.Raycast(_playerRig.position, _parent.position - _playerRig.position, out hit, EarthVRApp.LayerBitInteractive))
+			if(Physics.Raycast(_playerRig.position, _parent.position - _playerRig.position, out hit, Mathf.Infinity, EarthVRApp.LayerBitInteractive))
 			{
 				transform.position = hit.point;
 			}
