@@ -179,6 +179,19 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void TheKrillBallSpawnsItsPiecesOverItsStartUpTimeAndThenHasAssembled()
+		{
+			KrillScene(100);
+			// Eased in: half the 3 s, a quarter of the pieces.
+			PlayerLoop.Run(1.5f);
+			Assert.InRange((int)Get(_ball, "_numSpawn"), 24, 25);
+			PlayerLoop.Run(1.6f);
+			Assert.Equal(100, Get(_ball, "_numSpawn"));
+			// Drawn together: the last spawn step (of 100) short of the end separation.
+			Assert.InRange(((Material)Get(_ball, "_material")).GetFloat("_ScaleOut"), _ball.EndSeparation, 0.2f);
+		}
+
+		[Fact]
 		public void SquidAttackOneAtATimeNeverTheSameTwiceRunningAndTheThirdGreetsTheCamera()
 		{
 			KrillScene(30);

@@ -234,7 +234,7 @@ namespace jalmebex.earth
             //Startup spawning
             if (_startUpTimer < _startUpTime)
             {
-                _startUpTimer = Mathf.Min(_startUpTimer + _startUpRate * dt, _startUpTime);
+                _startUpTimer = Mathf.Min(_startUpTimer + dt, _startUpTime);
                 float delta = _startUpTimer / _startUpTime;
                 // Squaring eases the spawn in, e.g. halfway through startup only a quarter of the
                 // pieces are drawn.
@@ -253,9 +253,8 @@ namespace jalmebex.earth
                 _explodeAmount = Mathf.Clamp01(_explodeAmount + _explodeRate * dt);
             }
 
-            // Expansion ends only once 1000 pieces have spawned; with fewer instances it keeps
-            // running.
-            if (_numSpawn >= 1000)
+            // Expansion ends once every piece has spawned.
+            if (_numSpawn >= _numInstances)
             {
                 _isExpanding = false;
                 _speedMultiplier = 1;
@@ -265,7 +264,7 @@ namespace jalmebex.earth
             {
                 // explodeAmount falls from 1 toward 0 as pieces spawn, shrinking the separation
                 // and spin slowdown.
-                _explodeAmount = 1 - (_numSpawn / 1000f);
+                _explodeAmount = 1 - ((float)_numSpawn / _numInstances);
                 _material.SetFloat("_ScaleOut", Mathf.Lerp(EndSeparation, StartSeparation, _explodeAmount));
             }
 
