@@ -179,6 +179,20 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AnAttackerBacksAwayFromTheBallAfterItsTentaclesDeployInsteadOfSwimmingThroughIt()
+		{
+			KrillScene(30);
+			PlayerLoop.Run(1f);
+			_fsm.SendEvent("OnSquidAttack");
+			float nearest = float.MaxValue;
+			Assert.True(RunUntil(() => In(_squids[0], "OrbitKrill"), 20f, () =>
+			{
+				if ((int)Get(_squids[0], "_sequenceStep") == 3) nearest = Math.Min(nearest, (_squids[0].transform.position - _ball.CentrePos).magnitude);
+			}));
+			Assert.InRange(nearest, _ball.BallRadius, float.MaxValue);
+		}
+
+		[Fact]
 		public void TheKrillBallSpawnsItsPiecesOverItsStartUpTimeAndThenHasAssembled()
 		{
 			KrillScene(100);

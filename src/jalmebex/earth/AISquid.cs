@@ -439,7 +439,7 @@ namespace jalmebex.earth
 						else
 						{
 							// Move back away from the krill ball along the path we attacked (to a distance outside our angular radius)
-							targetPoint = tf + (_krillBall.CentrePos - tf).normalized * (_krillBall.BallRadius * 2f + 3f);
+							targetPoint = tf + (tf - _krillBall.CentrePos).normalized * (_krillBall.BallRadius * 2f + 3f);
 						}
 
 						_movementControl.MoveToPoint(targetPoint, _chaseSpeed, false, false);
@@ -744,8 +744,8 @@ namespace jalmebex.earth
 			// Check whether we've reached an auto-lock path point
 			if (_interactiveObject != null)
 			{
-				// Auto-lock is looked up on _path even when another path is active.
-				if (_path.IsAutoLockWaypoint(_pathWaypointIndex))
+				// Auto-lock is looked up on the path being followed.
+				if (_activePath.IsAutoLockWaypoint(_pathWaypointIndex))
 				{
 					// If we're not already auto-locked, start now
 					if (!_interactiveObject.IsAutoLocked)
