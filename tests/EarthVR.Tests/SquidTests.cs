@@ -206,6 +206,14 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void APointAheadPastTheLastWaypointGoesOnAlongTheLastSegment()
+		{
+			WaypointPath path = Path(new Vector3(0f, 0f, 2f), new Vector3(0f, 0f, 5f), new Vector3(3f, 0f, 5f));
+			Assert.True((path.GetPathPointAtDistanceAhead(Vector3.zero, 0, 4f) - new Vector3(0f, 0f, 4f)).magnitude < 0.001f);
+			Assert.True((path.GetPathPointAtDistanceAhead(Vector3.zero, 0, 10f) - new Vector3(5f, 0f, 5f)).magnitude < 0.001f);
+		}
+
+		[Fact]
 		public void SquidAttackOneAtATimeNeverTheSameTwiceRunningAndTheThirdGreetsTheCamera()
 		{
 			KrillScene(30);

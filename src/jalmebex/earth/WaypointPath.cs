@@ -45,13 +45,12 @@ public class WaypointPath {
 			
 				float segmentLength = (nextWaypoint - prevWaypoint).magnitude;
 				if (totalDistance + segmentLength >= distance) {
-					// A segment of zero length with zero distance remaining gives t = 0/0.
-					float t = (distance - totalDistance) / segmentLength;
+					// A segment of zero length with zero distance remaining gives its end point.
+					float t = segmentLength > 0f ? (distance - totalDistance) / segmentLength : 1f;
 					return Vector3.Lerp(prevWaypoint, nextWaypoint, t);
 				}
 				totalDistance += segmentLength;
 				++nextWaypointIndex;
-				prevWaypoint = nextWaypoint;
 			}
 
 
