@@ -104,6 +104,21 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void TheHerosIntroValuesKeepItsOwnDragPointWhenTheIntroOneIsGone()
+		{
+			AIOtter hero = null;
+			Build(() => hero = Hero(Vector3.zero));
+			var lasso = hero.GetComponent<OtterLassoInteraction>();
+			Transform own = lasso.DragPoint;
+			GameObject intro = Scene.Object("IntroDragPoint", hero.transform);
+			Scene.Set(lasso, "_introDragPoint", intro.transform);
+			UnityEngine.Object.Destroy(intro);
+			PlayerLoop.Step();
+			lasso.UseIntroValues();
+			Assert.Same(own, lasso.DragPoint);
+		}
+
+		[Fact]
 		public void GroupSendsOneOtterAtATimeToTheSurfaceAndToThePlayer()
 		{
 			AIOtter[] otters = null;

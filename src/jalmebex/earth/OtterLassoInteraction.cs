@@ -30,7 +30,7 @@ namespace jalmebex.earth
         {
             _closeRange = _introCloseRange;
             // Without an intro drag point, the normal drag point is used.
-            _dragPoint = _introDragPoint ?? _savedDragPoint;
+            _dragPoint = _introDragPoint != null ? _introDragPoint : _savedDragPoint;
         }
 
         public void UseSavedValues()

@@ -18,7 +18,7 @@ namespace jalmebex.earth {
 		public Transform OffsetPoint {
 			get {
 				// Falls back to the waypoint itself when no offset point is set.
-				return _offsetPoint ?? transform;
+				return _offsetPoint != null ? _offsetPoint : transform;
 			}
 		}
 
