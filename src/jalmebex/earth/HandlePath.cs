@@ -4,7 +4,7 @@ namespace jalmebex.earth
 {
     // Used for whale trick to place unique control points in a chain to expand
     // the interpolation over.
-    public class CreatureHandle
+    public class CreatureHandle : MonoBehaviour
     {
     }
     
