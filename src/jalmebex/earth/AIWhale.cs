@@ -467,9 +467,8 @@ namespace jalmebex.earth
 			float speed = PlayerRig.Instance.MoveSpeed;
 			float distStartToTarget = (_pathTrackingTarget - _pathTrackingStartPoint).magnitude;
 			Vector3 lineTargetPoint = _pathTrackingStartPoint + _pathTrackingDirection * distStartToTarget;
-			// Progress 0..1 along this segment; a zero-length segment divides by zero, which
-			// Clamp01 turns into 1 or NaN.
-			float pathBlendValue = Mathf.Clamp01((_pathTrackingPoint - _pathTrackingStartPoint).magnitude / distStartToTarget);
+			// Progress 0..1 along this segment; a zero-length segment counts as done.
+			float pathBlendValue = distStartToTarget > 0f ? Mathf.Clamp01((_pathTrackingPoint - _pathTrackingStartPoint).magnitude / distStartToTarget) : 1f;
 			pathBlendValue = MathUtil.DecelerateBlendValue(pathBlendValue);
 			// Blends from the straight line along the carried-over direction toward the real
 			// target, bending the path into a curve.
