@@ -296,6 +296,9 @@ namespace jalmebex.earth
 
 			// shut down move states whilst in follow camera state
 			SetMoveState(null, null);
+
+			// Following the camera ends any hide, so a later hide request is taken.
+			_hideState = HideState.NotHiding;
 		}
 
 		//---------------------------------------------------------------------------------------------------------------------------------------------------
