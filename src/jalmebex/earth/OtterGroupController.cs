@@ -215,7 +215,7 @@ namespace jalmebex.earth
                 {
                     // The hero may approach only on the first turn. After that it is excluded, and
                     // only interactable otters in front of the camera qualify.
-                    AIOtter nextApproacher = PickRandomOtter(null, false, false, !_firstTimeApproach, true, true);
+                    AIOtter nextApproacher = PickRandomOtter(null, false, false, _firstTimeApproach, true, true);
                     if (nextApproacher != null)
                     {
                         nextApproacher.SendToApproachPlayer();
