@@ -64,7 +64,7 @@ namespace jalmebex.earth
 
         void OnDrawGizmosSelected() {
             Gizmos.color = Color.white;
-            if (nearBy != null && nearBy.Length > 1)
+            if (nearBy != null && nearBy.Length > 0)
             {
                 for (int i = 0; i < nearBy.Length; i++)
                 {
@@ -104,8 +104,11 @@ namespace jalmebex.earth
 
             myCollider = transform.parent.GetComponent<Collider>();
             // The parent collider starts disabled so the beam cannot hit the marker until Show
-            // enables it.
-            myCollider.enabled = false;
+            // enables it; in edit mode it stays on so the handle is pickable in the scene view.
+            if (Application.isPlaying)
+            {
+                myCollider.enabled = false;
+            }
 
             _myTransform = transform;
             _lasso = _myTransform.parent.GetComponent<LassoInteraction>();
