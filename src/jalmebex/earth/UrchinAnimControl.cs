@@ -64,8 +64,8 @@ namespace jalmebex.earth
         /// </summary>
         public override void OnAnimatorMove()
         {
-            // A zero deltaTime would give an infinite or NaN speed.
-            Vector3 vel = _animator.deltaPosition / Time.deltaTime;
+            // A zero deltaTime, as while paused, gives no speed rather than an infinite or NaN one.
+            Vector3 vel = Time.deltaTime > 0f ? _animator.deltaPosition / Time.deltaTime : Vector3.zero;
             // Example: a step of 0.02 over 0.02 seconds with a scale of 1.5 gives 1.5.
             _speedFromRootMotion = vel.magnitude * _walkSpeedScale;
         }
