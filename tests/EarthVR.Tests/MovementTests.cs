@@ -169,6 +169,73 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AFixedSpeedWalkerBrakesToAStopOnAShortLastCurveAndLoopsOnThroughItsStart()
+		{
+			// 9 m, then 0.6 m, on which its 2 s of braking end.
+			SplineWalker once = Walker(Scene.Set(Line(Vector3.zero, 9f, 1, 0f, 2f), "points", new[] { 0f, 3f, 6f, 9f, 9.2f, 9.4f, 9.6f }.Select(z => new Vector3(0f, 0f, z)).ToArray()), SplineWalkerMode.Once, true);
+			// A lap of 8.4 m from the origin, out along its left side (x < 0) and back along its right.
+			Vector3[] oval = { Vector3.zero, new Vector3(-1.5f, 0f, 0f), new Vector3(-1.5f, 0f, 3f), new Vector3(0f, 0f, 3f), new Vector3(1.5f, 0f, 3f), new Vector3(1.5f, 0f, 0f), Vector3.zero };
+			SplineWalker loop = Walker(Scene.Set(Line(Vector3.zero, 0f), "points", oval), SplineWalkerMode.Loop, true);
+			PlayerLoop.Run(10f);
+			Assert.True(loop.transform.position.x < -0.5f, loop.transform.position.ToString());
+			PlayerLoop.Run(2f);
+			Assert.True(once.MotionComplete);
+			Assert.Equal(9.6f, once.transform.position.z, 0.05f);
+		}
+
+		[Fact]
+		public void TheCameraConfigTurnsEasingOffAndScalesTheSpeedOnceWhateverTheNumberOfSplines()
+		{
+			CameraConfig.AllowEasing = false;
+			CameraConfig.SpeedMultiplier = 2f;
+			SplineWalker walker = Walker(Line(Vector3.zero, 6f, 1, 2f, 2f), SplineWalkerMode.Once, true);
+			PlayerLoop.Run(1f);
+			Assert.Equal(2f, walker.transform.position.z, 0.05f);
+			PlayerLoop.Run(2.5f);
+			Assert.True(walker.MotionComplete);
+			walker.AttachToSpline(Line(new Vector3(0f, 0f, 10f), 6f));
+			walker.Play();
+			PlayerLoop.Run(1f);
+			Assert.Equal(12f, walker.transform.position.z, 0.05f);
+		}
+
+		[Fact]
+		public void ACreatureSnapsToItsHeadingAfterAnAnimationAndSlowsItsRiseOnlyNearTheWaterLine()
+		{
+			// Its target 45 degrees to its right; snapping, as the squid and otter set it after a turn.
+			MovementControl turner = Scene.Object("Turner", null, typeof(MovementControl)).GetComponent<MovementControl>();
+			Scene.Set(turner, "_snapRotation", true);
+			turner.MoveToPoint(new Vector3(5f, 0f, 5f), 1f, false, false);
+			turner.SetAnimationControl();
+			turner.ReleaseAnimationControl();
+			PlayerLoop.Run(0.15f);
+			Assert.InRange(Quaternion.Angle(turner.transform.rotation, Quaternion.LookRotation(new Vector3(5f, 0f, 5f) - turner.transform.position)), 0f, 1f);
+
+			// Rising at 2 m/s toward the surface (y = 0), it still rises fast 0.9 m below it.
+			MovementControl riser = Scene.Object("Riser", null, typeof(MovementControl)).GetComponent<MovementControl>();
+			riser.transform.position = new Vector3(0f, -3f, 0f);
+			riser.MoveToPoint(new Vector3(0f, 2f, 0f), 2f, false, false);
+			for (int i = 0; i < 120 && riser.transform.position.y < -0.9f; i++) PlayerLoop.Step();
+			Assert.True(riser.Velocity.y > 1f, riser.Velocity.ToString());
+		}
+
+		[Fact]
+		public void TheMarkerBetweenThePlayerAndACentreSitsOnTheFirstInteractiveSurfaceBetweenThem()
+		{
+			Begin();
+			// To the rig's left: a wall on the default layer 4 m away, then an interactive box 8 m away, the centre at 12 m.
+			Scene.Object("Wall", null, typeof(BoxCollider)).transform.position = Rig.position + Vector3.right * -4f;
+			GameObject box = Scene.Object("Box", null, typeof(BoxCollider));
+			box.layer = Layers.Interactive;
+			box.transform.position = Rig.position + Vector3.right * -8f;
+			GameObject centre = Scene.Object("Centre");
+			centre.transform.position = Rig.position + Vector3.right * -12f;
+			Transform marker = Scene.Object("Marker", centre.transform, typeof(RaycastBetweenPlayerAndCentre)).transform;
+			PlayerLoop.Step(2);
+			Assert.Equal(Rig.position.x - 7.5f, marker.position.x, 3);
+		}
+
+		[Fact]
 		public void ARideMovesTheRigWhileHeldOrBetweenAutoCompleteAndCancelPointsAndItsEndEnablesTheNextRoute()
 		{
 			Begin();

@@ -179,6 +179,41 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AnAttackerBacksAwayFromTheBallAfterItsTentaclesDeployInsteadOfSwimmingThroughIt()
+		{
+			KrillScene(30);
+			PlayerLoop.Run(1f);
+			_fsm.SendEvent("OnSquidAttack");
+			float nearest = float.MaxValue;
+			Assert.True(RunUntil(() => In(_squids[0], "OrbitKrill"), 20f, () =>
+			{
+				if ((int)Get(_squids[0], "_sequenceStep") == 3) nearest = Math.Min(nearest, (_squids[0].transform.position - _ball.CentrePos).magnitude);
+			}));
+			Assert.InRange(nearest, _ball.BallRadius, float.MaxValue);
+		}
+
+		[Fact]
+		public void TheKrillBallSpawnsItsPiecesOverItsStartUpTimeAndThenHasAssembled()
+		{
+			KrillScene(100);
+			// Eased in: half the 3 s, a quarter of the pieces.
+			PlayerLoop.Run(1.5f);
+			Assert.InRange((int)Get(_ball, "_numSpawn"), 24, 25);
+			PlayerLoop.Run(1.6f);
+			Assert.Equal(100, Get(_ball, "_numSpawn"));
+			// Drawn together: the last spawn step (of 100) short of the end separation.
+			Assert.InRange(((Material)Get(_ball, "_material")).GetFloat("_ScaleOut"), _ball.EndSeparation, 0.2f);
+		}
+
+		[Fact]
+		public void APointAheadPastTheLastWaypointGoesOnAlongTheLastSegment()
+		{
+			WaypointPath path = Path(new Vector3(0f, 0f, 2f), new Vector3(0f, 0f, 5f), new Vector3(3f, 0f, 5f));
+			Assert.True((path.GetPathPointAtDistanceAhead(Vector3.zero, 0, 4f) - new Vector3(0f, 0f, 4f)).magnitude < 0.001f);
+			Assert.True((path.GetPathPointAtDistanceAhead(Vector3.zero, 0, 10f) - new Vector3(5f, 0f, 5f)).magnitude < 0.001f);
+		}
+
+		[Fact]
 		public void SquidAttackOneAtATimeNeverTheSameTwiceRunningAndTheThirdGreetsTheCamera()
 		{
 			KrillScene(30);
