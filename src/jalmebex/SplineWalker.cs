@@ -276,7 +276,7 @@ namespace jalmebex {
             _progress += progressIncrease;
             // Reaching the end, or braking to a stop, in Once mode finishes the motion and, for the
             // rig, enables the next route.
-            if ((_progress > 1f || _acceleration <= 0f) && mode == SplineWalkerMode.Once && !_motionComplete)
+            if ((_progress > 1f || (_accelerationMode == AccelerationMode.EaseOut && _acceleration <= 0f)) && mode == SplineWalkerMode.Once && !_motionComplete)
             {
                 _progress = 1f;
                 _motionComplete = true;
