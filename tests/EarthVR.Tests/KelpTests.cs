@@ -94,6 +94,8 @@ namespace EarthVR.Tests
 				cam = Scene.Object("Camera", null, typeof(Camera)).transform;
 				cam.tag = "MainCamera";
 				Scene.Object("Culling", null, typeof(CullingManager));
+				// The rock is the 21st object registered.
+				for (int i = 0; i < 20; i++) Scene.Object("Stone", null, typeof(RenderCuller));
 				rock = Scene.Object("Rock", null, typeof(RenderCuller), typeof(MeshRenderer));
 				Scene.Object("Weed", rock.transform, typeof(MeshRenderer));
 				rock.GetComponent<RenderCuller>().cullDistance = 10;

@@ -27,7 +27,7 @@ namespace jalmebex.earth
 				return;
 			}
 			_instance = this;
-			// Fixed capacity of 20; further Add calls overflow the array.
+			// Starts with room for 20; Add doubles it when full.
 			cullList = new CullLink[20];
 			cam = Camera.main.transform;
 		}
@@ -59,6 +59,8 @@ namespace jalmebex.earth
 				// that started disabled.
 				temp.renderers = CollectRenderers(gameObject);
 			}
+			if (_total == cullList.Length)
+				System.Array.Resize(ref cullList, _total * 2);
 			cullList[_total] = temp;
 			_total++;
 		}
