@@ -30,6 +30,35 @@ namespace EarthVR.Tests
 			return strand;
 		}
 
+		/// <summary>
+		/// A culling optimiser over a forest of the given strands, ribbon 1 having a live copy of five bones; the camera
+		/// (at z -5) and a diver (at x 10, z 3) are its colliders.
+		/// </summary>
+		static CullingOptimiser Forest(params (Vector3 at, string mesh)[] strands)
+		{
+			Chapters();
+			var cam = Scene.Object("Camera", null, typeof(Camera)).transform;
+			cam.position = new Vector3(0, 0, -5);
+			var prefabs = Scene.Object("Prefabs");
+			prefabs.SetActive(false);
+			var live = Scene.Object("KelpPhysics", prefabs.transform, typeof(KelpCloth));
+			Scene.Object("Kelp", live.transform, typeof(MeshRenderer));
+			live.GetComponent<KelpCloth>().bones = Enumerable.Range(0, 5)
+				.Select(i => { var b = Scene.Object("Bone" + i, live.transform).transform; b.localPosition = new Vector3(0, i * 0.5f, 0); return b; }).ToArray();
+			var forest = Scene.Object("Forest");
+			foreach (var (at, mesh) in strands) Strand(forest.transform, at, mesh);
+			var diver = Scene.Object("Diver").transform;
+			diver.position = new Vector3(10, -5, 3);
+			var optimiser = Scene.Object("KelpCulling", null, typeof(CullingOptimiser)).GetComponent<CullingOptimiser>();
+			Scene.Set(optimiser, "_parents", new[] { forest });
+			optimiser.kelp1 = live;
+			optimiser.cam = cam;
+			optimiser.kelpColliders = new[] { diver };
+			optimiser.kelpMeshs = new[] { new Mesh(), new Mesh() };
+			optimiser.material = new Material((Shader)null);
+			return optimiser;
+		}
+
 		[Fact]
 		public void AStrandPushedByAColliderSpringsBackToRestAndReturnsToTheInstancedBatch()
 		{
@@ -37,26 +66,8 @@ namespace EarthVR.Tests
 			Transform diver = null;
 			Scene.Load("Kelp", () =>
 			{
-				Chapters();
-				var cam = Scene.Object("Camera", null, typeof(Camera)).transform;
-				cam.position = new Vector3(0, 0, -5);
-				var prefabs = Scene.Object("Prefabs");
-				prefabs.SetActive(false);
-				var live = Scene.Object("KelpPhysics", prefabs.transform, typeof(KelpCloth));
-				Scene.Object("Kelp", live.transform, typeof(MeshRenderer));
-				live.GetComponent<KelpCloth>().bones = Enumerable.Range(0, 5)
-					.Select(i => { var b = Scene.Object("Bone" + i, live.transform).transform; b.localPosition = new Vector3(0, i * 0.5f, 0); return b; }).ToArray();
-				var forest = Scene.Object("Forest");
-				Strand(forest.transform, new Vector3(0, -6, 3));
-				diver = Scene.Object("Diver").transform;
-				diver.position = new Vector3(10, -5, 3);
-				optimiser = Scene.Object("KelpCulling", null, typeof(CullingOptimiser)).GetComponent<CullingOptimiser>();
-				Scene.Set(optimiser, "_parents", new[] { forest });
-				optimiser.kelp1 = live;
-				optimiser.cam = cam;
-				optimiser.kelpColliders = new[] { diver };
-				optimiser.kelpMeshs = new[] { new Mesh(), new Mesh() };
-				optimiser.material = new Material((Shader)null);
+				optimiser = Forest((new Vector3(0, -6, 3), "KelpRibbon_v2_1"));
+				diver = optimiser.kelpColliders[0];
 			});
 			PlayerLoop.Step(2);
 			Chapter(1);
@@ -80,6 +91,49 @@ namespace EarthVR.Tests
 			Assert.Equal(rest, cloth.bones.Select(b => b.position));
 			Assert.False(cloth.enabled);
 			Assert.Equal(1, Graphics.InstancedDraws.Single().count);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void AStrandStaysLiveWhileTheDiverStepsWithinRangeAndOtherMeshesKeepOutOfTheBatch()
+		{
+			CullingOptimiser optimiser = null;
+			Scene.Load("Kelp", () => optimiser = Forest((new Vector3(0, -6, 3), "KelpRibbon_v2_1"),
+				(new Vector3(-1, -6, 3), "KelpRibbon_v2_3"), (new Vector3(1, -6, 3), "Rock")));
+			PlayerLoop.Step(2);
+			Chapter(1);
+			PlayerLoop.Step(2);
+			KelpCloth cloth = optimiser.GetComponentInChildren<KelpCloth>();
+			foreach (float x in new[] { -2.5f, -2.75f })
+			{
+				optimiser.kelpColliders[0].position = new Vector3(x, -5, 3);
+				PlayerLoop.Step(2);
+				Assert.True(cloth.enabled);
+				Assert.Empty(Graphics.InstancedDraws);
+			}
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void InstancedKelpFollowsTheEdgesOfTheViewSquareAndDrawsPastTheLimitOfACall()
+		{
+			CullingOptimiser optimiser = null;
+			Scene.Load("Kelp", () =>
+			{
+				var edges = new[] { (-29.5f, 0f), (0f, -29.5f), (30.5f, 0f), (0f, 30.5f), (30.5f, 30.5f), (-30.5f, 0f), (0f, -30.5f) };
+				optimiser = Forest(Enumerable.Range(0, 1100).Select(i => (new Vector3(i % 40 * 0.25f, -5, i / 40 * 0.25f), "KelpRibbon_v2_1"))
+					.Concat(edges.Select(e => (new Vector3(e.Item1, -5, e.Item2), "KelpRibbon_v2_1"))).ToArray());
+				optimiser.usePhysics = false;
+			});
+			Chapter(1);
+			// At 0, the first two edge strands are in the square; a cell on in +x and +z, the third to fifth join them
+			// (the fifth in the corner); a cell back from 0, the first two and the last two.
+			foreach (var (x, z, edge) in new[] { (0f, 0f, 2), (0.5f, 0.5f, 5), (-0.5f, -0.5f, 4) })
+			{
+				optimiser.cam.position = new Vector3(x, 0, z);
+				PlayerLoop.Step(2);
+				Assert.Equal(new[] { 1023, 1100 + edge - 1023 }, Graphics.InstancedDraws.Select(d => d.count));
+			}
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 

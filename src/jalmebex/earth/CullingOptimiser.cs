@@ -88,7 +88,9 @@ namespace jalmebex.earth
 			// The inspector value of mode is overridden here, so it is always DrawMesh at runtime.
 			mode = ModeOptions.DrawMesh;
 
-			viewDistx2 = viewDist*2;
+			// A move of one cell pairs each column (or row) leaving the view square with the one
+			// entering it, the square's width of 2*viewDist+1 cells away.
+			viewDistx2 = viewDist*2+1;
 
 			List<Renderer> temp = new List<Renderer>();
 
@@ -118,7 +120,7 @@ namespace jalmebex.earth
 				_allMats[i][0] = new KelpMat();
 				_allMats[i][0].cullingOptimiser = this;
 				// Every enabled child renderer needs a MeshFilter with a mesh, or this throws.
-				// Meshes not matched by name keep id 0.
+				// Meshes not matched by name get id -1 and are left out of the grid below.
 				switch(temp[i].gameObject.GetComponent<MeshFilter>().sharedMesh.name)
 				{
 					case "KelpRibbon_v2_1":
@@ -154,6 +156,7 @@ namespace jalmebex.earth
 					ii3++;
 					break;
 					default:
+					_allMats[i][0].id = -1;
 					break;
 				}
 				if(qT != null)
@@ -172,6 +175,7 @@ namespace jalmebex.earth
 			// never overflow them.
 			toDraw1 = new Matrix4x4[ii1+0];
 			toDraw2 = new Matrix4x4[ii2+0];
+			toDraw = new Matrix4x4[1023];
 
 			map = new int[mapRes][];
 			active = new int[mapRes][];
@@ -188,6 +192,7 @@ namespace jalmebex.earth
 
 			for(int i = 0;i < _all.Length;i++)
 			{
+				if(_allMats[i][0].id == -1)continue;
 				// World position to grid cell: each cell is half a world unit, so x = 10.3 gives
 				// (int)(20.6 + 512) = 532.
 				int xx = (int)(_all[i][0].transform.position.x * scale + offsetX);
@@ -349,8 +354,9 @@ namespace jalmebex.earth
 				if(oldCamX != -1)
 				{
 					// Moving in -x: the strip that leaves on the +x side is disabled and the
-					// matching strip 2*viewDist to its left is enabled. x and y moves are handled
-					// as separate passes.
+					// matching strip 2*viewDist+1 to its left is enabled. x and y moves are handled
+					// as separate passes, the y pass over the new columns so that a diagonal move
+					// also reaches the corner cells.
 					if(oldCamX > offsetCamX)
 					{
 						for(int y = oldCamY-viewDist;y <= oldCamY+viewDist;y++)
@@ -411,7 +417,7 @@ namespace jalmebex.earth
 					
 					if(oldCamY > offsetCamY)
 					{
-						for(int x = oldCamX-viewDist;x <= oldCamX+viewDist;x++)
+						for(int x = offsetCamX-viewDist;x <= offsetCamX+viewDist;x++)
 						{
 							if(x < 0 || x >= mapRes)continue;
 							for(int y = offsetCamY+viewDist+1;y <= oldCamY+viewDist;y++)
@@ -437,7 +443,7 @@ namespace jalmebex.earth
 					}
 					if(oldCamY < offsetCamY)
 					{
-						for(int x = oldCamX-viewDist;x <= oldCamX+viewDist;x++)
+						for(int x = offsetCamX-viewDist;x <= offsetCamX+viewDist;x++)
 						{
 							if(x < 0 || x >= mapRes)continue;
 							for(int y = oldCamY-viewDist;y < offsetCamY-viewDist;y++)
@@ -516,7 +522,7 @@ namespace jalmebex.earth
 						for(int y = oldCamY-viewDist;y <= oldCamY+viewDist;y++)
 						{
 							if(y < 0 || y >= mapRes)continue;
-							for(int x = oldCamX-viewDist;x <= offsetCamX-viewDist;x++)
+							for(int x = oldCamX-viewDist;x < offsetCamX-viewDist;x++)
 							{
 								if(x >= 0 && x < mapRes && active[x][y] == 2)
 								{
@@ -545,7 +551,7 @@ namespace jalmebex.earth
 					if(oldCamY > offsetCamY)
 					{
 						newStuff = true;
-						for(int x = oldCamX-viewDist;x <= oldCamX+viewDist;x++)
+						for(int x = offsetCamX-viewDist;x <= offsetCamX+viewDist;x++)
 						{
 							if(x < 0 || x >= mapRes)continue;
 							for(int y = offsetCamY+viewDist+1;y <= oldCamY+viewDist;y++)
@@ -572,10 +578,10 @@ namespace jalmebex.earth
 					if(oldCamY < offsetCamY)
 					{
 						newStuff = true;
-						for(int x = oldCamX-viewDist;x <= oldCamX+viewDist;x++)
+						for(int x = offsetCamX-viewDist;x <= offsetCamX+viewDist;x++)
 						{
 							if(x < 0 || x >= mapRes)continue;
-							for(int y = oldCamY-viewDist;y <= offsetCamY-viewDist;y++)
+							for(int y = oldCamY-viewDist;y < offsetCamY-viewDist;y++)
 							{
 								if(y >= 0 && y < mapRes && active[x][y] == 2)
 								{
@@ -657,20 +663,29 @@ namespace jalmebex.earth
 			// but not submitted.
 			if(_chapterNum == 1)
 			{
-				// DrawMeshInstanced takes at most 1023 instances per call.
-				if(totalToDraw[0] > 0)Graphics.DrawMeshInstanced(
-					kelpMeshs[0],
-					0,
-					material,
-					toDraw1,
-					totalToDraw[0]);
+				// DrawMeshInstanced takes at most 1023 instances per call, so a larger count is
+				// drawn 1023 at a time through toDraw.
+				for(int n = 0;n < totalToDraw[0];n += 1023)
+				{
+					System.Array.Copy(toDraw1,n,toDraw,0,Mathf.Min(1023,totalToDraw[0]-n));
+					Graphics.DrawMeshInstanced(
+						kelpMeshs[0],
+						0,
+						material,
+						toDraw,
+						Mathf.Min(1023,totalToDraw[0]-n));
+				}
 				
-				if(totalToDraw[1] > 0)Graphics.DrawMeshInstanced(
-					kelpMeshs[1],
-					0,
-					material,
-					toDraw2,
-					totalToDraw[1]);
+				for(int n = 0;n < totalToDraw[1];n += 1023)
+				{
+					System.Array.Copy(toDraw2,n,toDraw,0,Mathf.Min(1023,totalToDraw[1]-n));
+					Graphics.DrawMeshInstanced(
+						kelpMeshs[1],
+						0,
+						material,
+						toDraw,
+						Mathf.Min(1023,totalToDraw[1]-n));
+				}
 			}
 		}
 
@@ -699,7 +714,7 @@ namespace jalmebex.earth
 					for(int y = offsetCamY0-radius; y <= offsetCamY0+radius; ++y)
 					{
 						if(y < 0 || y >= mapRes)continue;
-						for(int x = offsetCamX+radius; x <= offsetCamX0+radius; ++x)
+						for(int x = offsetCamX+radius+1; x <= offsetCamX0+radius; ++x)
 						{
 							//hide
 							if(x >= 0 && x < mapRes && active[x][y] > 0)
@@ -751,7 +766,7 @@ namespace jalmebex.earth
 				if(offsetCamY0 > offsetCamY)
 				{
 					changed = true;
-					for(int x = offsetCamX0-radius; x <= offsetCamX0+radius; ++x)
+					for(int x = offsetCamX-radius; x <= offsetCamX+radius; ++x)
 					{
 						if(x < 0 || x >= mapRes)continue;
 						for(int y = offsetCamY+radius+1; y <= offsetCamY0+radius; ++y)
@@ -778,7 +793,7 @@ namespace jalmebex.earth
 				if(offsetCamY0 < offsetCamY)
 				{
 					changed = true;
-					for(int x = offsetCamX0-radius; x <= offsetCamX0+radius; ++x)
+					for(int x = offsetCamX-radius; x <= offsetCamX+radius; ++x)
 					{
 						if(x < 0 || x >= mapRes)continue;
 						for(int y = offsetCamY0-radius; y <= offsetCamY-radius; ++y)
@@ -885,6 +900,8 @@ namespace jalmebex.earth
 		/// </summary>
 		public void Show(int i, Transform collider)
 		{
+			// Kelp without a live copy (the third mesh type) has nothing to show.
+			if(cloth == null)return;
 			if(!initiallyEnabled)initiallyEnabled = true;
 
 			//reset previous potential hide
@@ -920,6 +937,7 @@ namespace jalmebex.earth
 		/// </summary>
 		public void Hide(int i, Transform collider)
 		{
+			if(cloth == null)return;
 			if(i != -1 && called[i] == 1)
 			{
 				called[i] = 0;
