@@ -270,6 +270,20 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
+		/// <summary>A FastKelp over the strands of the given parents, with a copy for each of the three ribbons.</summary>
+		static void Fast(params GameObject[] parents)
+		{
+			var prefabs = Scene.Object("Prefabs");
+			prefabs.SetActive(false);
+			var kelp = new GameObject[3];
+			for (int i = 0; i < 3; i++) Scene.Object("Kelp", (kelp[i] = Scene.Object("Copy", prefabs.transform)).transform, typeof(MeshRenderer));
+			var fast = Scene.Object("FastKelp", null, typeof(FastKelp)).GetComponent<FastKelp>();
+			Scene.Set(fast, "_parents", parents);
+			(fast.kelp1, fast.kelp2, fast.kelp3) = (kelp[0], kelp[1], kelp[2]);
+			fast.kelpMeshs = new[] { new Mesh { name = "1" }, new Mesh { name = "2" }, new Mesh { name = "3" } };
+			fast.material = new Material((Shader)null);
+		}
+
 		[Fact]
 		public void FastKelpDrawsTheStrandsOfItsGridSquareThatTheCameraSees()
 		{
@@ -277,21 +291,13 @@ namespace EarthVR.Tests
 			Scene.Load("Reef", () =>
 			{
 				rig = FishTests.World().parent;
-				var prefabs = Scene.Object("Prefabs");
-				prefabs.SetActive(false);
-				var kelp = new GameObject[3];
-				for (int i = 0; i < 3; i++) Scene.Object("Kelp", (kelp[i] = Scene.Object("Copy", prefabs.transform)).transform, typeof(MeshRenderer));
 				var forest = Scene.Object("Forest");
 				Strand(forest.transform, new Vector3(0, -2, 5));
 				Strand(forest.transform, new Vector3(0.1f, -2, 5.1f));
 				Strand(forest.transform, new Vector3(1, -2, 8), "KelpRibbon_v2_3");
 				Strand(forest.transform, new Vector3(0, -2, -5));
 				Strand(forest.transform, new Vector3(0, -2, 40));
-				var fast = Scene.Object("FastKelp", null, typeof(FastKelp)).GetComponent<FastKelp>();
-				Scene.Set(fast, "_parents", new[] { forest });
-				(fast.kelp1, fast.kelp2, fast.kelp3) = (kelp[0], kelp[1], kelp[2]);
-				fast.kelpMeshs = new[] { new Mesh { name = "1" }, new Mesh { name = "2" }, new Mesh { name = "3" } };
-				fast.material = new Material((Shader)null);
+				Fast(forest);
 			});
 			foreach (float x in new[] { 0f, 60f, 0f })
 			{
@@ -299,6 +305,34 @@ namespace EarthVR.Tests
 				PlayerLoop.Step(2);
 				Assert.Equal(x == 0 ? new[] { "1:2", "3:1" } : new string[0], Graphics.InstancedDraws.Select(d => d.mesh.name + ":" + d.count));
 			}
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void FastKelpDrawsTheStrandsEnteringItsSquareAndThoseTheCameraTurnsTo()
+		{
+			Transform rig = null;
+			GameObject near = null;
+			Scene.Load("Reef", () =>
+			{
+				rig = FishTests.World().parent;
+				var forest = Scene.Object("Forest");
+				foreach (var (x, z) in new[] { (25.5f, 0f), (-25.5f, 0f), (0f, 25.5f), (0f, -25.5f), (25.5f, 25.5f) }) Strand(forest.transform, new Vector3(x, -2, z));
+				Strand(forest.transform, new Vector3(0, -2, 5), "Rock");
+				var more = Scene.Object("More");
+				near = Strand(more.transform, new Vector3(10, -2, 0));
+				Fast(forest, more);
+			});
+			// The strands at 25.5 lie one cell past the square's edge until the rig steps a cell toward them (the last
+			// one, in the corner, diagonally).
+			foreach (var (x, z, yaw, seen) in new[] { (0f, 0f, 0f, 0), (0f, 0f, 90f, 1), (0.5f, 0f, 90f, 2), (-0.5f, 0f, 270f, 1), (0f, 0.5f, 0f, 1), (0f, -0.5f, 180f, 1), (0.5f, 0.5f, 45f, 1) })
+			{
+				rig.position = new Vector3(x, 0, z);
+				rig.rotation = Quaternion.Euler(0, yaw, 0);
+				PlayerLoop.Step(2);
+				Assert.Equal(seen, Graphics.InstancedDraws.Sum(d => d.count));
+			}
+			Assert.False(near.activeInHierarchy);
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 

@@ -64,7 +64,9 @@ public class FastKelp : MonoBehaviour
 	{
 		totalToDraw = new int[3];
 		matList = new List<Matrix4x4>();
-		viewDistx2 = viewDist*2;
+		// A move of one cell pairs each column (or row) leaving the square with the one entering it,
+		// the square's width of 2*viewDist+1 cells away.
+		viewDistx2 = viewDist*2+1;
 		cam = PlayerRig.Instance.transform;
 		List <Renderer> list = new List<Renderer>();
 		for (int i =0; i < _parents.Length;i++){
@@ -107,11 +109,11 @@ public class FastKelp : MonoBehaviour
 				count3++;
 				break;
 				default:
+				child = null;
 				break;
 				
 			}
-			// After an unmatched mesh name, child still refers to the previous instance or this
-			// transform, so the renderer and pose written here are not from a fresh copy.
+			// An unmatched mesh name gets no copy, so the strand is left out of the grid below.
 			if (child != null){
 				_all[i][0] = child.GetComponent<Renderer>();
 				child.transform.parent.position = list[i].transform.position;
@@ -129,6 +131,7 @@ public class FastKelp : MonoBehaviour
 		toDraw1 = new Matrix4x4[count1];
 		toDraw2 = new Matrix4x4[count2];
 		toDraw3 = new Matrix4x4[count3];
+		toDraw = new Matrix4x4[1023];
 		
 		map = new int[mapRes][];
 		active = new int[mapRes][];
@@ -143,6 +146,9 @@ public class FastKelp : MonoBehaviour
 		// Groups every strand landing in the same cell into the array of the first strand there;
 		// the later entries remain as unreferenced single-item arrays.
 		for (int i =0; i < _all.Length; i++){
+			if (_all[i][0] == null){
+				continue;
+			}
 			int posX = (int)(_all[i][0].transform.position.x*scale + offsetX);
 			int posY = (int)(_all[i][0].transform.position.z*scale + offsetY);
 			_all[i][0].enabled = false;
@@ -186,8 +192,10 @@ public class FastKelp : MonoBehaviour
 				}
 			}
 		}	
-		// Hides only the first parent; the source renderers under other parents stay active.
-		_parents[0].SetActive(false);
+		// Hides every parent, so the source renderers give way to the instanced copies.
+		for (int i =0; i < _parents.Length;i++){
+			_parents[i].SetActive(false);
+		}
 	}
 
 
@@ -216,7 +224,7 @@ public class FastKelp : MonoBehaviour
 		if (camX >= 0 && camX < mapRes && camY >= 0 && camY < mapRes){
 			if (oldCamX != -1 ){
 				// A move of N cells drops the N columns now past the far edge and adds the
-				// matching N columns 2*viewDist cells back, the new near edge.
+				// matching N columns 2*viewDist+1 cells back, the new near edge.
 				if (oldCamX > camX){
 					// if camera moving in negative x direction
 					for (int k = oldCamY-viewDist; k <= oldCamY+viewDist; k++){
@@ -269,7 +277,7 @@ public class FastKelp : MonoBehaviour
 					}	
 				}
 				if (oldCamY > camY){
-					for (int k = oldCamX-viewDist; k <= oldCamX+viewDist; k++){
+					for (int k = camX-viewDist; k <= camX+viewDist; k++){
 						if (k < 0 || k >= mapRes){
 							continue;
 						}
@@ -294,7 +302,7 @@ public class FastKelp : MonoBehaviour
 					}
 				}
 				if (oldCamY < camY){
-					for (int k = oldCamX-viewDist; k <= oldCamX+viewDist; k++){
+					for (int k = camX-viewDist; k <= camX+viewDist; k++){
 						if (k < 0 || k >= mapRes){
 							continue;
 						}
@@ -325,18 +333,19 @@ public class FastKelp : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Counts are adjusted incrementally as strips enter or leave, then fully rebuilt from the view
-	/// square whenever the camera cell changed.
+	/// Cells are marked incrementally as strips enter or leave, their renderers enabled or disabled
+	/// with them, then the counts are rebuilt from the view square every frame, since what the
+	/// camera sees changes as it turns as well as when its cell changes.
 	/// </summary>
 	void DrawMesh(){
 		int camX = (int)(cam.position.x*scale + offsetX);
 		int camY = (int)(cam.position.z*scale + offsetY);
 		// Outside the grid nothing is recomputed, and the previous lists keep drawing.
 		if (camX >= 0 && camX < mapRes && camY >= 0 && camY < mapRes){
-			bool newFlag = false;
+			bool newFlag = true;
 			if (oldCamX != -1 ){
-				// Scans the old rows, so a diagonal move processes each axis against the old
-				// square and may miss corner cells.
+				// The x strips span the old rows and the z strips the new columns, so a diagonal
+				// move also reaches the corner cells.
 				if (oldCamX > camX){
 					// if camera moving in negative x direction
 					newFlag = true;
@@ -349,6 +358,7 @@ public class FastKelp : MonoBehaviour
 								if (active[i][k] == 2){
 									active[i][k] = 1;
 									for (int s = 0; s < _all[map[i][k]-1].Length;s++){
+										_all[map[i][k]-1][s].enabled = false;
 										totalToDraw[_allMats[map[i][k]-1][s].id]--;
 									}
 								}
@@ -357,6 +367,7 @@ public class FastKelp : MonoBehaviour
 								if (active[i - viewDistx2][k] == 1){
 									active[i - viewDistx2][k] = 2;
 									for (int s = 0; s < _all[map[i - viewDistx2][k]-1].Length;s++){
+										_all[map[i - viewDistx2][k]-1][s].enabled = true;
 										totalToDraw[_allMats[map[i - viewDistx2][k]-1][s].id]++;
 									}
 								}
@@ -375,6 +386,7 @@ public class FastKelp : MonoBehaviour
 								if (active[i][k] == 2){
 									active[i][k] = 1;
 									for (int s = 0; s < _all[map[i][k]-1].Length;s++){
+										_all[map[i][k]-1][s].enabled = false;
 										totalToDraw[_allMats[map[i][k]-1][s].id]--;
 									}
 								}
@@ -383,6 +395,7 @@ public class FastKelp : MonoBehaviour
 								if (active[i + viewDistx2][k] == 1){
 									active[i + viewDistx2][k] = 2;
 									for (int s = 0; s < _all[map[i + viewDistx2][k]-1].Length;s++){
+										_all[map[i + viewDistx2][k]-1][s].enabled = true;
 										totalToDraw[_allMats[map[i + viewDistx2][k]-1][s].id]++;
 									}
 								}
@@ -392,7 +405,7 @@ public class FastKelp : MonoBehaviour
 				}
 				if (oldCamY > camY){
 					newFlag = true;
-					for (int k = oldCamX-viewDist; k <= oldCamX+viewDist; k++){
+					for (int k = camX-viewDist; k <= camX+viewDist; k++){
 						if (k < 0 || k >= mapRes){
 							continue;
 						}
@@ -401,6 +414,7 @@ public class FastKelp : MonoBehaviour
 								if (active[k][i] == 2){
 									active[k][i] = 1;
 									for (int s = 0; s < _all[map[k][i]-1].Length;s++){
+										_all[map[k][i]-1][s].enabled = false;
 										totalToDraw[_allMats[map[k][i]-1][s].id]--;
 									}
 								}
@@ -409,6 +423,7 @@ public class FastKelp : MonoBehaviour
 								if (active[k][i - viewDistx2] == 1){
 									active[k][i - viewDistx2] = 2;
 									for (int s = 0; s < _all[map[k][i - viewDistx2]-1].Length;s++){
+										_all[map[k][i - viewDistx2]-1][s].enabled = true;
 										totalToDraw[_allMats[map[k][i - viewDistx2]-1][s].id]++;
 									}
 								}
@@ -418,7 +433,7 @@ public class FastKelp : MonoBehaviour
 				}
 				if (oldCamY < camY){
 					newFlag = true;
-					for (int k = oldCamX-viewDist; k <= oldCamX+viewDist; k++){
+					for (int k = camX-viewDist; k <= camX+viewDist; k++){
 						if (k < 0 || k >= mapRes){
 							continue;
 						}
@@ -427,6 +442,7 @@ public class FastKelp : MonoBehaviour
 								if (active[k][i] == 2){
 									active[k][i] = 1;
 									for (int s = 0; s < _all[map[k][i]-1].Length;s++){
+										_all[map[k][i]-1][s].enabled = false;
 										totalToDraw[_allMats[map[k][i]-1][s].id]--;
 									}
 								}
@@ -435,6 +451,7 @@ public class FastKelp : MonoBehaviour
 								if (active[k][i + viewDistx2] == 1){
 									active[k][i + viewDistx2] = 2;
 									for (int s = 0; s < _all[map[k][i + viewDistx2]-1].Length;s++){
+										_all[map[k][i + viewDistx2]-1][s].enabled = true;
 										totalToDraw[_allMats[map[k][i + viewDistx2]-1][s].id]++;
 									}
 								}
@@ -455,13 +472,12 @@ public class FastKelp : MonoBehaviour
 				int total1 = 0;
 				int total2 = 0;
 				int total3 = 0;
-				// Upper bounds are exclusive here, unlike the inclusive square used in Start, so
-				// the last row and column are skipped.
-				for (int i = camX- viewDist; i < camX + viewDist; i++){
+				// The same inclusive square as in Start.
+				for (int i = camX- viewDist; i <= camX + viewDist; i++){
 					if (i < 0 || i >= mapRes){
 						continue;
 					}
-					for (int j = camY- viewDist; j < camY + viewDist; j++){
+					for (int j = camY- viewDist; j <= camY + viewDist; j++){
 						if (j < 0 || j >= mapRes){
 							continue;
 						}
@@ -495,16 +511,19 @@ public class FastKelp : MonoBehaviour
 			}
 			
 		}
-		// DrawMeshInstanced rejects more than 1023 instances per call, so each type must stay at
-		// or below that count once visible.
-		if (totalToDraw[0] > 0){
-			Graphics.DrawMeshInstanced(kelpMeshs[0], 0, material, toDraw1, totalToDraw[0]);
+		// DrawMeshInstanced rejects more than 1023 instances per call, so a larger count is drawn
+		// 1023 at a time through toDraw.
+		for (int n = 0; n < totalToDraw[0]; n += 1023){
+			Array.Copy(toDraw1, n, toDraw, 0, Math.Min(1023, totalToDraw[0] - n));
+			Graphics.DrawMeshInstanced(kelpMeshs[0], 0, material, toDraw, Math.Min(1023, totalToDraw[0] - n));
 		}
-		if (totalToDraw[1] > 0){
-			Graphics.DrawMeshInstanced(kelpMeshs[1], 0, material, toDraw2, totalToDraw[1]);
+		for (int n = 0; n < totalToDraw[1]; n += 1023){
+			Array.Copy(toDraw2, n, toDraw, 0, Math.Min(1023, totalToDraw[1] - n));
+			Graphics.DrawMeshInstanced(kelpMeshs[1], 0, material, toDraw, Math.Min(1023, totalToDraw[1] - n));
 		}
-		if (totalToDraw[2] > 0){
-			Graphics.DrawMeshInstanced(kelpMeshs[2], 0, material, toDraw3, totalToDraw[2]);
+		for (int n = 0; n < totalToDraw[2]; n += 1023){
+			Array.Copy(toDraw3, n, toDraw, 0, Math.Min(1023, totalToDraw[2] - n));
+			Graphics.DrawMeshInstanced(kelpMeshs[2], 0, material, toDraw, Math.Min(1023, totalToDraw[2] - n));
 		}
 	}
 }
