@@ -110,7 +110,7 @@ public class SimpleDynamics : MonoBehaviour
 				// The stretch limit is Length times the rest distance. Past it, the point moves
 				// Step of the way to its neighbour: with Step 0.1 and points 2 units apart, it
 				// moves 0.2.
-				if (i > 0 && Vector3.Distance(Points[i - 1].position, Points[i].position) > Length * _initialDistances[i])
+				if (i > 0 && Vector3.Distance(Points[i - 1].position, Points[i].position) > Length * _initialDistances[i - 1])
 				{
 					Points[i].position = (Points[i].position * (1 - Step)) + (Points[i - 1].position * Step);
 				}
@@ -170,16 +170,18 @@ public class SimpleDynamics : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Pulls the point Step of the way toward where a ray aimed at the collider's centre lands.
+	/// Pulls the point Step of the way toward where a ray aimed at the collider's centre lands on it;
+	/// a point inside the collider, which the ray misses, stays.
 	/// </summary>
 	void ResolveCollisions(int i, Collider col)
 	{
 		Vector3 dir = (col.transform.position - Points[i].position).normalized;
 		Ray ray = new Ray(Points[i].position, dir);
 		RaycastHit hit = new RaycastHit();
-		Physics.Raycast(ray, out hit, 10000f, -1);
-		
-		Points[i].position = (Points[i].position * (1 - Step)) + (hit.point * Step); 
+		if (col.Raycast(ray, out hit, 10000f))
+		{
+			Points[i].position = (Points[i].position * (1 - Step)) + (hit.point * Step); 
+		}
 		
 	}
 }

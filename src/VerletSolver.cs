@@ -141,9 +141,9 @@ public class VerletSolver : MonoBehaviour {
 			float deltaLength = delta.magnitude;
 		
 			if(deltaLength>0){
-				// Uses the spacing stored at index i for the pair (i-1, i); Length scales the rest
+				// Uses the spacing stored at index i-1 for the pair (i-1, i); Length scales the rest
 				// spacing for the whole rope.
-				Vector3 tempForce = delta * (1 - (Length * _initialDistances[i]) / deltaLength);
+				Vector3 tempForce = delta * (1 - (Length * _initialDistances[i-1]) / deltaLength);
 
 				// The correction is split evenly, so a pinned point leaves its free neighbour with
 				// only half the correction in that pass.
@@ -204,7 +204,7 @@ public class VerletSolver : MonoBehaviour {
 		Ray newRay = new Ray(Points[i].position + rayDirection, rayDirection * (-1f));
 		RaycastHit rayHit = new RaycastHit();
 		
-		if(Physics.Raycast(newRay, out rayHit, 10000f)){
+		if(col.Raycast(newRay, out rayHit, 10000f)){
 			// Moves only a CollisionDamp fraction toward the surface per frame; 0.1 closes a tenth
 			// of the gap.
 			Points[i].position = Points[i].position * (1f - CollisionDamp) + rayHit.point * CollisionDamp;

@@ -26,6 +26,14 @@ namespace UnityEngine
 
 		internal abstract Shape GetShape();
 
+		/// <summary>The ray against this collider alone, as Physics.Raycast tests each collider.</summary>
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			if (ray.direction == Vector3.zero || !Physics.Sweep(GetShape(), ray.origin, ray.direction, 0f, maxDistance, out hitInfo)) { hitInfo = default; return false; }
+			hitInfo.collider = this;
+			return true;
+		}
+
 		internal override void OnCloned() { Physics.s_colliders.Add(this); }
 		internal override void OnComponentDestroy() { Physics.s_colliders.Remove(this); }
 	}

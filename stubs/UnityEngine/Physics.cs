@@ -114,7 +114,7 @@ namespace UnityEngine
 
 		/// <summary>Sweeps a sphere of radius r (0 for a ray) from o along the unit dir. As in Unity, a shape that the
 		/// ray starts inside, or that the sphere already touches, is not hit.</summary>
-		static bool Sweep(Shape s, Vector3 o, Vector3 dir, float r, float maxDistance, out RaycastHit hit)
+		internal static bool Sweep(Shape s, Vector3 o, Vector3 dir, float r, float maxDistance, out RaycastHit hit)
 		{
 			hit = default;
 			float t;

@@ -407,6 +407,32 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void UnevenlySpacedChainsRestAtTheirOwnLinksAndAPointInsideARockStays()
+		{
+			VerletSolver rope = null;
+			SimpleDynamics chain = null;
+			float[] ropeAt = { 0, 1, 1.5f, 2.5f }, chainAt = { 10, 12, 12.5f };
+			Scene.Load("Reef", () =>
+			{
+				rope = Scene.Object("Rope", null, typeof(VerletSolver)).GetComponent<VerletSolver>();
+				foreach (float x in ropeAt) Scene.Object("Point", rope.transform).transform.position = new Vector3(x, 0, 0);
+				(rope.Points, rope.Gravity) = (new Transform[0], Vector3.zero);
+				rope.InitialPins.AddRange(new[] { 0, 3 });
+				chain = Scene.Object("Chain", null, typeof(SimpleDynamics)).GetComponent<SimpleDynamics>();
+				chain.Points = chainAt.Select(x => { var t = Scene.Object("Link").transform; t.position = new Vector3(x, 0, 0); return t; }).ToArray();
+				(chain.Mass, chain.GlobalScale) = (new[] { 1f, 1f, 1f }, 0f);
+				chain.Pins.AddRange(new[] { 0, 2 });
+				var rock = Scene.Object("Rock", null, typeof(Rigidbody), typeof(SphereCollider));
+				rock.transform.position = new Vector3(12.1f, 0, 0);
+				(rock.GetComponent<SphereCollider>().radius, rock.GetComponent<Rigidbody>().isKinematic) = (0.3f, true);
+			});
+			PlayerLoop.Run(1);
+			Assert.All(rope.Points.Zip(ropeAt), p => Assert.True(Vector3.Distance(p.First.position, new Vector3(p.Second, 0, 0)) < 1e-4f));
+			Assert.All(chain.Points.Zip(chainAt), p => Assert.True(Vector3.Distance(p.First.position, new Vector3(p.Second, 0, 0)) < 1e-4f));
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
 		public void PushBeamKelpFollowsTheBeamToTheKelpItHitsAndStopsAtOtherThings()
 		{
 			Transform leaf = null;
