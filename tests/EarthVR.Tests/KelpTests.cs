@@ -433,6 +433,33 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AKelpMeshAwayFromTheOriginBendsAroundTheDiverAndSettlesBackToRest()
+		{
+			KelpCloth cloth = null;
+			Transform diver = null;
+			Vector3[] rest = Enumerable.Range(0, 5).Select(i => new Vector3(0, i * 0.5f, 0)).ToArray();
+			Scene.Load("Kelp", () =>
+			{
+				cloth = Scene.Object("Kelp", null, typeof(MeshFilter), typeof(KelpCloth)).GetComponent<KelpCloth>();
+				cloth.transform.position = new Vector3(10, -6, 3);
+				cloth.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = rest };
+				diver = Scene.Object("Diver").transform;
+				diver.position = new Vector3(10.3f, -5, 3);
+				(cloth.bones, cloth.cam, cloth.colliders, cloth.kelpMat) = (new Transform[0], Scene.Object("Camera").transform, new[] { diver }, new KelpMat { inChapter1 = true });
+			});
+			PlayerLoop.Run(1);
+			Vector3[] bent = cloth.GetComponent<MeshFilter>().mesh.vertices;
+			Assert.True(Vector3.Distance(bent[2], new Vector3(0.3f, 1, 0)) >= 0.7f - 1e-4f);
+			Assert.All(bent.Zip(rest), v => Assert.True(Vector3.Distance(v.First, v.Second) < 1f));
+
+			diver.position = new Vector3(20, -5, 3);
+			cloth.canHide = true;
+			PlayerLoop.Run(10);
+			Assert.Equal(rest, cloth.GetComponent<MeshFilter>().mesh.vertices);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
 		public void PushBeamKelpFollowsTheBeamToTheKelpItHitsAndStopsAtOtherThings()
 		{
 			Transform leaf = null;

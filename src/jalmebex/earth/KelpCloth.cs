@@ -15,12 +15,14 @@ namespace jalmebex.earth
 			this.prevMov = Vector3.zero;
 			this.total = this.bones.Length;
 			// With no bones assigned, mesh vertices are simulated instead, in mesh local space
-			// rather than world space.
+			// rather than world space; the colliders are brought into that space, where the
+			// strand's root is the origin.
 			if (this.total == 0)
 			{
 				this.mesh = base.GetComponent<MeshFilter>().mesh;
 				this.total = this.mesh.vertices.Length;
 				this.isMesh = true;
+				this.offset = Vector3.zero;
 			}
 			this.allPoints = new Vector3[this.total];
 			this.dists = new float[this.total];
@@ -94,8 +96,7 @@ namespace jalmebex.earth
 				this.totalDist += toRest.sqrMagnitude;
 				this.allPoints[j] = point;
 			}
-			// Once nearly at rest after a collision, snaps to rest and reports finished; this uses
-			// bones, so it requires bone mode.
+			// Once nearly at rest after a collision, snaps to rest and reports finished.
 			if (this.totalDist < 0.0001f && this.canHide)
 			{
 				if (this.collision)
@@ -105,7 +106,14 @@ namespace jalmebex.earth
 						Vector3 restPoint = this.def[k];
 						this.allPoints[k] = restPoint;
 						this.tempDef[k] = restPoint;
-						this.bones[k].position = restPoint;
+						if (this.isMesh)
+						{
+							this.mesh.vertices = this.allPoints;
+						}
+						else
+						{
+							this.bones[k].position = restPoint;
+						}
 					}
 					this.kelpMat.Finished();
 					this.collision = false;
@@ -115,14 +123,14 @@ namespace jalmebex.earth
 			else
 			{
 				float radius = 0.7f;
-				Vector3 camPos = this.cam.position;
+				Vector3 camPos = this.isMesh ? base.transform.InverseTransformPoint(this.cam.position) : this.cam.position;
 				this.collisionLastFrame = false;
 				for (int l = 1; l < this.total; l++)
 				{
 					Vector3 point = this.allPoints[l];
 					for (int m = 0; m < this.colliders.Length; m++)
 					{
-						this.pos = this.colliders[m].position;
+						this.pos = this.isMesh ? base.transform.InverseTransformPoint(this.colliders[m].position) : this.colliders[m].position;
 						radius = 0.7f;
 						// The collider sitting exactly at the camera gets a larger push radius.
 						if (this.pos == camPos)
