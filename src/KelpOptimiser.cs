@@ -82,11 +82,11 @@ public class KelpOptimiser : MonoBehaviour
 				this.newMesh = new Mesh();
 				this.newMesh.MarkDynamic();
 				// Keeps the combined mesh under the 16-bit index limit, e.g. 650 vertices gives
-				// 100 copies; it also holds at most one fewer than the visible count.
+				// 100 copies; it also holds at most the visible count.
 				int copies = 65000 / this.kelpMesh.vertices.Length;
 				if (copies >= this.distances.Count)
 				{
-					copies = this.distances.Count - 1;
+					copies = this.distances.Count;
 				}
 				this.verts = new Vector3[copies * this.kelpMesh.vertices.Length];
 				this.uvs = new Vector2[this.kelpMesh.uv.Length * copies];
@@ -131,7 +131,7 @@ public class KelpOptimiser : MonoBehaviour
 		int copies = 65000 / this.kelpMesh.vertices.Length;
 		if (copies >= this.distances.Count)
 		{
-			copies = this.distances.Count - 1;
+			copies = this.distances.Count;
 		}
 		Vector3[] vertices = this.kelpMesh.vertices;
 		Vector2[] uv = this.kelpMesh.uv;
@@ -161,8 +161,8 @@ public class KelpOptimiser : MonoBehaviour
 	private void Update()
 	{
 		// Skips the first frames so that renderer visibility has been computed before Hi samples
-		// it.
-		if (this.simulateUpdate && this.count > 3)
+		// it; only the combined mesh (instancing off) is rebuilt.
+		if (this.simulateUpdate && !this.useInstancing && this.count > 3)
 		{
 			this.CreateMesh();
 		}
@@ -177,12 +177,12 @@ public class KelpOptimiser : MonoBehaviour
 			{
 				this.drawTotal = 0;
 			}
-			if (this.drawTotal > this.total)
+			if (this.drawTotal > this.distances.Count)
 			{
-				this.drawTotal = this.total;
+				this.drawTotal = this.distances.Count;
 			}
 			// Rebuilds the matrix list only when the requested count changes, after clamping it to
-			// 0..total.
+			// 0..the visible count.
 			if (this.oldDrawTotal != this.drawTotal || this.matrix == null)
 			{
 				this.matrix = new Matrix4x4[this.drawTotal];

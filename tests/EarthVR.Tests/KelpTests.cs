@@ -460,6 +460,33 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void KelpOptimiserBakesOrInstancesEveryStrandTheCameraSaw()
+		{
+			foreach (bool instanced in new[] { false, true })
+				foreach (float yaw in new[] { 0f, 180f })
+				{
+					KelpOptimiser optimiser = null;
+					Scene.Load("Kelp", () =>
+					{
+						var cam = Scene.Object("Camera", null, typeof(Camera));
+						cam.tag = "MainCamera";
+						cam.transform.rotation = Quaternion.Euler(0, yaw, 0);
+						optimiser = Scene.Object("Kelp", null, typeof(MeshFilter), typeof(KelpOptimiser)).GetComponent<KelpOptimiser>();
+						foreach (var at in new[] { new Vector3(0, 0, 5), new Vector3(1, 0, 6) })
+							Scene.Object("Strand", optimiser.transform, typeof(LODGroup), typeof(MeshRenderer)).transform.position = at;
+						optimiser.kelpMeshHD = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, uv = new Vector2[3], triangles = new[] { 0, 1, 2 } };
+						optimiser.kelpMaterial = new Material((Shader)null);
+						(optimiser.useInstancing, optimiser.simulateUpdate) = (instanced, true);
+					});
+					PlayerLoop.Step(6);
+					int seen = yaw == 0 ? 2 : 0;
+					if (instanced) Assert.Equal(seen, Graphics.InstancedDraws.Single().count);
+					else Assert.Equal(seen * 3, optimiser.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+					Assert.Empty(PlayerLoop.Exceptions);
+				}
+		}
+
+		[Fact]
 		public void PushBeamKelpFollowsTheBeamToTheKelpItHitsAndStopsAtOtherThings()
 		{
 			Transform leaf = null;
