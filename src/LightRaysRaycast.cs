@@ -62,8 +62,9 @@ public class LightRaysRaycast : MonoBehaviour
 			float endWidth = ReduceFactor;
 			_lines[l].SetPosition(0, transform.position);
 			Ray ray = new Ray(transform.position, transform.forward + (Spread * _offsets[l]));
-			// Rays reach at most 100 units, and hits[0] sets the end point.
+			// Rays reach at most 100 units, and the nearest hit, hits[0] once sorted, sets the end point.
 			RaycastHit[] hits = Physics.RaycastAll(ray, 100);
+			System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 			if (hits.Length > 0)
 			{
 				for (int i=0; i < 10; i++)
