@@ -30,6 +30,35 @@ namespace EarthVR.Tests
 			return strand;
 		}
 
+		/// <summary>
+		/// A culling optimiser over a forest of the given strands, ribbon 1 having a live copy of five bones; the camera
+		/// (at z -5) and a diver (at x 10, z 3) are its colliders.
+		/// </summary>
+		static CullingOptimiser Forest(params (Vector3 at, string mesh)[] strands)
+		{
+			Chapters();
+			var cam = Scene.Object("Camera", null, typeof(Camera)).transform;
+			cam.position = new Vector3(0, 0, -5);
+			var prefabs = Scene.Object("Prefabs");
+			prefabs.SetActive(false);
+			var live = Scene.Object("KelpPhysics", prefabs.transform, typeof(KelpCloth));
+			Scene.Object("Kelp", live.transform, typeof(MeshRenderer));
+			live.GetComponent<KelpCloth>().bones = Enumerable.Range(0, 5)
+				.Select(i => { var b = Scene.Object("Bone" + i, live.transform).transform; b.localPosition = new Vector3(0, i * 0.5f, 0); return b; }).ToArray();
+			var forest = Scene.Object("Forest");
+			foreach (var (at, mesh) in strands) Strand(forest.transform, at, mesh);
+			var diver = Scene.Object("Diver").transform;
+			diver.position = new Vector3(10, -5, 3);
+			var optimiser = Scene.Object("KelpCulling", null, typeof(CullingOptimiser)).GetComponent<CullingOptimiser>();
+			Scene.Set(optimiser, "_parents", new[] { forest });
+			optimiser.kelp1 = live;
+			optimiser.cam = cam;
+			optimiser.kelpColliders = new[] { diver };
+			optimiser.kelpMeshs = new[] { new Mesh(), new Mesh() };
+			optimiser.material = new Material((Shader)null);
+			return optimiser;
+		}
+
 		[Fact]
 		public void AStrandPushedByAColliderSpringsBackToRestAndReturnsToTheInstancedBatch()
 		{
@@ -37,26 +66,8 @@ namespace EarthVR.Tests
 			Transform diver = null;
 			Scene.Load("Kelp", () =>
 			{
-				Chapters();
-				var cam = Scene.Object("Camera", null, typeof(Camera)).transform;
-				cam.position = new Vector3(0, 0, -5);
-				var prefabs = Scene.Object("Prefabs");
-				prefabs.SetActive(false);
-				var live = Scene.Object("KelpPhysics", prefabs.transform, typeof(KelpCloth));
-				Scene.Object("Kelp", live.transform, typeof(MeshRenderer));
-				live.GetComponent<KelpCloth>().bones = Enumerable.Range(0, 5)
-					.Select(i => { var b = Scene.Object("Bone" + i, live.transform).transform; b.localPosition = new Vector3(0, i * 0.5f, 0); return b; }).ToArray();
-				var forest = Scene.Object("Forest");
-				Strand(forest.transform, new Vector3(0, -6, 3));
-				diver = Scene.Object("Diver").transform;
-				diver.position = new Vector3(10, -5, 3);
-				optimiser = Scene.Object("KelpCulling", null, typeof(CullingOptimiser)).GetComponent<CullingOptimiser>();
-				Scene.Set(optimiser, "_parents", new[] { forest });
-				optimiser.kelp1 = live;
-				optimiser.cam = cam;
-				optimiser.kelpColliders = new[] { diver };
-				optimiser.kelpMeshs = new[] { new Mesh(), new Mesh() };
-				optimiser.material = new Material((Shader)null);
+				optimiser = Forest((new Vector3(0, -6, 3), "KelpRibbon_v2_1"));
+				diver = optimiser.kelpColliders[0];
 			});
 			PlayerLoop.Step(2);
 			Chapter(1);
@@ -84,6 +95,49 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
+		public void AStrandStaysLiveWhileTheDiverStepsWithinRangeAndOtherMeshesKeepOutOfTheBatch()
+		{
+			CullingOptimiser optimiser = null;
+			Scene.Load("Kelp", () => optimiser = Forest((new Vector3(0, -6, 3), "KelpRibbon_v2_1"),
+				(new Vector3(-1, -6, 3), "KelpRibbon_v2_3"), (new Vector3(1, -6, 3), "Rock")));
+			PlayerLoop.Step(2);
+			Chapter(1);
+			PlayerLoop.Step(2);
+			KelpCloth cloth = optimiser.GetComponentInChildren<KelpCloth>();
+			foreach (float x in new[] { -2.5f, -2.75f })
+			{
+				optimiser.kelpColliders[0].position = new Vector3(x, -5, 3);
+				PlayerLoop.Step(2);
+				Assert.True(cloth.enabled);
+				Assert.Empty(Graphics.InstancedDraws);
+			}
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void InstancedKelpFollowsTheEdgesOfTheViewSquareAndDrawsPastTheLimitOfACall()
+		{
+			CullingOptimiser optimiser = null;
+			Scene.Load("Kelp", () =>
+			{
+				var edges = new[] { (-29.5f, 0f), (0f, -29.5f), (30.5f, 0f), (0f, 30.5f), (30.5f, 30.5f), (-30.5f, 0f), (0f, -30.5f) };
+				optimiser = Forest(Enumerable.Range(0, 1100).Select(i => (new Vector3(i % 40 * 0.25f, -5, i / 40 * 0.25f), "KelpRibbon_v2_1"))
+					.Concat(edges.Select(e => (new Vector3(e.Item1, -5, e.Item2), "KelpRibbon_v2_1"))).ToArray());
+				optimiser.usePhysics = false;
+			});
+			Chapter(1);
+			// At 0, the first two edge strands are in the square; a cell on in +x and +z, the third to fifth join them
+			// (the fifth in the corner); a cell back from 0, the first two and the last two.
+			foreach (var (x, z, edge) in new[] { (0f, 0f, 2), (0.5f, 0.5f, 5), (-0.5f, -0.5f, 4) })
+			{
+				optimiser.cam.position = new Vector3(x, 0, z);
+				PlayerLoop.Step(2);
+				Assert.Equal(new[] { 1023, 1100 + edge - 1023 }, Graphics.InstancedDraws.Select(d => d.count));
+			}
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
 		public void ARenderCulledObjectIsHiddenOutOfRangeOfTheCameraAndShownBackInIt()
 		{
 			Transform cam = null;
@@ -94,6 +148,8 @@ namespace EarthVR.Tests
 				cam = Scene.Object("Camera", null, typeof(Camera)).transform;
 				cam.tag = "MainCamera";
 				Scene.Object("Culling", null, typeof(CullingManager));
+				// The rock is the 21st object registered.
+				for (int i = 0; i < 20; i++) Scene.Object("Stone", null, typeof(RenderCuller));
 				rock = Scene.Object("Rock", null, typeof(RenderCuller), typeof(MeshRenderer));
 				Scene.Object("Weed", rock.transform, typeof(MeshRenderer));
 				rock.GetComponent<RenderCuller>().cullDistance = 10;
@@ -214,6 +270,20 @@ namespace EarthVR.Tests
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
+		/// <summary>A FastKelp over the strands of the given parents, with a copy for each of the three ribbons.</summary>
+		static void Fast(params GameObject[] parents)
+		{
+			var prefabs = Scene.Object("Prefabs");
+			prefabs.SetActive(false);
+			var kelp = new GameObject[3];
+			for (int i = 0; i < 3; i++) Scene.Object("Kelp", (kelp[i] = Scene.Object("Copy", prefabs.transform)).transform, typeof(MeshRenderer));
+			var fast = Scene.Object("FastKelp", null, typeof(FastKelp)).GetComponent<FastKelp>();
+			Scene.Set(fast, "_parents", parents);
+			(fast.kelp1, fast.kelp2, fast.kelp3) = (kelp[0], kelp[1], kelp[2]);
+			fast.kelpMeshs = new[] { new Mesh { name = "1" }, new Mesh { name = "2" }, new Mesh { name = "3" } };
+			fast.material = new Material((Shader)null);
+		}
+
 		[Fact]
 		public void FastKelpDrawsTheStrandsOfItsGridSquareThatTheCameraSees()
 		{
@@ -221,21 +291,13 @@ namespace EarthVR.Tests
 			Scene.Load("Reef", () =>
 			{
 				rig = FishTests.World().parent;
-				var prefabs = Scene.Object("Prefabs");
-				prefabs.SetActive(false);
-				var kelp = new GameObject[3];
-				for (int i = 0; i < 3; i++) Scene.Object("Kelp", (kelp[i] = Scene.Object("Copy", prefabs.transform)).transform, typeof(MeshRenderer));
 				var forest = Scene.Object("Forest");
 				Strand(forest.transform, new Vector3(0, -2, 5));
 				Strand(forest.transform, new Vector3(0.1f, -2, 5.1f));
 				Strand(forest.transform, new Vector3(1, -2, 8), "KelpRibbon_v2_3");
 				Strand(forest.transform, new Vector3(0, -2, -5));
 				Strand(forest.transform, new Vector3(0, -2, 40));
-				var fast = Scene.Object("FastKelp", null, typeof(FastKelp)).GetComponent<FastKelp>();
-				Scene.Set(fast, "_parents", new[] { forest });
-				(fast.kelp1, fast.kelp2, fast.kelp3) = (kelp[0], kelp[1], kelp[2]);
-				fast.kelpMeshs = new[] { new Mesh { name = "1" }, new Mesh { name = "2" }, new Mesh { name = "3" } };
-				fast.material = new Material((Shader)null);
+				Fast(forest);
 			});
 			foreach (float x in new[] { 0f, 60f, 0f })
 			{
@@ -243,6 +305,34 @@ namespace EarthVR.Tests
 				PlayerLoop.Step(2);
 				Assert.Equal(x == 0 ? new[] { "1:2", "3:1" } : new string[0], Graphics.InstancedDraws.Select(d => d.mesh.name + ":" + d.count));
 			}
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void FastKelpDrawsTheStrandsEnteringItsSquareAndThoseTheCameraTurnsTo()
+		{
+			Transform rig = null;
+			GameObject near = null;
+			Scene.Load("Reef", () =>
+			{
+				rig = FishTests.World().parent;
+				var forest = Scene.Object("Forest");
+				foreach (var (x, z) in new[] { (25.5f, 0f), (-25.5f, 0f), (0f, 25.5f), (0f, -25.5f), (25.5f, 25.5f) }) Strand(forest.transform, new Vector3(x, -2, z));
+				Strand(forest.transform, new Vector3(0, -2, 5), "Rock");
+				var more = Scene.Object("More");
+				near = Strand(more.transform, new Vector3(10, -2, 0));
+				Fast(forest, more);
+			});
+			// The strands at 25.5 lie one cell past the square's edge until the rig steps a cell toward them (the last
+			// one, in the corner, diagonally).
+			foreach (var (x, z, yaw, seen) in new[] { (0f, 0f, 0f, 0), (0f, 0f, 90f, 1), (0.5f, 0f, 90f, 2), (-0.5f, 0f, 270f, 1), (0f, 0.5f, 0f, 1), (0f, -0.5f, 180f, 1), (0.5f, 0.5f, 45f, 1) })
+			{
+				rig.position = new Vector3(x, 0, z);
+				rig.rotation = Quaternion.Euler(0, yaw, 0);
+				PlayerLoop.Step(2);
+				Assert.Equal(seen, Graphics.InstancedDraws.Sum(d => d.count));
+			}
+			Assert.False(near.activeInHierarchy);
 			Assert.Empty(PlayerLoop.Exceptions);
 		}
 
@@ -314,6 +404,86 @@ namespace EarthVR.Tests
 			Assert.True(rope.Points[2].position.y > p[2].y + 0.7f);
 			Assert.Equal(Vector3.zero, rope.Points[0].position);
 			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void UnevenlySpacedChainsRestAtTheirOwnLinksAndAPointInsideARockStays()
+		{
+			VerletSolver rope = null;
+			SimpleDynamics chain = null;
+			float[] ropeAt = { 0, 1, 1.5f, 2.5f }, chainAt = { 10, 12, 12.5f };
+			Scene.Load("Reef", () =>
+			{
+				rope = Scene.Object("Rope", null, typeof(VerletSolver)).GetComponent<VerletSolver>();
+				foreach (float x in ropeAt) Scene.Object("Point", rope.transform).transform.position = new Vector3(x, 0, 0);
+				(rope.Points, rope.Gravity) = (new Transform[0], Vector3.zero);
+				rope.InitialPins.AddRange(new[] { 0, 3 });
+				chain = Scene.Object("Chain", null, typeof(SimpleDynamics)).GetComponent<SimpleDynamics>();
+				chain.Points = chainAt.Select(x => { var t = Scene.Object("Link").transform; t.position = new Vector3(x, 0, 0); return t; }).ToArray();
+				(chain.Mass, chain.GlobalScale) = (new[] { 1f, 1f, 1f }, 0f);
+				chain.Pins.AddRange(new[] { 0, 2 });
+				var rock = Scene.Object("Rock", null, typeof(Rigidbody), typeof(SphereCollider));
+				rock.transform.position = new Vector3(12.1f, 0, 0);
+				(rock.GetComponent<SphereCollider>().radius, rock.GetComponent<Rigidbody>().isKinematic) = (0.3f, true);
+			});
+			PlayerLoop.Run(1);
+			Assert.All(rope.Points.Zip(ropeAt), p => Assert.True(Vector3.Distance(p.First.position, new Vector3(p.Second, 0, 0)) < 1e-4f));
+			Assert.All(chain.Points.Zip(chainAt), p => Assert.True(Vector3.Distance(p.First.position, new Vector3(p.Second, 0, 0)) < 1e-4f));
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void AKelpMeshAwayFromTheOriginBendsAroundTheDiverAndSettlesBackToRest()
+		{
+			KelpCloth cloth = null;
+			Transform diver = null;
+			Vector3[] rest = Enumerable.Range(0, 5).Select(i => new Vector3(0, i * 0.5f, 0)).ToArray();
+			Scene.Load("Kelp", () =>
+			{
+				cloth = Scene.Object("Kelp", null, typeof(MeshFilter), typeof(KelpCloth)).GetComponent<KelpCloth>();
+				cloth.transform.position = new Vector3(10, -6, 3);
+				cloth.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = rest };
+				diver = Scene.Object("Diver").transform;
+				diver.position = new Vector3(10.3f, -5, 3);
+				(cloth.bones, cloth.cam, cloth.colliders, cloth.kelpMat) = (new Transform[0], Scene.Object("Camera").transform, new[] { diver }, new KelpMat { inChapter1 = true });
+			});
+			PlayerLoop.Run(1);
+			Vector3[] bent = cloth.GetComponent<MeshFilter>().mesh.vertices;
+			Assert.True(Vector3.Distance(bent[2], new Vector3(0.3f, 1, 0)) >= 0.7f - 1e-4f);
+			Assert.All(bent.Zip(rest), v => Assert.True(Vector3.Distance(v.First, v.Second) < 1f));
+
+			diver.position = new Vector3(20, -5, 3);
+			cloth.canHide = true;
+			PlayerLoop.Run(10);
+			Assert.Equal(rest, cloth.GetComponent<MeshFilter>().mesh.vertices);
+			Assert.Empty(PlayerLoop.Exceptions);
+		}
+
+		[Fact]
+		public void KelpOptimiserBakesOrInstancesEveryStrandTheCameraSaw()
+		{
+			foreach (bool instanced in new[] { false, true })
+				foreach (float yaw in new[] { 0f, 180f })
+				{
+					KelpOptimiser optimiser = null;
+					Scene.Load("Kelp", () =>
+					{
+						var cam = Scene.Object("Camera", null, typeof(Camera));
+						cam.tag = "MainCamera";
+						cam.transform.rotation = Quaternion.Euler(0, yaw, 0);
+						optimiser = Scene.Object("Kelp", null, typeof(MeshFilter), typeof(KelpOptimiser)).GetComponent<KelpOptimiser>();
+						foreach (var at in new[] { new Vector3(0, 0, 5), new Vector3(1, 0, 6) })
+							Scene.Object("Strand", optimiser.transform, typeof(LODGroup), typeof(MeshRenderer)).transform.position = at;
+						optimiser.kelpMeshHD = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, uv = new Vector2[3], triangles = new[] { 0, 1, 2 } };
+						optimiser.kelpMaterial = new Material((Shader)null);
+						(optimiser.useInstancing, optimiser.simulateUpdate) = (instanced, true);
+					});
+					PlayerLoop.Step(6);
+					int seen = yaw == 0 ? 2 : 0;
+					if (instanced) Assert.Equal(seen, Graphics.InstancedDraws.Single().count);
+					else Assert.Equal(seen * 3, optimiser.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+					Assert.Empty(PlayerLoop.Exceptions);
+				}
 		}
 
 		[Fact]
