@@ -663,29 +663,22 @@ namespace jalmebex.earth
 			// but not submitted.
 			if(_chapterNum == 1)
 			{
-				// DrawMeshInstanced takes at most 1023 instances per call, so a larger count is
-				// drawn 1023 at a time through toDraw.
-				for(int n = 0;n < totalToDraw[0];n += 1023)
-				{
-					System.Array.Copy(toDraw1,n,toDraw,0,Mathf.Min(1023,totalToDraw[0]-n));
-					Graphics.DrawMeshInstanced(
-						kelpMeshs[0],
-						0,
-						material,
-						toDraw,
-						Mathf.Min(1023,totalToDraw[0]-n));
-				}
-				
-				for(int n = 0;n < totalToDraw[1];n += 1023)
-				{
-					System.Array.Copy(toDraw2,n,toDraw,0,Mathf.Min(1023,totalToDraw[1]-n));
-					Graphics.DrawMeshInstanced(
-						kelpMeshs[1],
-						0,
-						material,
-						toDraw,
-						Mathf.Min(1023,totalToDraw[1]-n));
-				}
+				DrawInstanced(kelpMeshs[0], material, toDraw1, totalToDraw[0], toDraw);
+				DrawInstanced(kelpMeshs[1], material, toDraw2, totalToDraw[1], toDraw);
+			}
+		}
+
+		/// <summary>
+		/// DrawMeshInstanced takes at most 1023 instances per call, so the first 1023 are drawn from
+		/// matrices and any further ones 1023 at a time through buffer.
+		/// </summary>
+		internal static void DrawInstanced(Mesh mesh, Material material, Matrix4x4[] matrices, int count, Matrix4x4[] buffer)
+		{
+			for(int n = 0;n < count;n += 1023)
+			{
+				int batch = Mathf.Min(1023,count-n);
+				if(n > 0)System.Array.Copy(matrices,n,buffer,0,batch);
+				Graphics.DrawMeshInstanced(mesh,0,material,n > 0 ? buffer : matrices,batch);
 			}
 		}
 

@@ -511,20 +511,9 @@ public class FastKelp : MonoBehaviour
 			}
 			
 		}
-		// DrawMeshInstanced rejects more than 1023 instances per call, so a larger count is drawn
-		// 1023 at a time through toDraw.
-		for (int n = 0; n < totalToDraw[0]; n += 1023){
-			Array.Copy(toDraw1, n, toDraw, 0, Math.Min(1023, totalToDraw[0] - n));
-			Graphics.DrawMeshInstanced(kelpMeshs[0], 0, material, toDraw, Math.Min(1023, totalToDraw[0] - n));
-		}
-		for (int n = 0; n < totalToDraw[1]; n += 1023){
-			Array.Copy(toDraw2, n, toDraw, 0, Math.Min(1023, totalToDraw[1] - n));
-			Graphics.DrawMeshInstanced(kelpMeshs[1], 0, material, toDraw, Math.Min(1023, totalToDraw[1] - n));
-		}
-		for (int n = 0; n < totalToDraw[2]; n += 1023){
-			Array.Copy(toDraw3, n, toDraw, 0, Math.Min(1023, totalToDraw[2] - n));
-			Graphics.DrawMeshInstanced(kelpMeshs[2], 0, material, toDraw, Math.Min(1023, totalToDraw[2] - n));
-		}
+		CullingOptimiser.DrawInstanced(kelpMeshs[0], material, toDraw1, totalToDraw[0], toDraw);
+		CullingOptimiser.DrawInstanced(kelpMeshs[1], material, toDraw2, totalToDraw[1], toDraw);
+		CullingOptimiser.DrawInstanced(kelpMeshs[2], material, toDraw3, totalToDraw[2], toDraw);
 	}
 }
 /// <summary>
