@@ -31,6 +31,32 @@ namespace EarthVR.Tests
 			return go;
 		}
 
+		/// <summary>
+		/// A map 10 units wide over a row of pixels, with 60 s clips of the given names and a default, given to the
+		/// manager; the chapter's music 74 s in, where the underwater loops begin.
+		/// </summary>
+		static GameObject Map(Color[] pixels, string[] clips, string[] heroClips, string heroDefault)
+		{
+			GameObject go = Prefab("AudioMap", typeof(MeshRenderer), typeof(AudioMap));
+			var tex = new Texture2D(pixels.Length, 1);
+			for (int i = 0; i < pixels.Length; i++) tex.SetPixel(i, 0, pixels[i]);
+			go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { mainTexture = tex };
+			go.transform.localScale = new Vector3(10f, 1f, 1f);
+			AudioMap map = go.GetComponent<AudioMap>();
+			map.mixer = ((AudioMixer)Resources.Load("Global")).FindMatchingGroups("Ambience")[0];
+			map.clips = clips.Select(n => SceneMain.Clip(n, 60f)).ToArray();
+			map.heroLassoedClips = heroClips.Select(n => SceneMain.Clip(n, 60f)).ToArray();
+			map.defaultClip = SceneMain.Clip("default", 60f);
+			if (heroDefault != null) map.heroDefaultClip = SceneMain.Clip(heroDefault, 60f);
+			go.SetActive(true);
+			((AudioMap[])Get(Audio, "_audioMaps"))[0] = map;
+
+			Audio.PlayMusic(SceneMain.Clip("music", 180f));
+			Channel(1).time = 74f;
+			Audio.PassCommand("prepareUnderWaterLoops");
+			return go;
+		}
+
 		[Fact]
 		public void TwoVoiceOversQueuedPlayOneAfterTheOtherEachWithItsSubtitle()
 		{
@@ -58,24 +84,7 @@ namespace EarthVR.Tests
 		public void TheAmbienceMapMixesItsClipsByWhereTheCameraIs()
 		{
 			StartGame();
-			GameObject go = Prefab("AudioMap", typeof(MeshRenderer), typeof(AudioMap));
-			var tex = new Texture2D(2, 1);
-			tex.SetPixel(0, 0, new Color(1f, 0f, 0f, 0f));
-			tex.SetPixel(1, 0, new Color(0f, 0.5f, 0.25f, 0f));
-			go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { mainTexture = tex };
-			go.transform.localScale = new Vector3(10f, 1f, 1f);
-			AudioMap map = go.GetComponent<AudioMap>();
-			map.mixer = ((AudioMixer)Resources.Load("Global")).FindMatchingGroups("Ambience")[0];
-			map.clips = new[] { SceneMain.Clip("r", 60f), SceneMain.Clip("g", 60f), SceneMain.Clip("b", 60f) };
-			map.heroLassoedClips = new[] { SceneMain.Clip("hero r", 60f), SceneMain.Clip("hero g", 60f), SceneMain.Clip("hero b", 60f) };
-			map.defaultClip = SceneMain.Clip("default", 60f);
-			map.heroDefaultClip = SceneMain.Clip("hero default", 60f);
-			go.SetActive(true);
-			((AudioMap[])Get(Audio, "_audioMaps"))[0] = map;
-
-			Audio.PlayMusic(SceneMain.Clip("music", 180f));
-			Channel(1).time = 74f;
-			Audio.PassCommand("prepareUnderWaterLoops");
+			GameObject go = Map(new[] { new Color(1f, 0f, 0f, 0f), new Color(0f, 0.5f, 0.25f, 0f) }, new[] { "r", "g", "b" }, new[] { "hero r", "hero g", "hero b" }, "hero default");
 			PlayerRig.Instance.transform.position = new Vector3(2f, 0f, 0f);
 			PlayerLoop.Run(2.5f);
 			Dictionary<string, AudioSource> sources = go.GetComponents<AudioSource>().ToDictionary(a => a.clip.name);
@@ -102,21 +111,7 @@ namespace EarthVR.Tests
 		public void AMapMissingSomeHeroClipsMixesAndSwapsWhatItHas()
 		{
 			StartGame();
-			GameObject go = Prefab("AudioMap", typeof(MeshRenderer), typeof(AudioMap));
-			var tex = new Texture2D(1, 1);
-			tex.SetPixel(0, 0, new Color(0.5f, 0.25f, 0f, 0f));
-			go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { mainTexture = tex };
-			go.transform.localScale = new Vector3(10f, 1f, 1f);
-			AudioMap map = go.GetComponent<AudioMap>();
-			map.mixer = ((AudioMixer)Resources.Load("Global")).FindMatchingGroups("Ambience")[0];
-			map.clips = new[] { SceneMain.Clip("r", 60f), SceneMain.Clip("g", 60f) };
-			map.heroLassoedClips = new[] { SceneMain.Clip("hero r", 60f) };
-			map.defaultClip = SceneMain.Clip("default", 60f);
-			go.SetActive(true);
-			((AudioMap[])Get(Audio, "_audioMaps"))[0] = map;
-			Audio.PlayMusic(SceneMain.Clip("music", 180f));
-			Channel(1).time = 74f;
-			Audio.PassCommand("prepareUnderWaterLoops");
+			GameObject go = Map(new[] { new Color(0.5f, 0.25f, 0f, 0f) }, new[] { "r", "g" }, new[] { "hero r" }, null);
 			GameObject creature = Prefab("Creature", typeof(InteractiveObject));
 			Scene.Set(creature.GetComponent<InteractiveObject>(), "_objectType", InteractiveObjectType.GenericCreature);
 			creature.SetActive(true);
