@@ -200,7 +200,7 @@ namespace EarthVR.Tests
 		}
 
 		[Fact]
-		public void ACreatureSnapsToItsHeadingAfterAnAnimationAndSlowsItsRiseOnlyNearTheWaterLine()
+		public void ACreatureSnapsToItsHeadingAfterAnAnimationAndBrakesItsRiseAMetreBelowTheWaterLine()
 		{
 			// Its target 45 degrees to its right; snapping, as the squid and otter set it after a turn.
 			MovementControl turner = Scene.Object("Turner", null, typeof(MovementControl)).GetComponent<MovementControl>();
@@ -211,12 +211,15 @@ namespace EarthVR.Tests
 			PlayerLoop.Run(0.15f);
 			Assert.InRange(Quaternion.Angle(turner.transform.rotation, Quaternion.LookRotation(new Vector3(5f, 0f, 5f) - turner.transform.position)), 0f, 1f);
 
-			// Rising at 2 m/s toward the surface (y = 0), it still rises fast 0.9 m below it.
+			// Rising at 2 m/s toward a point above the surface (y = 0), it brakes hardest as it enters the
+			// last metre below it, then creeps up to rest just under it.
 			MovementControl riser = Scene.Object("Riser", null, typeof(MovementControl)).GetComponent<MovementControl>();
 			riser.transform.position = new Vector3(0f, -3f, 0f);
 			riser.MoveToPoint(new Vector3(0f, 2f, 0f), 2f, false, false);
 			for (int i = 0; i < 120 && riser.transform.position.y < -0.9f; i++) PlayerLoop.Step();
-			Assert.True(riser.Velocity.y > 1f, riser.Velocity.ToString());
+			Assert.True(riser.Velocity.y < 1f, riser.Velocity.ToString());
+			PlayerLoop.Run(10f);
+			Assert.InRange(riser.transform.position.y, -0.15f, 0f);
 		}
 
 		[Fact]

@@ -144,6 +144,10 @@ namespace EarthVR.Tests
 				Scene.Set(group, "_urchinPoints", new[] { point });
 				Scene.Set(group, "_genericUrchinSearchPoints", new Transform[0]);
 				Scene.Set(group, "_eventStartUrchinHunt", "OnStartUrchinHunt");
+				// Each otter's model bobs with the waves while the otter is at the surface.
+				Scene.Object("Water", null, typeof(WaterSurfaceManager));
+				foreach (var otter in otters)
+					Scene.Set(otter.gameObject.AddComponent<WaterHeightAffector>(), "_affectedChild", Scene.Object("Model", otter.transform).transform);
 			});
 			PlayerLoop.Step();
 			GameEventManager.Instance.BroadcastEvent("OnPlayerArrivedAtSeaBed");
@@ -152,6 +156,7 @@ namespace EarthVR.Tests
 
 			var surfaced = new HashSet<AIOtter>();
 			var approached = new HashSet<AIOtter>();
+			float bob = 0f;
 			for (int i = 0; i < 60 * 40; i++)
 			{
 				PlayerLoop.Step();
@@ -167,8 +172,10 @@ namespace EarthVR.Tests
 				Assert.True(away.Count <= 1 && near.Count <= 1, $"{Time.time}: {away.Count} away, {near.Count} approaching");
 				surfaced.UnionWith(away);
 				approached.UnionWith(near);
+				bob = Mathf.Max(bob, otters.Max(o => Mathf.Abs(o.transform.Find("Model").position.y - o.transform.position.y)));
 			}
 			Assert.Equal(3, surfaced.Count);
+			Assert.True(bob > 0.1f, bob.ToString());
 			Assert.True(approached.Count >= 2);
 			Assert.Equal("Paw", urchin.parent.name);
 			Assert.False(urchin.gameObject.activeSelf);

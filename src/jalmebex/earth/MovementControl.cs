@@ -545,11 +545,11 @@ namespace jalmebex.earth {
             // avoid water gaining speed if we are above the water line already
             if (!_canGoAboveWater) {
                 // The damping band runs from y = -1 to y = 0. Upward velocity is cancelled in
-                // proportion: fully at 0 and half at -0.5.
+                // proportion: fully at -1, half at -0.5 and not at all at 0.
                 float waterLineY = -1f;
                 float velY = 0f;
                 if (curPt.y > waterLineY && _moveVelocity.y > 0f) {
-                    float remapY = MathUtil.Remap(curPt.y, waterLineY, velY, 0f, 1f);
+                    float remapY = MathUtil.Remap(curPt.y, waterLineY, velY, 1f, 0f);
                     targetStrafeVel.y -= _moveVelocity.y * remapY;
                 }   
             }
