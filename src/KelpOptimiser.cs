@@ -9,7 +9,7 @@ using System.Collections.Generic;
 /// </summary>
 public class KelpOptimiser : MonoBehaviour
 {
-	private void Hi()
+	private void Initialise()
 	{
 		if (this.useLOD)
 		{
@@ -160,7 +160,7 @@ public class KelpOptimiser : MonoBehaviour
 
 	private void Update()
 	{
-		// Skips the first frames so that renderer visibility has been computed before Hi samples
+		// Skips the first frames so that renderer visibility has been computed before Initialise samples
 		// it; only the combined mesh (instancing off) is rebuilt.
 		if (this.simulateUpdate && !this.useInstancing && this.count > 3)
 		{
@@ -171,7 +171,7 @@ public class KelpOptimiser : MonoBehaviour
 		{
 			if (this.total == 0)
 			{
-				this.Hi();
+				this.Initialise();
 			}
 			if (this.drawTotal < 0)
 			{
