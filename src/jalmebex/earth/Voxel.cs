@@ -120,9 +120,9 @@ public class Voxel : MonoBehaviour {
 
 				if (showDebug) {
 					if(TestMode){
-						Update2();
+						ShowSlices();
 					}else{
-						Update3();
+						ShowAroundCamera();
 					}
 				}
 
@@ -203,7 +203,7 @@ public class Voxel : MonoBehaviour {
 	int ox = 0;
 	int oy = 0;
 	int oz = 0;
-	void Update3 () {
+	void ShowAroundCamera () {
 		
 		int range = 10;
 
@@ -254,7 +254,7 @@ public class Voxel : MonoBehaviour {
 
 	}
 
-	void Update2 () {
+	void ShowSlices () {
 		
 
 		if(on != n){
