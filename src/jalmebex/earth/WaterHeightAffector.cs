@@ -52,10 +52,10 @@ namespace jalmebex.earth {
 		private bool IsAtSurface() {
 	
 			float waterHeight = 0f;
-			float xzDistFromCenter = this.transform.position.y - waterHeight;
+			float heightAboveWater = this.transform.position.y - waterHeight;
 			// Counts as at the surface from 0.1 below to 0.25 above height zero, and never while
 			// locked.
-			return !_isLocked && xzDistFromCenter >= -_atSurfaceToleranceBelow && xzDistFromCenter <= _atSurfaceToleranceAbove;
+			return !_isLocked && heightAboveWater >= -_atSurfaceToleranceBelow && heightAboveWater <= _atSurfaceToleranceAbove;
 		}
 
 		private void UpdateWaterHeightForCurrentBlend() {
