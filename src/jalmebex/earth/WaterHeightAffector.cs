@@ -51,7 +51,7 @@ namespace jalmebex.earth {
 
 		private bool IsAtSurface() {
 	
-			float waterHeight = 0f;
+			float waterHeight = WaterSurfaceManager.GlobalWaterHeight;
 			float heightAboveWater = this.transform.position.y - waterHeight;
 			// Counts as at the surface from 0.1 below to 0.25 above height zero, and never while
 			// locked.
