@@ -35,9 +35,9 @@ namespace jalmebex.earth
 
         void Update()
         {
-            var distFromHandle = (_myPos - _playerRigTransform.position).sqrMagnitude;
+            var sqrDistFromRig = (_myPos - _playerRigTransform.position).sqrMagnitude;
 
-            if (distFromHandle> hideDistanceSquared)
+            if (sqrDistFromRig> hideDistanceSquared)
             {
                 Hide();
             } else {
