@@ -106,9 +106,9 @@ namespace jalmebex.earth
 			_all = new Renderer[temp.Count][];
 			_allMats = new KelpMat[temp.Count][];
 			
-			int ii1 = 0;
-			int ii2 = 0;
-			int ii3 = 0;
+			int count1 = 0;
+			int count2 = 0;
+			int count3 = 0;
 
 			Transform qT = null;
 			for(int i = 0;i < temp.Count;i++)
@@ -124,7 +124,7 @@ namespace jalmebex.earth
 				switch(temp[i].gameObject.GetComponent<MeshFilter>().sharedMesh.name)
 				{
 					case "KelpRibbon_v2_1":
-					ii1++;
+					count1++;
 					_allMats[i][0].id = 0;
 					if(usePhysics)
 					{
@@ -149,11 +149,11 @@ namespace jalmebex.earth
 						_allMats[i][0].cloth.cam = cam;
 						_allMats[i][0].HidePhysics();
 					}
-					ii2++;
+					count2++;
 					break;
 					case "KelpRibbon_v2_3":
 					_allMats[i][0].id = 2;
-					ii3++;
+					count3++;
 					break;
 					default:
 					_allMats[i][0].id = -1;
@@ -173,8 +173,8 @@ namespace jalmebex.earth
 
 			// Batch buffers are sized to the total count of each mesh type, so a full rebuild can
 			// never overflow them.
-			toDraw1 = new Matrix4x4[ii1+0];
-			toDraw2 = new Matrix4x4[ii2+0];
+			toDraw1 = new Matrix4x4[count1+0];
+			toDraw2 = new Matrix4x4[count2+0];
 			toDraw = new Matrix4x4[1023];
 
 			map = new int[mapRes][];
@@ -618,8 +618,8 @@ namespace jalmebex.earth
 				if(newStuff || kelpSwap)
 				{
 					kelpSwap = false;
-					int ii0 = 0;
-					int ii1 = 0;
+					int total1 = 0;
+					int total2 = 0;
 					for(int x = offsetCamX-viewDist;x <= offsetCamX+viewDist;x++)
 					{
 						if(x < 0 || x >= mapRes)continue;
@@ -638,13 +638,13 @@ namespace jalmebex.earth
 										int t = k.id;
 										if(t == 0)
 										{
-											toDraw1[ii0] = k.mat;
-											ii0++;
+											toDraw1[total1] = k.mat;
+											total1++;
 										}
 										if(t == 1)
 										{
-											toDraw2[ii1] = k.mat;
-											ii1++;
+											toDraw2[total2] = k.mat;
+											total2++;
 										}
 									}
 								}
@@ -653,8 +653,8 @@ namespace jalmebex.earth
 					}
 					// Counts are reset from the rebuild, which overrides any drift from the
 					// incremental increments and decrements.
-					totalToDraw[0] = ii0;
-					totalToDraw[1] = ii1;
+					totalToDraw[0] = total1;
+					totalToDraw[1] = total2;
 				}
 			}
 
