@@ -173,8 +173,8 @@ namespace jalmebex.earth
 
 			// Batch buffers are sized to the total count of each mesh type, so a full rebuild can
 			// never overflow them.
-			toDraw1 = new Matrix4x4[count1+0];
-			toDraw2 = new Matrix4x4[count2+0];
+			toDraw1 = new Matrix4x4[count1];
+			toDraw2 = new Matrix4x4[count2];
 			toDraw = new Matrix4x4[1023];
 
 			map = new int[mapRes][];
