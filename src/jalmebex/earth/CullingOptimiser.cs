@@ -110,10 +110,10 @@ namespace jalmebex.earth
 			int count2 = 0;
 			int count3 = 0;
 
-			Transform qT = null;
+			Transform physicsCopy = null;
 			for(int i = 0;i < temp.Count;i++)
 			{
-				qT = null;
+				physicsCopy = null;
 				_all[i] = new Renderer[1];
 				_all[i][0] = temp[i];
 				_allMats[i] = new KelpMat[1];
@@ -128,10 +128,10 @@ namespace jalmebex.earth
 					_allMats[i][0].id = 0;
 					if(usePhysics)
 					{
-						qT = Instantiate(kelp1).transform;
-						Transform qK = qT.Find("Kelp");
-						_allMats[i][0].kelp = qK.GetComponent<Renderer>();
-						_allMats[i][0].cloth = qT.GetComponent<KelpCloth>();
+						physicsCopy = Instantiate(kelp1).transform;
+						Transform kelpChild = physicsCopy.Find("Kelp");
+						_allMats[i][0].kelp = kelpChild.GetComponent<Renderer>();
+						_allMats[i][0].cloth = physicsCopy.GetComponent<KelpCloth>();
 						_allMats[i][0].cloth.cam = cam;
 						// Physics copies start hidden; the instanced batch draws them until a
 						// collider comes near.
@@ -142,10 +142,10 @@ namespace jalmebex.earth
 					_allMats[i][0].id = 1;
 					if(usePhysics)
 					{
-						qT = Instantiate(kelp2).transform;
-						Transform qK = qT.transform.Find("Kelp");
-						_allMats[i][0].kelp = qK.GetComponent<Renderer>();
-						_allMats[i][0].cloth = qT.GetComponent<KelpCloth>();
+						physicsCopy = Instantiate(kelp2).transform;
+						Transform kelpChild = physicsCopy.transform.Find("Kelp");
+						_allMats[i][0].kelp = kelpChild.GetComponent<Renderer>();
+						_allMats[i][0].cloth = physicsCopy.GetComponent<KelpCloth>();
 						_allMats[i][0].cloth.cam = cam;
 						_allMats[i][0].HidePhysics();
 					}
@@ -159,12 +159,12 @@ namespace jalmebex.earth
 					_allMats[i][0].id = -1;
 					break;
 				}
-				if(qT != null)
+				if(physicsCopy != null)
 				{
-					qT.parent = transform;
-					qT.position = temp[i].transform.position;
-					qT.localScale = temp[i].transform.localScale;
-					qT.localRotation = temp[i].transform.localRotation;
+					physicsCopy.parent = transform;
+					physicsCopy.position = temp[i].transform.position;
+					physicsCopy.localScale = temp[i].transform.localScale;
+					physicsCopy.localRotation = temp[i].transform.localRotation;
 				}
 				// Only the world transform is kept for instanced drawing; the renderer itself
 				// stays disabled in DrawMesh mode.
