@@ -76,10 +76,10 @@ namespace jalmebex.earth
 			// e.g. prevMin 4 gives weights 0.75, 0.5, 0.25; point 0 stays anchored.
 			if (this.prevMin != -1 && this.prevMin != this.total)
 			{
-				float step = 1f / (float)this.prevMin;
+				float step = 1f / this.prevMin;
 				for (int i = this.prevMin - 1; i > 0; i--)
 				{
-					this.tempDef[i] = this.def[i] + this.prevMov * ((float)i * step);
+					this.tempDef[i] = this.def[i] + this.prevMov * (i * step);
 				}
 			}
 			this.prevMin = this.total;
@@ -169,7 +169,7 @@ namespace jalmebex.earth
 							{
 								// Passes the push down the chain with falloff 1/(n-l), then clamps
 								// each link back to its rest length.
-								this.allPoints[n] += this.mov[l] / (float)(n - l);
+								this.allPoints[n] += this.mov[l] / (n - l);
 								delta = this.allPoints[n - 1] - this.allPoints[n];
 								if (delta.magnitude > this.dists[n - 1])
 								{
