@@ -106,14 +106,14 @@ namespace jalmebex.earth
 			_all = new Renderer[temp.Count][];
 			_allMats = new KelpMat[temp.Count][];
 			
-			int ii1 = 0;
-			int ii2 = 0;
-			int ii3 = 0;
+			int count1 = 0;
+			int count2 = 0;
+			int count3 = 0;
 
-			Transform qT = null;
+			Transform physicsCopy = null;
 			for(int i = 0;i < temp.Count;i++)
 			{
-				qT = null;
+				physicsCopy = null;
 				_all[i] = new Renderer[1];
 				_all[i][0] = temp[i];
 				_allMats[i] = new KelpMat[1];
@@ -124,14 +124,14 @@ namespace jalmebex.earth
 				switch(temp[i].gameObject.GetComponent<MeshFilter>().sharedMesh.name)
 				{
 					case "KelpRibbon_v2_1":
-					ii1++;
+					count1++;
 					_allMats[i][0].id = 0;
 					if(usePhysics)
 					{
-						qT = Instantiate(kelp1).transform;
-						Transform qK = qT.Find("Kelp");
-						_allMats[i][0].kelp = qK.GetComponent<Renderer>();
-						_allMats[i][0].cloth = qT.GetComponent<KelpCloth>();
+						physicsCopy = Instantiate(kelp1).transform;
+						Transform kelpChild = physicsCopy.Find("Kelp");
+						_allMats[i][0].kelp = kelpChild.GetComponent<Renderer>();
+						_allMats[i][0].cloth = physicsCopy.GetComponent<KelpCloth>();
 						_allMats[i][0].cloth.cam = cam;
 						// Physics copies start hidden; the instanced batch draws them until a
 						// collider comes near.
@@ -142,29 +142,29 @@ namespace jalmebex.earth
 					_allMats[i][0].id = 1;
 					if(usePhysics)
 					{
-						qT = Instantiate(kelp2).transform;
-						Transform qK = qT.transform.Find("Kelp");
-						_allMats[i][0].kelp = qK.GetComponent<Renderer>();
-						_allMats[i][0].cloth = qT.GetComponent<KelpCloth>();
+						physicsCopy = Instantiate(kelp2).transform;
+						Transform kelpChild = physicsCopy.transform.Find("Kelp");
+						_allMats[i][0].kelp = kelpChild.GetComponent<Renderer>();
+						_allMats[i][0].cloth = physicsCopy.GetComponent<KelpCloth>();
 						_allMats[i][0].cloth.cam = cam;
 						_allMats[i][0].HidePhysics();
 					}
-					ii2++;
+					count2++;
 					break;
 					case "KelpRibbon_v2_3":
 					_allMats[i][0].id = 2;
-					ii3++;
+					count3++;
 					break;
 					default:
 					_allMats[i][0].id = -1;
 					break;
 				}
-				if(qT != null)
+				if(physicsCopy != null)
 				{
-					qT.parent = transform;
-					qT.position = temp[i].transform.position;
-					qT.localScale = temp[i].transform.localScale;
-					qT.localRotation = temp[i].transform.localRotation;
+					physicsCopy.parent = transform;
+					physicsCopy.position = temp[i].transform.position;
+					physicsCopy.localScale = temp[i].transform.localScale;
+					physicsCopy.localRotation = temp[i].transform.localRotation;
 				}
 				// Only the world transform is kept for instanced drawing; the renderer itself
 				// stays disabled in DrawMesh mode.
@@ -173,8 +173,8 @@ namespace jalmebex.earth
 
 			// Batch buffers are sized to the total count of each mesh type, so a full rebuild can
 			// never overflow them.
-			toDraw1 = new Matrix4x4[ii1+0];
-			toDraw2 = new Matrix4x4[ii2+0];
+			toDraw1 = new Matrix4x4[count1];
+			toDraw2 = new Matrix4x4[count2];
 			toDraw = new Matrix4x4[1023];
 
 			map = new int[mapRes][];
@@ -618,8 +618,8 @@ namespace jalmebex.earth
 				if(newStuff || kelpSwap)
 				{
 					kelpSwap = false;
-					int ii0 = 0;
-					int ii1 = 0;
+					int total1 = 0;
+					int total2 = 0;
 					for(int x = offsetCamX-viewDist;x <= offsetCamX+viewDist;x++)
 					{
 						if(x < 0 || x >= mapRes)continue;
@@ -638,13 +638,13 @@ namespace jalmebex.earth
 										int t = k.id;
 										if(t == 0)
 										{
-											toDraw1[ii0] = k.mat;
-											ii0++;
+											toDraw1[total1] = k.mat;
+											total1++;
 										}
 										if(t == 1)
 										{
-											toDraw2[ii1] = k.mat;
-											ii1++;
+											toDraw2[total2] = k.mat;
+											total2++;
 										}
 									}
 								}
@@ -653,8 +653,8 @@ namespace jalmebex.earth
 					}
 					// Counts are reset from the rebuild, which overrides any drift from the
 					// incremental increments and decrements.
-					totalToDraw[0] = ii0;
-					totalToDraw[1] = ii1;
+					totalToDraw[0] = total1;
+					totalToDraw[1] = total2;
 				}
 			}
 
