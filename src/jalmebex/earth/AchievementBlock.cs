@@ -16,7 +16,7 @@ namespace jalmebex.earth
 		private GameObject txtName;
 		private GameObject txtCount;
 
-		private float activated;
+		private float hideCountdown;
 		private bool shown;
 
 		private Animator anim;
@@ -66,7 +66,7 @@ namespace jalmebex.earth
             {
                 anim.Play("Reveal");
                 // Seconds the panel stays up before Update plays Hide.
-                activated = 10;
+                hideCountdown = 10;
                 if (line != null)
                 {
                     line.SetActive(true);
@@ -98,11 +98,11 @@ namespace jalmebex.earth
                 }
             }
 
-            if (activated > 0)
+            if (hideCountdown > 0)
             {
-                activated -= Time.deltaTime;
+                hideCountdown -= Time.deltaTime;
 
-                if (activated <= 0)
+                if (hideCountdown <= 0)
                 {
                     anim.Play("Hide");
                 }
