@@ -31,7 +31,7 @@ namespace jalmebex.earth
 
         private bool _sentClickEvent;
 
-        private bool SpatialAudio = false;
+        private bool _spatialAudio = false;
 
         protected override void OnClickInteractionStart()
         {
@@ -58,7 +58,7 @@ namespace jalmebex.earth
             // Plays on every click end, even when the start was ignored by the two-second check.
             if (_clickAudio)
             {
-                AudioManager.Instance.PlayOneShot(transform, _clickAudio, SpatialAudio);
+                AudioManager.Instance.PlayOneShot(transform, _clickAudio, _spatialAudio);
             }
         }
 
@@ -92,7 +92,7 @@ namespace jalmebex.earth
             _sentClickEvent = false;
             if (!IsBeamOver && _rollOverAudio)
             {
-                AudioManager.Instance.PlayOneShot(transform, _rollOverAudio, SpatialAudio);
+                AudioManager.Instance.PlayOneShot(transform, _rollOverAudio, _spatialAudio);
             }
             if (_animator != null)
             {
@@ -110,7 +110,7 @@ namespace jalmebex.earth
             {
                 if (_rollOutAudio)
                 {
-                    AudioManager.Instance.PlayOneShot(transform, _rollOutAudio, SpatialAudio);
+                    AudioManager.Instance.PlayOneShot(transform, _rollOutAudio, _spatialAudio);
                 }
                 // Releases a lock left by a click still held when the beam moved away.
                 PlayerRig.Instance.SelectorBeam.UnlockCursor();
