@@ -80,7 +80,7 @@ namespace jalmebex.earth
             stringBuilder = new StringBuilder();
 
             //seperator for words
-            cha = new char[] { ' ' };
+            wordSeparator = new char[] { ' ' };
 
             text.font = LanguageManager.GetFontAsset(FontWeight.Subtitle);
             text.enabled = false;
@@ -216,7 +216,7 @@ namespace jalmebex.earth
 
 		public AudioClip[] whaleAudioClips;
 
-		char[] cha;
+		char[] wordSeparator;
 
 		StringBuilder stringBuilder;
 
@@ -233,7 +233,7 @@ namespace jalmebex.earth
 			// A clip with no link leaves the current subtitle as it is.
 			if (stringId == -1) return;
 			completeSentence = LanguageManager.Instance.GetText(ContentType.Subtitle, stringId);
-            words = completeSentence.Split(cha);
+            words = completeSentence.Split(wordSeparator);
 
 			//total sentences
 			float count = words.Length;
