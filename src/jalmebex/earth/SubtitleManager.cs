@@ -238,7 +238,7 @@ namespace jalmebex.earth
 			//total sentences
 			float count = words.Length;
 			// For example, 12 words with maxWordCount 5 give 3 lines.
-			int lines = (int)Mathf.Ceil(count / (float)maxWordCount);
+			int lines = (int)Mathf.Ceil(count / maxWordCount);
 
 			//Create a new array based on how many lines there are
 			sentences = new string[words.Length];
@@ -302,7 +302,7 @@ namespace jalmebex.earth
 			else
 			{
 				// Keeps the same relative position: chunk 2 of 4 becomes chunk 3 of 6.
-				sentenceNum = (int)(((float)sentences.Length / (float)wasLineCount) * sentenceNum);
+				sentenceNum = (int)(((float)sentences.Length / wasLineCount) * sentenceNum);
 				if (sentenceNum < 0) sentenceNum = 0;
 				if (sentenceNum >= sentences.Length) sentenceNum = sentences.Length - 1;
 			}
@@ -316,7 +316,7 @@ namespace jalmebex.earth
 			//Set step to the total time of the clip divided by total lines of the subtitle, multiplied by 0.5, since we're reformatting the text file to break up the lines
 			if (clip != null) totalTime = clip.length;
             // For example, a 10 s clip with 3 lines gives a step of about 6.67 s.
-            step = totalTime / ((float)lines * 0.5f);
+            step = totalTime / (lines * 0.5f);
 
 			// Stored so LanguageChange can split the same clip again.
 			this.clip = clip;
