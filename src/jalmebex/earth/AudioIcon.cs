@@ -33,8 +33,6 @@ public class AudioIcon : AudioProgress
 		myPos = _myTransform.position;
 		this.myCollider = base.transform.GetComponent<Collider>();
 
-		float distanceFromPlayer = (myPos - _playerRigTransform.position).sqrMagnitude;
-
 		_lasso = _myTransform.GetComponent<InteractiveObject>();
 		_myAnimator = base.GetComponent<Animator>();
 		progressBar = progressGO.GetComponent<Renderer>().material;
