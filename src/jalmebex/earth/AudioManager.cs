@@ -113,7 +113,7 @@ namespace jalmebex.earth {
     //The following region does the following: Allows 3D and 2D entities through a single
     //function barring call to do any given sound effect.
     #region PlaySound_Region
-    public void PlayOneShot(Vector3 ob, AudioClip clip, bool spatialise, float volume = 1.0f) {
+    public void PlayOneShot(Vector3 position, AudioClip clip, bool spatialise, float volume = 1.0f) {
       if (enable) {
         if (spatialise) {
           if (!_poolCreated) {
@@ -124,7 +124,7 @@ namespace jalmebex.earth {
             _sfx3DAvailable[0].enabled = true;
             _sfx3DAvailable[0].audioSource.enabled = true;
             _sfx3DAvailable[0].transform.parent = this.transform;
-            _sfx3DAvailable[0].transform.position = ob;
+            _sfx3DAvailable[0].transform.position = position;
             _sfx3DAvailable[0].audioSource.clip = clip;
             _sfx3DAvailable[0].audioSource.volume = volume;
 
@@ -146,7 +146,7 @@ namespace jalmebex.earth {
       }
     }
 
-		public void PlayOneShot(Transform ob, AudioClip clip, bool enableSpatialization = true, float volume = 1.0f, float startAt = 0f, float spatialBlend = 1.0f) {
+		public void PlayOneShot(Transform target, AudioClip clip, bool enableSpatialization = true, float volume = 1.0f, float startAt = 0f, float spatialBlend = 1.0f) {
 			if (enable) {
 
 				if (enableSpatialization) {
@@ -157,7 +157,7 @@ namespace jalmebex.earth {
             _sfx3DAvailable[0].enabled = true;
 						_sfx3DAvailable[0].audioSource.enabled = true;
             // Parenting to the target makes the sound follow it as it moves.
-            _sfx3DAvailable[0].transform.parent = ob;
+            _sfx3DAvailable[0].transform.parent = target;
 						_sfx3DAvailable[0].transform.localPosition = Vector3.zero;
 
             _sfx3DAvailable[0].audioSource.clip = clip;
