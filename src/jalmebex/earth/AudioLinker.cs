@@ -11,7 +11,7 @@ namespace jalmebex.earth
 
 	public class AudioLinker
 	{
-		private string _volString;
+		private string _volumeParameter;
 
 		private AudioMixer _mixer;
 
@@ -38,7 +38,7 @@ namespace jalmebex.earth
 			get
 			{
 				float value;
-				bool result = this._mixer.GetFloat(this._volString, out value);
+				bool result = this._mixer.GetFloat(this._volumeParameter, out value);
 				if (result)
 				{
 					// Maps mixer decibels to a linear-looking 0..1 scale: -30 dB gives 0 and 0 dB
@@ -56,7 +56,7 @@ namespace jalmebex.earth
 				{
 					num = -80f;
 				}
-				this._mixer.SetFloat(this._volString, num);
+				this._mixer.SetFloat(this._volumeParameter, num);
 			}
 		}
 
@@ -100,9 +100,9 @@ namespace jalmebex.earth
 			}
 		}
 
-		public AudioLinker Init(AudioSource audioSource, string volume)
+		public AudioLinker Init(AudioSource audioSource, string volumeParameter)
 		{
-			this._volString = volume;
+			this._volumeParameter = volumeParameter;
 			this._audioSource = audioSource;
 			// audioSource is read here before the null check, so a null source throws.
 			this._defaultVolume = audioSource.volume;
