@@ -37,17 +37,17 @@ public class RandomAudioPlayer : MonoBehaviour
 	void PlayNext()
 	{
 		// check if player is above/below water
-		bool r = true;
+		bool canPlay = true;
 		if (OnlyAboveWater)
 		{
 			if (cam.position.y < 0)
 			{
 				// Below the water line the sound is skipped, but Update still resets the timer to
 				// the old value, so it tries again later.
-				r = false;
+				canPlay = false;
 			}
 		}
-		if (r)
+		if (canPlay)
 		{
 			AudioClip clip;
 			if (_totalClips > 1)
