@@ -54,17 +54,17 @@ public class RandomAudioPlayer : MonoBehaviour
 			{
 				// When the pick repeats the last clip it moves to the next index, wrapping to 0,
 				// so no clip plays twice in a row when there are two or more clips.
-				int clipAdd = UnityEngine.Random.Range(0, _totalClips);
-				if (clipAdd == _prevClip)
+				int clipIndex = UnityEngine.Random.Range(0, _totalClips);
+				if (clipIndex == _prevClip)
 				{
-					clipAdd++;
+					clipIndex++;
 				}
-				if (clipAdd == _totalClips)
+				if (clipIndex == _totalClips)
 				{
-					clipAdd = 0;
+					clipIndex = 0;
 				}
-				_prevClip = clipAdd;
-				clip = audioClips[clipAdd];
+				_prevClip = clipIndex;
+				clip = audioClips[clipIndex];
 			}
 			else
 			{
