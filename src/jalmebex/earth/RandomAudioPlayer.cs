@@ -37,34 +37,34 @@ public class RandomAudioPlayer : MonoBehaviour
 	void PlayNext()
 	{
 		// check if player is above/below water
-		bool r = true;
+		bool canPlay = true;
 		if (OnlyAboveWater)
 		{
 			if (cam.position.y < 0)
 			{
 				// Below the water line the sound is skipped, but Update still resets the timer to
 				// the old value, so it tries again later.
-				r = false;
+				canPlay = false;
 			}
 		}
-		if (r)
+		if (canPlay)
 		{
 			AudioClip clip;
 			if (_totalClips > 1)
 			{
 				// When the pick repeats the last clip it moves to the next index, wrapping to 0,
 				// so no clip plays twice in a row when there are two or more clips.
-				int clipAdd = UnityEngine.Random.Range(0, _totalClips);
-				if (clipAdd == _prevClip)
+				int clipIndex = UnityEngine.Random.Range(0, _totalClips);
+				if (clipIndex == _prevClip)
 				{
-					clipAdd++;
+					clipIndex++;
 				}
-				if (clipAdd == _totalClips)
+				if (clipIndex == _totalClips)
 				{
-					clipAdd = 0;
+					clipIndex = 0;
 				}
-				_prevClip = clipAdd;
-				clip = audioClips[clipAdd];
+				_prevClip = clipIndex;
+				clip = audioClips[clipIndex];
 			}
 			else
 			{
