@@ -1030,9 +1030,9 @@ namespace jalmebex.earth
 			// for the pointer and 0.9 for the face.
 			Vector3 chasePosition = playerInterestPosition - normalized * standOff;
 			Vector3 targetPosition = Vector3.Lerp(position, chasePosition, chaseBlend);
-			bool prevent = this._playerInterestPoint != AIOtter.PlayerInterestPoint.Hand && this._playerInterestPoint != AIOtter.PlayerInterestPoint.Face;
+			bool avoidCamera = this._playerInterestPoint != AIOtter.PlayerInterestPoint.Hand && this._playerInterestPoint != AIOtter.PlayerInterestPoint.Face;
 			float wanderSpeed = this._wanderSpeed * speedScale;
-			this._movementControl.MoveToPoint(targetPosition, wanderSpeed, false, prevent, false, false, 1f);
+			this._movementControl.MoveToPoint(targetPosition, wanderSpeed, false, avoidCamera, false, false, 1f);
 			if (chaseBlend > 0.5f)
 			{
 				this._animControl.UpdateFrontBendToTargetPoint(lookPosition, 2f);
@@ -1134,8 +1134,8 @@ namespace jalmebex.earth
 			}
 			// The last waypoint is reached without the arrival flag that is passed on earlier
 			// ones, so the otter comes to rest at the end of the path.
-			bool prevent = this._pathWaypointIndex >= points.Length - 1;
-			this._movementControl.MoveToPoint(position, moveSpeed, false, true, !prevent, false, 1f);
+			bool isLastPoint = this._pathWaypointIndex >= points.Length - 1;
+			this._movementControl.MoveToPoint(position, moveSpeed, false, true, !isLastPoint, false, 1f);
 			this._reachedTarget = false;
 			this.CheckToggleAutoLockToPath();
 		}
@@ -1155,8 +1155,8 @@ namespace jalmebex.earth
 				}
 				Vector3 position = this._path.Points[this._pathWaypointIndex].position;
 				float moveSpeed = PlayerRig.Instance.MoveSpeed;
-				bool prevent = this._pathWaypointIndex >= this._path.Points.Length - 1;
-				this._movementControl.MoveToPoint(position, moveSpeed, false, true, !prevent, true, 1f);
+				bool isLastPoint = this._pathWaypointIndex >= this._path.Points.Length - 1;
+				this._movementControl.MoveToPoint(position, moveSpeed, false, true, !isLastPoint, true, 1f);
 				this.CheckToggleAutoLockToPath();
 			}
 		}

@@ -214,10 +214,10 @@ namespace jalmebex.earth
 			_pathWaypointIndex = 0;
 			Vector3 position = _path.Points[0].position;
 			float moveSpeed = _walkSpeed;
-			bool turnTowardsFacing = false;
-			bool turnTowardsTargetPoint = true;
+			bool snap = false;
+			bool avoidCamera = true;
 			bool overshoot = false;
-			_movementControl.MoveToPoint(position, moveSpeed, turnTowardsFacing, turnTowardsTargetPoint, overshoot);
+			_movementControl.MoveToPoint(position, moveSpeed, snap, avoidCamera, overshoot);
 			// Cleared last so the AI state's update cannot see a stale true from the previous
 			// path.
 			_reachedTarget = false;
@@ -238,10 +238,10 @@ namespace jalmebex.earth
 				{
 					Vector3 position = _path.Points[_pathWaypointIndex].position;
 					float moveSpeed = _walkSpeed;
-					bool turnTowardsFacing = false;
-					bool turnTowardsTargetPoint = true;
+					bool snap = false;
+					bool avoidCamera = true;
 					bool overshoot = false;
-					_movementControl.MoveToPoint(position, moveSpeed, turnTowardsFacing, turnTowardsTargetPoint, overshoot);
+					_movementControl.MoveToPoint(position, moveSpeed, snap, avoidCamera, overshoot);
 				}
 			}
 			else if (IsLassoed())
@@ -250,12 +250,12 @@ namespace jalmebex.earth
 				// it.
 				if (_movementControl.IsStopping)
 				{
-					Vector3 position2 = _path.Points[_pathWaypointIndex].position;
-					float moveSpeed2 = _walkSpeed;
-					bool turnTowardsFacing2 = false;
-					bool turnTowardsTargetPoint2 = true;
-					bool overshoot2 = false;
-					_movementControl.MoveToPoint(position2, moveSpeed2, turnTowardsFacing2, turnTowardsTargetPoint2, overshoot2);
+					Vector3 position = _path.Points[_pathWaypointIndex].position;
+					float moveSpeed = _walkSpeed;
+					bool snap = false;
+					bool avoidCamera = true;
+					bool overshoot = false;
+					_movementControl.MoveToPoint(position, moveSpeed, snap, avoidCamera, overshoot);
 				}
 				if (_animControl.IsPlayingWalk)
 				{
@@ -268,9 +268,9 @@ namespace jalmebex.earth
 			{
 				// When not lassoed, the urchin slows to a halt once; the IsStopping check keeps
 				// StopMoving from being called every frame.
-				bool overshoot3 = false;
+				bool snap = false;
 				float slowSpeed = 10f;
-				_movementControl.StopMoving(overshoot3, slowSpeed);
+				_movementControl.StopMoving(snap, slowSpeed);
 			}
 		}
 	}

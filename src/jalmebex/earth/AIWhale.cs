@@ -334,10 +334,10 @@ namespace jalmebex.earth
 			_sine.Update(deltaTime);
 			Vector3 position = _sine.Position;
 			float moveSpeed = _wanderSpeed;
-			bool turnTowardsFacing = false;
-			bool turnTowardsTargetPoint = true;
+			bool snap = false;
+			bool avoidCamera = true;
 			bool overshoot = false;
-			_movementControl.MoveToPoint(position, moveSpeed, turnTowardsFacing, turnTowardsTargetPoint, overshoot);
+			_movementControl.MoveToPoint(position, moveSpeed, snap, avoidCamera, overshoot);
 		}
 
 		protected void CheckToggleAutoLockToPath()
@@ -377,11 +377,11 @@ namespace jalmebex.earth
 			}
 			// Overshoot is disabled only when heading to the final point, so the whale stops there
 			// instead of sailing past.
-			bool ignoreSolidCollider = _pathWaypointIndex >= points.Length - 1;
-			bool turnTowardsFacing = false;
-			bool turnTowardsTargetPoint = true;
-			bool overshoot = !ignoreSolidCollider;
-			_movementControl.MoveToPoint(targetPosition, speed, turnTowardsFacing, turnTowardsTargetPoint, overshoot);
+			bool isLastPoint = _pathWaypointIndex >= points.Length - 1;
+			bool snap = false;
+			bool avoidCamera = true;
+			bool overshoot = !isLastPoint;
+			_movementControl.MoveToPoint(targetPosition, speed, snap, avoidCamera, overshoot);
 			_reachedTarget = false;
 			_lastPathDirection = (targetPosition - base.transform.position).normalized;
 			CheckToggleAutoLockToPath();
@@ -400,13 +400,13 @@ namespace jalmebex.earth
 				}
 				Vector3 position = _path.Points[_pathWaypointIndex].position;
 				float moveSpeed = PlayerRig.Instance.MoveSpeed;
-				bool turnTowardsFacing = false;
-				bool turnTowardsTargetPoint = true;
+				bool snap = false;
+				bool avoidCamera = true;
 				// Overshoot on every waypoint except the last, for a smooth pass through
 				// intermediate points.
 				bool overshoot = _pathWaypointIndex < _path.Points.Length - 1;
-				bool useSolidCollider = true;
-				_movementControl.MoveToPoint(position, moveSpeed, turnTowardsFacing, turnTowardsTargetPoint, overshoot, useSolidCollider);
+				bool blendTargetPoint = true;
+				_movementControl.MoveToPoint(position, moveSpeed, snap, avoidCamera, overshoot, blendTargetPoint);
 				_lastPathDirection = (position - base.transform.position).normalized;
 				CheckToggleAutoLockToPath();
 			}
@@ -444,13 +444,13 @@ namespace jalmebex.earth
 			// GetWaypointOffset must accept that.
 			_pathTrackingStartPointOffset = _path.GetWaypointOffset(_pathWaypointIndex - 1);
 			_sine.Init(Vector3.zero, new Vector3(_millAboutPathRadius, _millAboutPathRadius, 0f), _millAboutPathFrequencyScale * speed, 0.2f);
-			bool turnTowardsFacing = false;
-			bool turnTowardsTargetPoint = false;
-			bool useSolidCollider = false;
+			bool snap = false;
+			bool avoidCamera = false;
+			bool blendTargetPoint = false;
 			bool overshoot = false;
 			// Targets the current position so the whale does not lurch before the first update
 			// steers it.
-			_movementControl.MoveToPoint(base.transform.position, speed, turnTowardsFacing, turnTowardsTargetPoint, overshoot, useSolidCollider);
+			_movementControl.MoveToPoint(base.transform.position, speed, snap, avoidCamera, overshoot, blendTargetPoint);
 			_reachedTarget = false;
 			CheckToggleAutoLockToPath();
 			if (_interactiveObject != null)
@@ -486,11 +486,11 @@ namespace jalmebex.earth
 			// Within 0.01 units of the target counts as reached.
 			bool reachedPathTrackingTarget = MathUtil.IsPositionClose(_pathTrackingPoint, _pathTrackingTarget, 0.01f);
 			float moveSpeedScale = 1f;
-			bool turnTowardsFacing = false;
-			bool turnTowardsTargetPoint = false;
-			bool useSolidCollider = false;
+			bool snap = false;
+			bool avoidCamera = false;
+			bool blendTargetPoint = false;
 			bool overshoot = true;
-			_movementControl.MoveToPoint(_pathTrackingPoint + position, speed * moveSpeedScale, turnTowardsFacing, turnTowardsTargetPoint, overshoot, useSolidCollider);
+			_movementControl.MoveToPoint(_pathTrackingPoint + position, speed * moveSpeedScale, snap, avoidCamera, overshoot, blendTargetPoint);
 			float dragDist = 1f;
 			Vector3 dragDir = (_pathTrackingPoint - _interactiveObject.DragPoint.position).normalized;
 			// Keeps the drag point 1 unit behind the tracking point along its motion, so the lasso
