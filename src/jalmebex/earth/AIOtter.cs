@@ -656,7 +656,6 @@ namespace jalmebex.earth
 
 		protected bool TrySetAIStateHuntForUrchinGeneric()
 		{
-			Vector3 position = base.transform.position;
 			// A non-null point from the group is kept until it is unlocked in step 2 of the hunt.
 			this._genericUrchinSearchPoint = this._groupController.PickBestUrchinSearchPoint(base.transform);
 			if (this._genericUrchinSearchPoint == null)

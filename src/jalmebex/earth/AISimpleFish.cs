@@ -342,7 +342,7 @@ namespace jalmebex.earth
 
 			_movementControl.MoveToPoint(
 				_hidingPlace.position,
-				(float) Random.Range(6f, 7f),
+				Random.Range(6f, 7f),
 				false,
 				true,
 				false,

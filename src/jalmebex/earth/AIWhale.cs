@@ -505,8 +505,7 @@ namespace jalmebex.earth
 					_reachedTarget = true;
 					return;
 				}
-				Vector3 position2 = _path.Points[_pathWaypointIndex].position;
-				_pathTrackingTarget = position2;
+				_pathTrackingTarget = _path.Points[_pathWaypointIndex].position;
 				_pathTrackingStartPoint = _pathTrackingPoint;
 				// The next segment starts along the last travel direction, keeping the curve
 				// continuous across waypoints.

@@ -20,7 +20,7 @@ namespace jalmebex.earth
 
 		protected virtual void Awake()
 		{
-			_animator = ((!(_overrideAnimator == null)) ? _overrideAnimator : GetComponentInChildren<Animator>());
+			_animator = _overrideAnimator != null ? _overrideAnimator : GetComponentInChildren<Animator>();
 			if (_receiveAnimatorMessages)
 			{
 				// The forwarder goes on the animator's object because Unity only sends
