@@ -156,7 +156,7 @@ namespace jalmebex.earth
 			if (this._blendRateScale < 1f)
 			{
 				// After TickSlowBlend the blend scale ramps from 0 back to 1 over one second.
-				this._blendRateScale = Mathf.MoveTowards(this._blendRateScale, 1f, 1f * deltaTime);
+				this._blendRateScale = Mathf.MoveTowards(this._blendRateScale, 1f, _blendRateScaleRampRate * deltaTime);
 			}
 			this._sequenceStepTime += deltaTime;
 			this.UpdateStateMachines();
@@ -321,7 +321,7 @@ namespace jalmebex.earth
 			// The hero starts at z = 24, level with the player in x, at surface swim depth.
 			float startZ = 24f;
 			Vector3 position = PlayerRig.Instance.transform.position;
-			position.y = -0.9755f;
+			position.y = _surfaceMoveDepth;
 			position.z = startZ;
 			base.transform.position = position;
 			this._movementControl.StopMoving(false, 10f);
@@ -338,7 +338,7 @@ namespace jalmebex.earth
 					this.SequenceStep = 1;
 					Vector3 position = base.transform.position;
 					// The hero swims in to stop 3 ahead of the player in z.
-					position.z = PlayerRig.Instance.transform.position.z + 3f;
+					position.z = PlayerRig.Instance.transform.position.z + _introLassoableStartOffset;
 					this.SetMoveState(this._moveStateGoToPoint, position);
 				}
 				break;

@@ -185,7 +185,7 @@ namespace jalmebex.earth
 			// recovery takes one second.
 			if (_blendRateScale < 1f)
 			{
-				_blendRateScale = Mathf.MoveTowards(_blendRateScale, 1f, 1f * deltaTime);
+				_blendRateScale = Mathf.MoveTowards(_blendRateScale, 1f, _blendRateScaleRampRate * deltaTime);
 			}
 			UpdateStateMachines();
 		}
