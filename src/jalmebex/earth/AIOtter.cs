@@ -344,7 +344,7 @@ namespace jalmebex.earth
 				break;
 			case 1:
 				// Arrival tolerances are 1 in distance and 0.0349 rad (2°) in angle.
-				if (this._movementControl.IsAtTarget(1f, 0.034906585f))
+				if (this._movementControl.IsAtTarget(1f, 2f * Mathf.Deg2Rad))
 				{
 					this.SetAIState(this._aiStateHeroSurfacePrepareForLasso, null);
 				}
@@ -849,7 +849,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToPoint()
 		{
-			if (this._movementControl.IsAtTarget(0.1f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.1f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -864,7 +864,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToPointAndStop()
 		{
-			if (this._movementControl.IsAtTarget(0.1f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.1f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -879,7 +879,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToPointBlended()
 		{
-			if (this._movementControl.IsAtTarget(0.1f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.1f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -931,7 +931,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToTransform()
 		{
-			if (this._movementControl.IsAtTarget(0.01f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.01f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -951,7 +951,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToTransformAndStop()
 		{
-			if (this._movementControl.IsAtTarget(0.01f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.01f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -1141,7 +1141,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateFollowPath()
 		{
-			if (this._movementControl.IsAtTarget(0.5f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.5f, 2f * Mathf.Deg2Rad))
 			{
 				this.TickSlowBlend();
 				this._pathWaypointIndex++;
