@@ -266,7 +266,7 @@ namespace jalmebex.earth
 
 		protected void EnterAIStateWander (State oldState, object data)
 		{
-			_sine.Init(_homePos, _wanderRange, _wanderSpeed, _minRepelTime, true);
+			_sine.Init(_homePos, _wanderRange, _wanderSpeed, 0.2f, true);
 
 			// Whether a ShoalMember component is present decides between shoaling and milling
 			// about the home point.
@@ -292,7 +292,7 @@ namespace jalmebex.earth
 			// the camera as the camera moves.
 			_fixedTargetPos = directionFromCamera * cameraFollowDistance;
 
-			_sine.Init(PlayerRig.Instance.CameraTransform.position + _fixedTargetPos, Vector3.one * 0.25f, _wanderSpeed, _minRepelTime, true);
+			_sine.Init(PlayerRig.Instance.CameraTransform.position + _fixedTargetPos, Vector3.one * 0.25f, _wanderSpeed, 0.2f, true);
 
 			// shut down move states whilst in follow camera state
 			SetMoveState(null, null);
@@ -382,7 +382,7 @@ namespace jalmebex.earth
 						_movementControl.MoveToTargetTransform(
 							_hidingPlace,
 							_movementControl.MoveSpeed * 0.75f,
-							_minRepelTime,
+							0.2f,
 							false,
 							false
 						);
