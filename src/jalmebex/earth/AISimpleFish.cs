@@ -215,10 +215,10 @@ namespace jalmebex.earth
 
 			Transform cameraTransform = PlayerRig.Instance.CameraTransform;
 
-			Vector3 vectorToTorpedo = (transform.position - cameraTransform.position).normalized;
+			Vector3 vectorToFish = (transform.position - cameraTransform.position).normalized;
 			// A dot product above 0.99 means the fish lies within roughly 8 degrees of the
 			// camera's forward direction.
-			float dotp = Vector3.Dot(vectorToTorpedo, cameraTransform.forward);
+			float dotp = Vector3.Dot(vectorToFish, cameraTransform.forward);
 
 			const float minDotP = 0.99f;
 
@@ -312,10 +312,10 @@ namespace jalmebex.earth
 
 			_sine.UpdateAndSetCentre(target, dt);
 
-			Vector3 homePos = _sine.Position;
+			Vector3 movePos = _sine.Position;
 
 			_movementControl.MoveToPoint(
-				homePos,
+				movePos,
 				_chaseSpeed,
 				false,
 				false,

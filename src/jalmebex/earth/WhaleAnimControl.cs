@@ -101,21 +101,21 @@ namespace jalmebex.earth
 
 			// Transform the target world direction to local space
 			Transform myTransform = this.transform;
-			Vector3 targetDirectionWS = myTransform.InverseTransformDirection(worldDir);
+			Vector3 localDir = myTransform.InverseTransformDirection(worldDir);
 
 			// If target direction is behind the whale, flatten it and re-normalize
-			if (targetDirectionWS.z < 0f)
+			if (localDir.z < 0f)
 			{
-				targetDirectionWS.z = 0f;
-				targetDirectionWS = targetDirectionWS.normalized;
+				localDir.z = 0f;
+				localDir = localDir.normalized;
 			}
 
 			// Adjust the blend rate to scale the normal progress.
 			blendRate *= this._blendRateScale;
 
 			// Use MoveTowardsWithDamping() instead of simple MoveTowards() for a smooth effect with less jitter
-			this.BendX = MathUtil.MoveTowardsWithDamping(this.BendX, targetDirectionWS.x, (blendRate * dt), 0.5f, 0.125f);
-			this.BendY = MathUtil.MoveTowardsWithDamping(this.BendY, targetDirectionWS.y, (blendRate * dt), 0.5f, 0.125f);
+			this.BendX = MathUtil.MoveTowardsWithDamping(this.BendX, localDir.x, (blendRate * dt), 0.5f, 0.125f);
+			this.BendY = MathUtil.MoveTowardsWithDamping(this.BendY, localDir.y, (blendRate * dt), 0.5f, 0.125f);
 		}
 
 		/// <summary>
