@@ -114,8 +114,8 @@ namespace jalmebex.earth
 			blendRate *= this._blendRateScale;
 
 			// Use MoveTowardsWithDamping() instead of simple MoveTowards() for a smooth effect with less jitter
-			this.BendX = MathUtil.MoveTowardsWithDamping(this.BendX, localDir.x, (blendRate * dt), 0.5f, 0.125f);
-			this.BendY = MathUtil.MoveTowardsWithDamping(this.BendY, localDir.y, (blendRate * dt), 0.5f, 0.125f);
+			this.BendX = MathUtil.MoveTowardsWithDamping(this.BendX, localDir.x, (blendRate * dt), 0.5f, MathUtil.DefaultMinDampingScale);
+			this.BendY = MathUtil.MoveTowardsWithDamping(this.BendY, localDir.y, (blendRate * dt), 0.5f, MathUtil.DefaultMinDampingScale);
 		}
 
 		/// <summary>
