@@ -156,7 +156,7 @@ namespace jalmebex.earth
 			if (this._blendRateScale < 1f)
 			{
 				// After TickSlowBlend the blend scale ramps from 0 back to 1 over one second.
-				this._blendRateScale = Mathf.MoveTowards(this._blendRateScale, 1f, 1f * deltaTime);
+				this._blendRateScale = Mathf.MoveTowards(this._blendRateScale, 1f, _blendRateScaleRampRate * deltaTime);
 			}
 			this._sequenceStepTime += deltaTime;
 			this.UpdateStateMachines();
@@ -321,7 +321,7 @@ namespace jalmebex.earth
 			// The hero starts at z = 24, level with the player in x, at surface swim depth.
 			float startZ = 24f;
 			Vector3 position = PlayerRig.Instance.transform.position;
-			position.y = -0.9755f;
+			position.y = _surfaceMoveDepth;
 			position.z = startZ;
 			base.transform.position = position;
 			this._movementControl.StopMoving(false, 10f);
@@ -338,13 +338,13 @@ namespace jalmebex.earth
 					this.SequenceStep = 1;
 					Vector3 position = base.transform.position;
 					// The hero swims in to stop 3 ahead of the player in z.
-					position.z = PlayerRig.Instance.transform.position.z + 3f;
+					position.z = PlayerRig.Instance.transform.position.z + _introLassoableStartOffset;
 					this.SetMoveState(this._moveStateGoToPoint, position);
 				}
 				break;
 			case 1:
 				// Arrival tolerances are 1 in distance and 0.0349 rad (2°) in angle.
-				if (this._movementControl.IsAtTarget(1f, 0.034906585f))
+				if (this._movementControl.IsAtTarget(1f, 2f * Mathf.Deg2Rad))
 				{
 					this.SetAIState(this._aiStateHeroSurfacePrepareForLasso, null);
 				}
@@ -656,7 +656,6 @@ namespace jalmebex.earth
 
 		protected bool TrySetAIStateHuntForUrchinGeneric()
 		{
-			Vector3 position = base.transform.position;
 			// A non-null point from the group is kept until it is unlocked in step 2 of the hunt.
 			this._genericUrchinSearchPoint = this._groupController.PickBestUrchinSearchPoint(base.transform);
 			if (this._genericUrchinSearchPoint == null)
@@ -850,7 +849,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToPoint()
 		{
-			if (this._movementControl.IsAtTarget(0.1f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.1f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -865,7 +864,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToPointAndStop()
 		{
-			if (this._movementControl.IsAtTarget(0.1f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.1f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -880,7 +879,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToPointBlended()
 		{
-			if (this._movementControl.IsAtTarget(0.1f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.1f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -932,7 +931,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToTransform()
 		{
-			if (this._movementControl.IsAtTarget(0.01f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.01f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -952,7 +951,7 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateGoToTransformAndStop()
 		{
-			if (this._movementControl.IsAtTarget(0.01f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.01f, 2f * Mathf.Deg2Rad))
 			{
 				this._reachedTarget = true;
 			}
@@ -1030,9 +1029,9 @@ namespace jalmebex.earth
 			// for the pointer and 0.9 for the face.
 			Vector3 chasePosition = playerInterestPosition - normalized * standOff;
 			Vector3 targetPosition = Vector3.Lerp(position, chasePosition, chaseBlend);
-			bool prevent = this._playerInterestPoint != AIOtter.PlayerInterestPoint.Hand && this._playerInterestPoint != AIOtter.PlayerInterestPoint.Face;
+			bool avoidCamera = this._playerInterestPoint != AIOtter.PlayerInterestPoint.Hand && this._playerInterestPoint != AIOtter.PlayerInterestPoint.Face;
 			float wanderSpeed = this._wanderSpeed * speedScale;
-			this._movementControl.MoveToPoint(targetPosition, wanderSpeed, false, prevent, false, false, 1f);
+			this._movementControl.MoveToPoint(targetPosition, wanderSpeed, false, avoidCamera, false, false, 1f);
 			if (chaseBlend > 0.5f)
 			{
 				this._animControl.UpdateFrontBendToTargetPoint(lookPosition, 2f);
@@ -1134,15 +1133,15 @@ namespace jalmebex.earth
 			}
 			// The last waypoint is reached without the arrival flag that is passed on earlier
 			// ones, so the otter comes to rest at the end of the path.
-			bool prevent = this._pathWaypointIndex >= points.Length - 1;
-			this._movementControl.MoveToPoint(position, moveSpeed, false, true, !prevent, false, 1f);
+			bool isLastPoint = this._pathWaypointIndex >= points.Length - 1;
+			this._movementControl.MoveToPoint(position, moveSpeed, false, true, !isLastPoint, false, 1f);
 			this._reachedTarget = false;
 			this.CheckToggleAutoLockToPath();
 		}
 
 		protected void UpdateMoveStateFollowPath()
 		{
-			if (this._movementControl.IsAtTarget(0.5f, 0.034906585f))
+			if (this._movementControl.IsAtTarget(0.5f, 2f * Mathf.Deg2Rad))
 			{
 				this.TickSlowBlend();
 				this._pathWaypointIndex++;
@@ -1155,8 +1154,8 @@ namespace jalmebex.earth
 				}
 				Vector3 position = this._path.Points[this._pathWaypointIndex].position;
 				float moveSpeed = PlayerRig.Instance.MoveSpeed;
-				bool prevent = this._pathWaypointIndex >= this._path.Points.Length - 1;
-				this._movementControl.MoveToPoint(position, moveSpeed, false, true, !prevent, true, 1f);
+				bool isLastPoint = this._pathWaypointIndex >= this._path.Points.Length - 1;
+				this._movementControl.MoveToPoint(position, moveSpeed, false, true, !isLastPoint, true, 1f);
 				this.CheckToggleAutoLockToPath();
 			}
 		}

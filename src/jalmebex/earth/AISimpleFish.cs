@@ -215,10 +215,10 @@ namespace jalmebex.earth
 
 			Transform cameraTransform = PlayerRig.Instance.CameraTransform;
 
-			Vector3 vectorToTorpedo = (transform.position - cameraTransform.position).normalized;
+			Vector3 vectorToFish = (transform.position - cameraTransform.position).normalized;
 			// A dot product above 0.99 means the fish lies within roughly 8 degrees of the
 			// camera's forward direction.
-			float dotp = Vector3.Dot(vectorToTorpedo, cameraTransform.forward);
+			float dotp = Vector3.Dot(vectorToFish, cameraTransform.forward);
 
 			const float minDotP = 0.99f;
 
@@ -266,7 +266,7 @@ namespace jalmebex.earth
 
 		protected void EnterAIStateWander (State oldState, object data)
 		{
-			_sine.Init(_homePos, _wanderRange, _wanderSpeed, _minRepelTime, true);
+			_sine.Init(_homePos, _wanderRange, _wanderSpeed, 0.2f, true);
 
 			// Whether a ShoalMember component is present decides between shoaling and milling
 			// about the home point.
@@ -292,7 +292,7 @@ namespace jalmebex.earth
 			// the camera as the camera moves.
 			_fixedTargetPos = directionFromCamera * cameraFollowDistance;
 
-			_sine.Init(PlayerRig.Instance.CameraTransform.position + _fixedTargetPos, Vector3.one * 0.25f, _wanderSpeed, _minRepelTime, true);
+			_sine.Init(PlayerRig.Instance.CameraTransform.position + _fixedTargetPos, Vector3.one * 0.25f, _wanderSpeed, 0.2f, true);
 
 			// shut down move states whilst in follow camera state
 			SetMoveState(null, null);
@@ -312,10 +312,10 @@ namespace jalmebex.earth
 
 			_sine.UpdateAndSetCentre(target, dt);
 
-			Vector3 homePos = _sine.Position;
+			Vector3 movePos = _sine.Position;
 
 			_movementControl.MoveToPoint(
-				homePos,
+				movePos,
 				_chaseSpeed,
 				false,
 				false,
@@ -342,7 +342,7 @@ namespace jalmebex.earth
 
 			_movementControl.MoveToPoint(
 				_hidingPlace.position,
-				(float) Random.Range(6f, 7f),
+				Random.Range(6f, 7f),
 				false,
 				true,
 				false,
@@ -382,7 +382,7 @@ namespace jalmebex.earth
 						_movementControl.MoveToTargetTransform(
 							_hidingPlace,
 							_movementControl.MoveSpeed * 0.75f,
-							_minRepelTime,
+							0.2f,
 							false,
 							false
 						);
