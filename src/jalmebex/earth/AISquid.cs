@@ -365,7 +365,7 @@ namespace jalmebex.earth
 
 		protected void UpdateAIStateAttackKrill()
 		{
-			Vector3 tf = transform.position;
+			Vector3 myPos = transform.position;
 
 			switch (SequenceStep)
 			{
@@ -383,7 +383,7 @@ namespace jalmebex.earth
 						// If the squid happens to attack on the on the wrong side of the player
 						// (ie: they crossed the camera plane when they spawned, we want to adjust
 						// the attack slightly to compensate
-						float backwardsDot = Vector3.Dot(dirToTarget, (targetPos - tf).normalized);
+						float backwardsDot = Vector3.Dot(dirToTarget, (targetPos - myPos).normalized);
 						if (backwardsDot < 0)
 						{
 							backwardsDot = Mathf.Clamp01(-backwardsDot);
@@ -394,7 +394,7 @@ namespace jalmebex.earth
 					}
 					else
 					{
-						dirToTarget = targetPos - tf;
+						dirToTarget = targetPos - myPos;
 						dirToTarget.Normalize();
 					}
 					// Target sits on the ball's surface plus the extra distance, on the side
@@ -407,7 +407,7 @@ namespace jalmebex.earth
 					Quaternion look = Quaternion.LookRotation(-dirToTarget); // Use look rotation for a space-efficient way to avoid gimbal lock
 					_movementControl.MoveToTargetTransform(targetPos, look, _chaseSpeed);
 					float nextStepThreshold = 0.2f;
-					if (MathUtil.IsPositionClose(tf, targetPos, nextStepThreshold))
+					if (MathUtil.IsPositionClose(myPos, targetPos, nextStepThreshold))
 					{
 						_animControl.AttackGreet = _isGreeter;
 						SequenceStep = 1;
@@ -432,14 +432,14 @@ namespace jalmebex.earth
 						{
 							// Move back towards the camera along (roughly) the path we attacked from
 							targetPoint = PlayerRig.Instance.CameraTransform.position;
-							Vector3 moveDir = (tf - targetPoint).normalized;
+							Vector3 moveDir = (myPos - targetPoint).normalized;
 							targetPoint += moveDir * 0.75f;
 							_movementControl.LockedBackBendTarget = PlayerRig.Instance.CameraTransform;
 						}
 						else
 						{
 							// Move back away from the krill ball along the path we attacked (to a distance outside our angular radius)
-							targetPoint = tf + (tf - _krillBall.CentrePos).normalized * (_krillBall.BallRadius * 2f + 3f);
+							targetPoint = myPos + (myPos - _krillBall.CentrePos).normalized * (_krillBall.BallRadius * 2f + 3f);
 						}
 
 						_movementControl.MoveToPoint(targetPoint, _chaseSpeed, false, false);
