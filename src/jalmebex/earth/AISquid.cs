@@ -664,8 +664,8 @@ namespace jalmebex.earth
 			Transform repelWhale = _movementControl.RepelWhaleTransform;
 			if (repelWhale != null)
 			{
-				Vector3 prc = repelWhale.position;
-				Vector3 whaleClosestPoint = MathUtil.ClosestPointOnLine(myPos, prc, prc + _swimmerTubeDir);
+				Vector3 whalePos = repelWhale.position;
+				Vector3 whaleClosestPoint = MathUtil.ClosestPointOnLine(myPos, whalePos, whalePos + _swimmerTubeDir);
 				Vector3 flipMeNormalized = (myPos - whaleClosestPoint).normalized;
 				// The outward push ramps in over four seconds (timer * 0.25 clamped to 1) and
 				// peaks at eight tube radii; the timer is reset only on entering RepeatSwim.
