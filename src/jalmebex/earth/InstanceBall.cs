@@ -296,12 +296,12 @@ namespace jalmebex.earth
 
                 if (_avoidObject != null)
                 {
-                    Vector3 awayDir = avoidPos - oldPiecePos;
-                    if (awayDir.sqrMagnitude < sqPushDist)
+                    Vector3 toAvoid = avoidPos - oldPiecePos;
+                    if (toAvoid.sqrMagnitude < sqPushDist)
                     {
                         // Near the avoid object the goal is pushed away from it, farther for
                         // pieces with a higher random value.
-                        goal = p._pos- (awayDir * _pushDistance * (1 + p._random*5));
+                        goal = p._pos- (toAvoid * _pushDistance * (1 + p._random*5));
                     }
                 }
 
