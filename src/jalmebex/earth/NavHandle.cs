@@ -205,8 +205,8 @@ namespace jalmebex.earth
             // Half speed gives a full bob cycle of about 12.6 seconds, moving up to bobSize either
             // side of the starting height.
             bobTime += (Time.deltaTime*0.5f);
-            float bobSpeed = Mathf.Sin(bobTime) * bobSize;
-            _myTransform.position = new Vector3(_myTransform.position.x, bobY + bobSpeed, _myTransform.position.z);
+            float bobOffset = Mathf.Sin(bobTime) * bobSize;
+            _myTransform.position = new Vector3(_myTransform.position.x, bobY + bobOffset, _myTransform.position.z);
         }
 
         private void PreventLasso()
