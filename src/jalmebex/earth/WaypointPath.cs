@@ -17,12 +17,12 @@ public class WaypointPath {
 		public int GetClosestPathWaypointIndex(Vector3 pos) {
 			int numPoints = _points.Length;
 			int retVal = -1;
-			float maxDistanceSq = float.PositiveInfinity;
+			float closestDistanceSq = float.PositiveInfinity;
 			for (int i = 0; i < numPoints; i++) {
 				float distSq = (_points[i].position - pos).sqrMagnitude;
-				if (distSq < maxDistanceSq) {
+				if (distSq < closestDistanceSq) {
 					retVal = i;
-					maxDistanceSq = distSq;
+					closestDistanceSq = distSq;
 				}
 			}
 
