@@ -109,10 +109,10 @@ public class WaypointPath {
 		public float GetPathThicknessModifier(int nextIndex, float blendT) {
 			// Blends the modifiers of the previous and next waypoint; out-of-range indices count
 			// as 1.
-			float prevPoint = GetPathThicknessModifier(nextIndex - 1);
-			float nextPoint = GetPathThicknessModifier(nextIndex);
+			float prevModifier = GetPathThicknessModifier(nextIndex - 1);
+			float nextModifier = GetPathThicknessModifier(nextIndex);
 
-			return Mathf.Lerp(prevPoint, nextPoint, blendT);
+			return Mathf.Lerp(prevModifier, nextModifier, blendT);
 		}
 
 		public bool IsForcedToDisableAcceleration(int index) {
