@@ -87,31 +87,31 @@ namespace jalmebex.earth
         void ManageHandles()
         {
             int total = 0;
-            bool home = false;
+            bool hasHandles = false;
 
 
             int chapter = ChapterManager.Instance.ChapterNumber;
 
-            // Only chapters 1 and 3 have handles; any other chapter leaves home false and skips
+            // Only chapters 1 and 3 have handles; any other chapter leaves hasHandles false and skips
             // the loop.
             if (chapter==1)
             {
                 handles = _chapter1Handles;
                 total = _totalChapter1Handles;
                 showing = _chapter1Showing;
-                home = true;
+                hasHandles = true;
             }
             if (chapter==3)
             {
                 handles = _chapter3Handles;
                 total = _totalChapter3Handles;
                 showing = _chapter3Showing;
-                home = true;
+                hasHandles = true;
             }
 
             camPos = _playerRigTransform.position;
 
-            if (home)
+            if (hasHandles)
             {
                 for (int i = 0; i < total; i++)
                 {
