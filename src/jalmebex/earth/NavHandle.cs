@@ -96,7 +96,7 @@ namespace jalmebex.earth
 
             // With scan range R, full size sits halfway between R and R+5, e.g. R=10 gives 12.5
             // and a scale factor of 1/(15-12.5)=0.4.
-            _fullSizeDistance = ((float)Config.SelectorBeamScanRange + visibleDistance)*0.5f;
+            _fullSizeDistance = (Config.SelectorBeamScanRange + visibleDistance)*0.5f;
             _distanceScale=1/(visibleDistance-_fullSizeDistance);
             scaleGoal = 1;
             scaleVal = 0.8f;
