@@ -345,7 +345,7 @@ namespace jalmebex.earth
             // being entered.
             AnimatorStateInfo curState = _animator.IsInTransition(layer) ? _animator.GetNextAnimatorStateInfo(layer) : _animator.GetCurrentAnimatorStateInfo(layer);
             // Jumps to a random point in that state on layer 0, so squids do not animate in sync.
-            _animator.Play(curState.fullPathHash, 0, UnityEngine.Random.value);
+            _animator.Play(curState.fullPathHash, layer, UnityEngine.Random.value);
         }
 
         #endregion
