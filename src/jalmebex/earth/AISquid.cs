@@ -82,7 +82,7 @@ namespace jalmebex.earth
 		private float _whaleRepelTimer = 0f;
 
 		private const float _blendRateScaleRampRate = 1f;
-		private float _blendRateScale = _blendRateScaleRampRate;
+		private float _blendRateScale = 1f;
 
 		private int _sequenceStep;
 		private int SequenceStep
@@ -232,8 +232,8 @@ namespace jalmebex.earth
 
 			// After TickSlowBlend zeroes the scale it ramps back to 1 at one unit per second, so a
 			// full slow blend lasts one second.
-			if (_blendRateScale < _blendRateScaleRampRate)
-				_blendRateScale = Mathf.MoveTowards(_blendRateScale, _blendRateScaleRampRate, _blendRateScaleRampRate * dt);
+			if (_blendRateScale < 1f)
+				_blendRateScale = Mathf.MoveTowards(_blendRateScale, 1f, _blendRateScaleRampRate * dt);
 
 			_sequenceStepTime += dt;
 
