@@ -577,7 +577,6 @@ namespace jalmebex.earth
 				{
 					// End of the path is the intro waiting spot
 					SetMoveState(null);
-					var points = _attackerGroupController.SquidIntroPath.Points;
 					_movementControl.StopMoving(false, 2.5f);
 					_interactiveObject.CanInteract = true;
 					_animControl.UpdateIdleToggle(true);
@@ -874,8 +873,6 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateFollowAroundPath()
 		{
-			float dt = Time.deltaTime;
-
 			float moveSpeed = PlayerRig.Instance.MoveSpeed;
 
 			if (_movementControl.IsAtTarget(0.5f, 2f * Mathf.Deg2Rad))

@@ -127,9 +127,6 @@ namespace jalmebex.earth
             }
 
             myPos = _myTransform.position;
-            // This local shadows the public camDistance field, which is written by the runtime
-            // manager instead.
-            var camDistance = (myPos - _playerRigTransform.position).sqrMagnitude;
 
             bobY = _myTransform.position.y;
             // A random starting phase keeps neighbouring markers from bobbing in step.

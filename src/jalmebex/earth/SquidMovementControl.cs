@@ -141,8 +141,6 @@ namespace jalmebex.earth
 			if (_recordPositionHistory == false)
 				return;
 			
-			float dt = Time.deltaTime;
-			
 			Vector3 pPos = _transform.position;
 			// Assumes InitPositionHistory seeded both lists; First would fail on an empty list.
 			Vector3 lastPPos = _positionHistory.First.Value;
