@@ -82,7 +82,7 @@ namespace jalmebex.earth
 		private float _whaleRepelTimer = 0f;
 
 		private const float _blendRateScaleRampRate = 1f;
-		private float _blendRateScale = _blendRateScaleRampRate;
+		private float _blendRateScale = 1f;
 
 		private int _sequenceStep;
 		private int SequenceStep
@@ -232,8 +232,8 @@ namespace jalmebex.earth
 
 			// After TickSlowBlend zeroes the scale it ramps back to 1 at one unit per second, so a
 			// full slow blend lasts one second.
-			if (_blendRateScale < _blendRateScaleRampRate)
-				_blendRateScale = Mathf.MoveTowards(_blendRateScale, _blendRateScaleRampRate, _blendRateScaleRampRate * dt);
+			if (_blendRateScale < 1f)
+				_blendRateScale = Mathf.MoveTowards(_blendRateScale, 1f, _blendRateScaleRampRate * dt);
 
 			_sequenceStepTime += dt;
 
@@ -365,7 +365,7 @@ namespace jalmebex.earth
 
 		protected void UpdateAIStateAttackKrill()
 		{
-			Vector3 tf = transform.position;
+			Vector3 myPos = transform.position;
 
 			switch (SequenceStep)
 			{
@@ -383,7 +383,7 @@ namespace jalmebex.earth
 						// If the squid happens to attack on the on the wrong side of the player
 						// (ie: they crossed the camera plane when they spawned, we want to adjust
 						// the attack slightly to compensate
-						float backwardsDot = Vector3.Dot(dirToTarget, (targetPos - tf).normalized);
+						float backwardsDot = Vector3.Dot(dirToTarget, (targetPos - myPos).normalized);
 						if (backwardsDot < 0)
 						{
 							backwardsDot = Mathf.Clamp01(-backwardsDot);
@@ -394,7 +394,7 @@ namespace jalmebex.earth
 					}
 					else
 					{
-						dirToTarget = targetPos - tf;
+						dirToTarget = targetPos - myPos;
 						dirToTarget.Normalize();
 					}
 					// Target sits on the ball's surface plus the extra distance, on the side
@@ -407,7 +407,7 @@ namespace jalmebex.earth
 					Quaternion look = Quaternion.LookRotation(-dirToTarget); // Use look rotation for a space-efficient way to avoid gimbal lock
 					_movementControl.MoveToTargetTransform(targetPos, look, _chaseSpeed);
 					float nextStepThreshold = 0.2f;
-					if (MathUtil.IsPositionClose(tf, targetPos, nextStepThreshold))
+					if (MathUtil.IsPositionClose(myPos, targetPos, nextStepThreshold))
 					{
 						_animControl.AttackGreet = _isGreeter;
 						SequenceStep = 1;
@@ -432,14 +432,14 @@ namespace jalmebex.earth
 						{
 							// Move back towards the camera along (roughly) the path we attacked from
 							targetPoint = PlayerRig.Instance.CameraTransform.position;
-							Vector3 moveDir = (tf - targetPoint).normalized;
+							Vector3 moveDir = (myPos - targetPoint).normalized;
 							targetPoint += moveDir * 0.75f;
 							_movementControl.LockedBackBendTarget = PlayerRig.Instance.CameraTransform;
 						}
 						else
 						{
 							// Move back away from the krill ball along the path we attacked (to a distance outside our angular radius)
-							targetPoint = tf + (tf - _krillBall.CentrePos).normalized * (_krillBall.BallRadius * 2f + 3f);
+							targetPoint = myPos + (myPos - _krillBall.CentrePos).normalized * (_krillBall.BallRadius * 2f + 3f);
 						}
 
 						_movementControl.MoveToPoint(targetPoint, _chaseSpeed, false, false);
@@ -577,7 +577,6 @@ namespace jalmebex.earth
 				{
 					// End of the path is the intro waiting spot
 					SetMoveState(null);
-					var points = _attackerGroupController.SquidIntroPath.Points;
 					_movementControl.StopMoving(false, 2.5f);
 					_interactiveObject.CanInteract = true;
 					_animControl.UpdateIdleToggle(true);
@@ -664,8 +663,8 @@ namespace jalmebex.earth
 			Transform repelWhale = _movementControl.RepelWhaleTransform;
 			if (repelWhale != null)
 			{
-				Vector3 prc = repelWhale.position;
-				Vector3 whaleClosestPoint = MathUtil.ClosestPointOnLine(myPos, prc, prc + _swimmerTubeDir);
+				Vector3 whalePos = repelWhale.position;
+				Vector3 whaleClosestPoint = MathUtil.ClosestPointOnLine(myPos, whalePos, whalePos + _swimmerTubeDir);
 				Vector3 flipMeNormalized = (myPos - whaleClosestPoint).normalized;
 				// The outward push ramps in over four seconds (timer * 0.25 clamped to 1) and
 				// peaks at eight tube radii; the timer is reset only on entering RepeatSwim.
@@ -874,8 +873,6 @@ namespace jalmebex.earth
 
 		protected void UpdateMoveStateFollowAroundPath()
 		{
-			float dt = Time.deltaTime;
-
 			float moveSpeed = PlayerRig.Instance.MoveSpeed;
 
 			if (_movementControl.IsAtTarget(0.5f, 2f * Mathf.Deg2Rad))

@@ -96,7 +96,7 @@ namespace jalmebex.earth
 
             // With scan range R, full size sits halfway between R and R+5, e.g. R=10 gives 12.5
             // and a scale factor of 1/(15-12.5)=0.4.
-            _fullSizeDistance = ((float)Config.SelectorBeamScanRange + visibleDistance)*0.5f;
+            _fullSizeDistance = (Config.SelectorBeamScanRange + visibleDistance)*0.5f;
             _distanceScale=1/(visibleDistance-_fullSizeDistance);
             scaleGoal = 1;
             scaleVal = 0.8f;
@@ -127,9 +127,6 @@ namespace jalmebex.earth
             }
 
             myPos = _myTransform.position;
-            // This local shadows the public camDistance field, which is written by the runtime
-            // manager instead.
-            var camDistance = (myPos - _playerRigTransform.position).sqrMagnitude;
 
             bobY = _myTransform.position.y;
             // A random starting phase keeps neighbouring markers from bobbing in step.
@@ -205,8 +202,8 @@ namespace jalmebex.earth
             // Half speed gives a full bob cycle of about 12.6 seconds, moving up to bobSize either
             // side of the starting height.
             bobTime += (Time.deltaTime*0.5f);
-            float bobSpeed = Mathf.Sin(bobTime) * bobSize;
-            _myTransform.position = new Vector3(_myTransform.position.x, bobY + bobSpeed, _myTransform.position.z);
+            float bobOffset = Mathf.Sin(bobTime) * bobSize;
+            _myTransform.position = new Vector3(_myTransform.position.x, bobY + bobOffset, _myTransform.position.z);
         }
 
         private void PreventLasso()
