@@ -93,13 +93,13 @@ namespace jalmebex
         {
             get
             {
-                bool isnavuinst = false;
+                bool isUI = false;
                 if (_objectType == InteractiveObjectType.UI || _objectType == InteractiveObjectType.LassoableUI)
                 {
-                    isnavuinst = true;
+                    isUI = true;
                 }
 
-                return isnavuinst;
+                return isUI;
             }
         }
 
