@@ -253,8 +253,8 @@ namespace jalmebex
             Transform cameraTransform = PlayerRig.Instance.CameraTransform;
             // This vector actually points from the camera to the object. A dot product near 1
             // means the camera looks straight at it.
-            Vector3 sphereToCameraDir = (transform.position - cameraTransform.position).normalized;
-            float cameraForwardDot = Vector3.Dot(sphereToCameraDir, cameraTransform.forward);
+            Vector3 cameraToObjectDir = (transform.position - cameraTransform.position).normalized;
+            float cameraForwardDot = Vector3.Dot(cameraToObjectDir, cameraTransform.forward);
             if (cameraForwardDot > _gazeDetectDot)
             {
                 _gazeOnTime += deltatime;
