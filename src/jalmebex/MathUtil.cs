@@ -180,18 +180,18 @@ namespace jalmebex {
 		/// <param name="slowRange"> If non-zero, distance from target at which velocity is scaled down linearly, such that at t=0, velocity=0 </param>
 		public static Vector3 GetVelocityToTargetPoint(Vector3 thisPoint, Vector3 targetPoint, float moveSpeed, float slowRange) {
 			Vector3 dirTo = targetPoint - thisPoint;
-			float distSqr = dirTo.magnitude;
-			if (Mathf.Approximately(distSqr, 0.0f)) {
+			float dist = dirTo.magnitude;
+			if (Mathf.Approximately(dist, 0.0f)) {
 				return Vector3.zero;
 			}
 
-			dirTo *= (1.0f/distSqr);
+			dirTo *= (1.0f/dist);
 
 			if (slowRange>0.0f) {
 				// The input range runs from slowRange down to 0, so speed is full at slowRange or
 				// beyond and falls linearly to zero at the target, e.g. slowRange 2 and distance
 				// 0.5 gives 0.25.
-				float damping = Remap(distSqr, slowRange, 0.0f, 1.0f, 0.0f);
+				float damping = Remap(dist, slowRange, 0.0f, 1.0f, 0.0f);
 				moveSpeed *= damping;
 			}
 
@@ -202,15 +202,15 @@ namespace jalmebex {
 		/// <param name="slowRange"> If non-zero, distance from target at which velocity is scaled down linearly, such that at t=0, velocity=0 </param>
 		public static Vector3 GetBlendedVelocityToTargetPoint(Vector3 thisPoint, Vector3 targetPoint, float moveSpeed, float slowRange, Vector3 currentVelocity, float speedBlendRate) {
 			Vector3 dirTo = targetPoint - thisPoint;
-			float distSqr = dirTo.magnitude;
-			if (Mathf.Approximately(distSqr, 0.0f)) {
+			float dist = dirTo.magnitude;
+			if (Mathf.Approximately(dist, 0.0f)) {
 				return Vector3.zero;
 			}
 
-			dirTo *= (1.0f/distSqr);
+			dirTo *= (1.0f/dist);
 
 			if (slowRange>0.0f) {
-				float damping = Remap(distSqr, slowRange, 0.0f, 1.0f, 0.0f);
+				float damping = Remap(dist, slowRange, 0.0f, 1.0f, 0.0f);
 				moveSpeed *= damping;
 			}
 
