@@ -19,35 +19,35 @@ namespace jalmebex
         public bool IsClosestPointBehind(Vector3 pos, Transform[] points, int pathWayPointIndex)
         {
             Vector3 p = points[pathWayPointIndex].position;
-            Vector3 p2, p1;
+            Vector3 forwardProbe, backwardProbe;
             if (pathWayPointIndex >= points.Length - 1)
             {
                 // At the last index, the forward probe extends past the end along the final
                 // segment, away from the previous point.
                 Vector3 direction = points[points.Length - 2].position - points[points.Length - 1].position;
                 Vector3 dir = -(points[pathWayPointIndex].position - points[pathWayPointIndex - 1].position);
-                p2 = points[points.Length - 1].position - direction.normalized;
-                p1 = points[pathWayPointIndex].position + dir.normalized;
+                forwardProbe = points[points.Length - 1].position - direction.normalized;
+                backwardProbe = points[pathWayPointIndex].position + dir.normalized;
             }
             else
             {
-                p2 = points[pathWayPointIndex].position + (points[pathWayPointIndex + 1].position - points[pathWayPointIndex].position).normalized;
+                forwardProbe = points[pathWayPointIndex].position + (points[pathWayPointIndex + 1].position - points[pathWayPointIndex].position).normalized;
                 if (pathWayPointIndex > 0)
                 {
-                    p1 = points[pathWayPointIndex].position + (points[pathWayPointIndex - 1].position - points[pathWayPointIndex].position).normalized;
+                    backwardProbe = points[pathWayPointIndex].position + (points[pathWayPointIndex - 1].position - points[pathWayPointIndex].position).normalized;
                 }
                 else
                 {
                     // At index 0, the backward probe mirrors the forward one.
-                    p1 = points[pathWayPointIndex].position - (points[pathWayPointIndex + 1].position - points[pathWayPointIndex].position).normalized;
+                    backwardProbe = points[pathWayPointIndex].position - (points[pathWayPointIndex + 1].position - points[pathWayPointIndex].position).normalized;
                 }
             }
 
 
             // Squared distances keep the same ordering without a square root.
-            float distancePoint1 = (pos - p2).sqrMagnitude;
-            float distancePoint2 = (pos - p1).sqrMagnitude;
-            if (distancePoint1 > distancePoint2)
+            float distanceForward = (pos - forwardProbe).sqrMagnitude;
+            float distanceBackward = (pos - backwardProbe).sqrMagnitude;
+            if (distanceForward > distanceBackward)
             {
                 return false;
             }
