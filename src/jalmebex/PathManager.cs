@@ -18,7 +18,6 @@ namespace jalmebex
         /// </summary>
         public bool IsClosestPointBehind(Vector3 pos, Transform[] points, int pathWayPointIndex)
         {
-            Vector3 p = points[pathWayPointIndex].position;
             Vector3 forwardProbe, backwardProbe;
             if (pathWayPointIndex >= points.Length - 1)
             {

@@ -271,7 +271,6 @@ namespace jalmebex {
             }
 
 
-            float oldProgress = _progress;
             float progressIncrease = Time.deltaTime / duration;
             _progress += progressIncrease;
             // Reaching the end, or braking to a stop, in Once mode finishes the motion and, for the
@@ -384,7 +383,6 @@ namespace jalmebex {
             }
 
 
-            float oldProgress = _progressEaseOut;
             float progressIncrease = Time.deltaTime / duration;
             _progressEaseOut -= progressIncrease;
             if (_progressEaseOut < 0f)
