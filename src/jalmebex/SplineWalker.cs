@@ -293,7 +293,7 @@ namespace jalmebex {
 
 
 
-            float oldProgress2 = _progress;
+            float oldProgress = _progress;
             float maxDistance = 0;
             // A global speed override replaces the spline speed and multiplier.
             if (CameraConfig.SpeedOverride>0)
@@ -311,7 +311,7 @@ namespace jalmebex {
             // parameter.
             for (int i = 0; Vector3.Distance(point, _oldPos) > maxDistance && i < 1000; i++)
             {
-                oldProgress2 = _progress;
+                oldProgress = _progress;
 
                 progressIncrease *= 0.5f;
 
@@ -327,9 +327,9 @@ namespace jalmebex {
             }
 
             // Control point flags are read only when the walker enters a new segment.
-            if (_pointIndex != spline.GetPointIndex(oldProgress2))
+            if (_pointIndex != spline.GetPointIndex(oldProgress))
             {
-                _pointIndex = spline.GetPointIndex(oldProgress2);
+                _pointIndex = spline.GetPointIndex(oldProgress);
                 if (spline.GetControlPointAutoComplete(_pointIndex) == AutoCompleteMode.AutoComplete)
                 {
                     _autoComplete = true;
@@ -343,7 +343,7 @@ namespace jalmebex {
 
             // Uses the last parameter still beyond the limit, then clamps the move to exactly
             // maxDistance toward it.
-            point = spline.GetPoint(oldProgress2);
+            point = spline.GetPoint(oldProgress);
             Vector3 increase = point - _oldPos;
 
             increase = increase.normalized;
@@ -354,7 +354,7 @@ namespace jalmebex {
             _myTransform.position = point;
             if (lookForward)
             {
-                _myTransform.LookAt(point + spline.GetDirection(oldProgress2));
+                _myTransform.LookAt(point + spline.GetDirection(oldProgress));
             }
 
             // Keeps looping progress bounded; 1.7 becomes 0.7.
@@ -397,7 +397,7 @@ namespace jalmebex {
 
 
 
-            float oldProgress2 = _progressEaseOut;
+            float oldProgress = _progressEaseOut;
             float maxDistance = 0;
             if (CameraConfig.SpeedOverride > 0)
             {
@@ -412,7 +412,7 @@ namespace jalmebex {
             // tries.
             for (int i = 0; Vector3.Distance(point, _oldPosEaseOut) > maxDistance && i < 10000; i++)
             {
-                oldProgress2 = _progressEaseOut;
+                oldProgress = _progressEaseOut;
 
                 progressIncrease *= 0.5f;
 
@@ -420,7 +420,7 @@ namespace jalmebex {
                 point = spline.GetPoint(_progressEaseOut);
             }
 
-            point = spline.GetPoint(oldProgress2);
+            point = spline.GetPoint(oldProgress);
             Vector3 increase = point - _oldPosEaseOut;
 
             increase = increase.normalized;
@@ -431,7 +431,7 @@ namespace jalmebex {
             // The start point is fixed only once the backward ramp has reached full speed.
             if (_calculatedEaseOut)
             {
-                _startEaseOutAt = oldProgress2;
+                _startEaseOutAt = oldProgress;
             }
         }
     }
