@@ -272,10 +272,10 @@ namespace jalmebex
         {
             float deltaTime = Time.deltaTime;
             
-            Vector3 brushDirection = base.transform.forward;
+            Vector3 handDirection = base.transform.forward;
             // Exponential smoothing: each frame moves 30% toward the hand direction, so hand
             // jitter is damped. The lag depends on frame rate because deltaTime is not used.
-            _beamDirection = (brushDirection * 0.3f + _beamDirection * 0.7f).normalized;
+            _beamDirection = (handDirection * 0.3f + _beamDirection * 0.7f).normalized;
             _beamStartPoint = base.transform.position;
             _dotPoint = _beamStartPoint + _beamDirection * _dotRange;
 
