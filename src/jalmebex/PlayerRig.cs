@@ -395,16 +395,16 @@ namespace jalmebex
 			if (Physics.SphereCast(origin, rad, dir, out contact, range, rayMask, QueryTriggerInteraction.Ignore))
 			{
 				// dot product will be pos if normal points toward incoming velocity
-				float life = -Vector3.Dot(dir, contact.normal);
+				float incoming = -Vector3.Dot(dir, contact.normal);
 
 				// only push back if "incoming".
-				if (life > 0)
+				if (incoming > 0)
 				{
 					// Push grows as the hit gets closer and more head-on, scaled by current speed
 					// along the normal.
 					float dist = MathUtil.Remap01(contact.distance, range, rad);
 
-					dist *= life;
+					dist *= incoming;
 
 					// combine speed, output scale factor, and falloff.
 					vel += contact.normal * (speed * dist);
