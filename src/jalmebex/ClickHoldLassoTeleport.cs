@@ -19,7 +19,7 @@ namespace jalmebex
         private Transform _armTransform;
         private Transform _ddcontroller;
         private Transform _cursor;
-        private Vector3 _cursorPos;
+        private Vector3 _cursorOffset;
 
         private RopeHandles[] _ropeHandles;
         private VerletSolver _rope;
@@ -73,7 +73,7 @@ namespace jalmebex
                 _rope.Length = Vector3.Distance(point1, _endPoint) / 20;
                 // Keeps the cursor at the same offset from the end point that it had when the
                 // click began.
-                _cursor.position = _cursorPos + _endPoint;
+                _cursor.position = _cursorOffset + _endPoint;
                 if (canMove)
                 {
                     _cursor.position = _endPoint;
@@ -98,7 +98,7 @@ namespace jalmebex
             _rotation = _ddcontroller.localEulerAngles;
             // Saves the cursor's offset from the end point, which Update uses to move the cursor
             // along with it.
-            _cursorPos = _cursor.position - _endPoint;
+            _cursorOffset = _cursor.position - _endPoint;
             beingClicked = true;
             // A width above zero shows the rope; OnClickInteractionEnd hides it again by setting
             // the width to zero.
