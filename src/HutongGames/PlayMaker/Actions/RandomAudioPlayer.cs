@@ -34,7 +34,7 @@ namespace HutongGames.PlayMaker.Actions
 		private int _prevClip;
 		private float _playTime;
 		private Transform cam;
-		private bool OnlyAboveWater;
+		private bool _onlyAboveWater;
 
 		public RandomAudioPlayer()
 		{
@@ -45,7 +45,7 @@ namespace HutongGames.PlayMaker.Actions
 		{
 			_totalClips = audio.Length;
 			cam = Camera.main.transform;
-			OnlyAboveWater = onlyAboveWater.Value;
+			_onlyAboveWater = onlyAboveWater.Value;
 			// With no clips nothing plays, and updates do nothing.
 			if (_totalClips > 0) {
 				_prevClip = -1;
@@ -57,7 +57,7 @@ namespace HutongGames.PlayMaker.Actions
 			bool shouldPlayAudio = true;
 			// A skipped sound leaves the timer negative, so the check repeats every frame until
 			// the camera rises above y 0.
-			if (OnlyAboveWater) {
+			if (_onlyAboveWater) {
 				if (cam.position.y < 0) {
 					shouldPlayAudio = false;
 				}
