@@ -68,7 +68,7 @@ namespace HutongGames.PlayMaker.Actions
 					threshold = 0.005f;
 					// Moves toward the position captured on entry, damped near the end by MathUtil
 					// with the 0.5 and 0.125 factors.
-					_playerRigTransform.position = MathUtil.MoveTowardsWithDamping(_playerRigTransform.position, _endPos, speedMultiplier.Value * Time.deltaTime, 0.5f, 0.125f);
+					_playerRigTransform.position = MathUtil.MoveTowardsWithDamping(_playerRigTransform.position, _endPos, speedMultiplier.Value * Time.deltaTime, 0.5f, MathUtil.DefaultMinDampingScale);
 
 				}
 				// Arrival is measured against the target's current position.
