@@ -22,7 +22,7 @@ namespace HutongGames.PlayMaker.Actions
 		private PlayerRig _playerRig;
 		private Transform _target;
 		private float _totalDistanceToTarget;
-		private float _totalDistanceToTargetUnder1;
+		private float _inverseTotalDistanceToTarget;
 		private float _startScale;
 		private float _endScale;
 		private Transform _playerRigTransform;
@@ -42,7 +42,7 @@ namespace HutongGames.PlayMaker.Actions
 			_playerRig = PlayerRig.Instance.GetComponent<PlayerRig> ();
 			_playerRigTransform = _playerRig.transform;
 			_totalDistanceToTarget = (_target.position - _playerRigTransform.position).magnitude;
-			_totalDistanceToTargetUnder1 = 1f / _totalDistanceToTarget;
+			_inverseTotalDistanceToTarget = 1f / _totalDistanceToTarget;
 			_startScale = _playerRigTransform.localScale.x;
 			_endScale = _target.localScale.x;
 			_allowMoving = true;
