@@ -1,7 +1,0 @@
-using UnityEngine;
-using HutongGames.PlayMaker;
-using HutongGames.PlayMaker.Actions;
-
-namespace HutongGames.PlayMaker.Actions 
-{
-}
