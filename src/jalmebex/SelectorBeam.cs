@@ -239,7 +239,7 @@ namespace jalmebex
             _autoLockedObject = null;
             _cursorPositionBlend = 0.0f;
 
-            _dotObj = GameObject.Instantiate(_dotPrefab, originalPosition, Quaternion.identity) as GameObject;
+            _dotObj = GameObject.Instantiate(_dotPrefab, originalPosition, Quaternion.identity);
             _dotObj.transform.parent = _transform;
             _dotRenderer = _dotObj.GetComponentInChildren<Renderer>();
             _dotScaleNormal = _dotRenderer.transform.localScale;
@@ -247,7 +247,7 @@ namespace jalmebex
             // gives 0.03.
             _dotScaleLarge = _dotScaleNormal * 1.5f;
 
-            _cursorObj = GameObject.Instantiate(_cursorPrefab, originalPosition, Quaternion.identity) as GameObject;
+            _cursorObj = GameObject.Instantiate(_cursorPrefab, originalPosition, Quaternion.identity);
             _cursorAnimator = _cursorObj.GetComponent<Animator>();
             _cursorAnimator.SetInteger("UIStateIndex", -1);
 
