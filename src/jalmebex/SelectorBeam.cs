@@ -239,7 +239,7 @@ namespace jalmebex
             _autoLockedObject = null;
             _cursorPositionBlend = 0.0f;
 
-            _dotObj = GameObject.Instantiate(_dotPrefab, originalPosition, Quaternion.identity) as GameObject;
+            _dotObj = GameObject.Instantiate(_dotPrefab, originalPosition, Quaternion.identity);
             _dotObj.transform.parent = _transform;
             _dotRenderer = _dotObj.GetComponentInChildren<Renderer>();
             _dotScaleNormal = _dotRenderer.transform.localScale;
@@ -247,7 +247,7 @@ namespace jalmebex
             // gives 0.03.
             _dotScaleLarge = _dotScaleNormal * 1.5f;
 
-            _cursorObj = GameObject.Instantiate(_cursorPrefab, originalPosition, Quaternion.identity) as GameObject;
+            _cursorObj = GameObject.Instantiate(_cursorPrefab, originalPosition, Quaternion.identity);
             _cursorAnimator = _cursorObj.GetComponent<Animator>();
             _cursorAnimator.SetInteger("UIStateIndex", -1);
 
@@ -272,10 +272,10 @@ namespace jalmebex
         {
             float deltaTime = Time.deltaTime;
             
-            Vector3 brushDirection = base.transform.forward;
+            Vector3 handDirection = base.transform.forward;
             // Exponential smoothing: each frame moves 30% toward the hand direction, so hand
             // jitter is damped. The lag depends on frame rate because deltaTime is not used.
-            _beamDirection = (brushDirection * 0.3f + _beamDirection * 0.7f).normalized;
+            _beamDirection = (handDirection * 0.3f + _beamDirection * 0.7f).normalized;
             _beamStartPoint = base.transform.position;
             _dotPoint = _beamStartPoint + _beamDirection * _dotRange;
 
