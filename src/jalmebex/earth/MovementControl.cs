@@ -547,9 +547,9 @@ namespace jalmebex.earth {
                 // The damping band runs from y = -1 to y = 0. Upward velocity is cancelled in
                 // proportion: fully at -1, half at -0.5 and not at all at 0.
                 float waterLineY = -1f;
-                float velY = 0f;
+                float surfaceY = 0f;
                 if (curPt.y > waterLineY && _moveVelocity.y > 0f) {
-                    float remapY = MathUtil.Remap(curPt.y, waterLineY, velY, 1f, 0f);
+                    float remapY = MathUtil.Remap(curPt.y, waterLineY, surfaceY, 1f, 0f);
                     targetStrafeVel.y -= _moveVelocity.y * remapY;
                 }   
             }
